@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+using BelneLia.Ethylene.Common;
+
+namespace BelneLia.Ethylene.Downstream
+{
+    /// <summary>
+    /// Defines a recycle in a flowsheet for calculation order
+    /// </summary>
+    public class RecycleList : Dictionary<string, string>
+    {
+    }
+}
