@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using BelneLia.Common;
 
 namespace BelneLia.Ethylene.Downstream
 {

@@ -1,9 +1,6 @@
 using System;
-using System.ComponentModel;
-using System.Drawing;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
-using System.Security;
 using System.Windows.Forms;
 using BelneLia.Ethylene.Common;
 using BelneLia.Ethylene.Furnace;

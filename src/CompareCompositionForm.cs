@@ -5,8 +5,6 @@ using BelneLia.ProcessTools.Maths;
 using BelneLia.ProcessTools.Plotter;
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
-using System.Data;
 using System.Drawing;
 using System.Globalization;
 using System.Windows.Forms;

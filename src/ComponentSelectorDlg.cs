@@ -1,8 +1,6 @@
 using System;
 using System.ComponentModel;
-using System.Drawing;
 using System.Windows.Forms;
-using BelneLia.Common.Library;
 using BelneLia.Ethylene.Common;
 
 namespace BelneLia.Ethylene.Downstream

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml.XPath;
 using System.Xml;
-using System.Diagnostics.CodeAnalysis;
 
 using BelneLia.Common.Library;
 using BelneLia.Ethylene.Furnace;

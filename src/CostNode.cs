@@ -1,14 +1,11 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Text;
 using System.Globalization;
 using System.Windows.Forms;
 using System.Xml.XPath;
 
-using BelneLia.Ethylene;
 using BelneLia.Ethylene.Furnace;
-using BelneLia.Ethylene.Maths;
 using BelneLia.Ethylene.Maths.Nlp;
 
 using BelneLia.Ethylene.Downstream.PropertyEditors;

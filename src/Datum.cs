@@ -1,45 +1,11 @@
 using System;
-using System.ComponentModel;
 using System.Xml;
 using System.Xml.XPath;
 using Ethylene = BelneLia.Ethylene.Furnace;
 using BelneLia.Common.Library;
-using BelneLia.Ethylene.Furnace;
-using BelneLia.Ethylene.Furnace.Common;
 
 namespace BelneLia.Ethylene.Downstream
 {
-    /// <summary>
-    /// Defines the datum behaviours (i.e. how it relates to the equipment
-    /// node when used in solving and storage.
-    /// </summary>
-    public enum DatumType
-    {
-        Unset = 0,
-
-        Property = 1,
-
-        Parameter = 2,  // Used for solution (c.f. Measurement)
-
-        Measurement = 4 // Used for solution (c.f. Parameter)
-    }
-
-    /// <summary>
-    /// Defines the behaviours allowed for different datums.
-    /// </summary>
-    [Flags]
-    public enum SupportedSolvers
-    {
-        None = 0,
-        LeastSquares = 1,
-        Simulation = 2,
-        LeastSquareRegression = 4,
-        
-        SolverMask = LeastSquares | Simulation
-    }
-
-    public delegate void DatumChangedHandler(Datum sender, DatumChangedEventArgs e);
-
     /// <summary>
     /// The base class for all datum;
     /// </summary>

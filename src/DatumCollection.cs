@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Collections;
 using System.Xml;
 using System.Xml.XPath;
-using BelneLia.Ethylene.Common;
 
 namespace BelneLia.Ethylene.Downstream {
 	/// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Xml.XPath;
 using BelneLia.Common.Library;
-using BelneLia.Ethylene.Common;
 
 namespace BelneLia.Ethylene.Downstream {
 	/// <summary>

@@ -1,8 +1,5 @@
 using System;
-using System.Collections.Generic;
 
-using BelneLia.Ethylene.Common;
-using BelneLia.Ethylene.Regression.Objects;
 
 namespace BelneLia.Ethylene.Downstream
 {

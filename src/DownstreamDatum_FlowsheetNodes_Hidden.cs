@@ -1,10 +1,5 @@
-using System.Windows.Forms;
 
-using BelneLia.Common;
-using BelneLia.Common.Persistence;
-using BelneLia.Ethylene.Common;
 using BelneLia.Ethylene.Furnace;
-using BelneLia.Ethylene.Downstream.Optimisation;
 
 namespace BelneLia.Ethylene.Downstream
 {

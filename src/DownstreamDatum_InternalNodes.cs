@@ -1,6 +1,3 @@
-using BelneLia.Ethylene.Common;
-using BelneLia.Ethylene.Maths.Nlp;
-using BelneLia.Ethylene.Regression.Objects;
 
 namespace BelneLia.Ethylene.Downstream
 {

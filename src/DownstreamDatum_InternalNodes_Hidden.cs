@@ -1,6 +1,4 @@
-using System.Windows.Forms;
 
-using BelneLia.Ethylene.Common;
 
 namespace BelneLia.Ethylene.Downstream
 {

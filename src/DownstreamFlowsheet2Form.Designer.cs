@@ -1,8 +1,4 @@
-using BelneLia.Ethylene.Database;
 using BelneLia.Ethylene.Downstream.PropertyEditors;
-using BelneLia.Ethylene.Downstream.Properties;
-using System;
-using System.Collections.Generic;
 using System.Windows.Forms;
 
 namespace BelneLia.Ethylene.Downstream

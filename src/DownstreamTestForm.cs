@@ -1,26 +1,20 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Windows.Forms;
 using BelneLia.Ethylene.Furnace;
 using BelneLia.Ethylene.Common;
-using System.Drawing;
-using System.Diagnostics;
 using System.Reflection;
 using System.IO;
 using Font = System.Drawing.Font;
 using PieData = System.Collections.Generic.KeyValuePair<string, double>;
-using System.Xml;
 using System.Globalization;
 using BelneLia.Common.Library;
 using BelneLia.Common.Library.ParameterEditor;
-using System.Configuration;
 using BelneLia.Ethylene.Maths.Nlp;
 using BelneLia.Ethylene.Maths.Xlp;
 using BelneLia.Ethylene.Downstream.PropertyEditors;
 using BelneLia.Ethylene.Downstream.Simulator;
 using BelneLia.Ethylene.Database;
-using System.Linq;
 
 namespace BelneLia.Ethylene.Downstream {
     public partial class DownstreamTestForm : System.Windows.Forms.Form {

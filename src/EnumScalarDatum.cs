@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.ComponentModel;
 using System.Xml;
 using System.Xml.XPath;
 
 using BelneLia.Common.Library;
-using BelneLia.Ethylene.Common;
 using BelneLia.Ethylene.Downstream.Properties;
 
 namespace BelneLia.Ethylene.Downstream

@@ -1,5 +1,4 @@
 using System.Globalization;
-using BelneLia.Ethylene.Common;
 
 namespace BelneLia.Ethylene.Downstream
 {

@@ -1,15 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Xml;
-using BelneLia.Ethylene.Common.Units;
-using BelneLia.Ethylene.Downstream.PropertyEditors;
 using BelneLia.Ethylene.Furnace;
 using System.Drawing;
 using BelneLia.Ethylene.Downstream.Properties;
 using System.Xml.XPath;
 using System.Windows.Forms;
-using System.Diagnostics;
 using System.Globalization;
 
 namespace BelneLia.Ethylene.Downstream

@@ -2,19 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Xml.XPath;
 using System.Xml;
-using System.Xml.Schema;
-using System.ComponentModel;
 using System.Globalization;
 
-using BelneLia.Common.Library;
-using BelneLia.Common.UI;
 using BelneLia.Ethylene.Furnace;
-using BelneLia.Ethylene.Regression;
-using BelneLia.Ethylene.Database;
-using BelneLia.Ethylene.UI;
-using BelneLia.Ethylene.Useful;
-using BelneLia.Ethylene.Support;
-using BelneLia.Ethylene.Downstream.UI;
 using BelneLia.Ethylene.Common;
 
 namespace BelneLia.Ethylene.Downstream

@@ -1,12 +1,8 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using System.Drawing.Text;
-using System.Windows.Forms;
 
-using CommonLib;
 
 
 namespace BelneLia.Ethylene.Downstream

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Xml;
 
 using BelneLia.Common.Library;
 using BelneLia.ConstrainedApplications.FlowsheetModel;

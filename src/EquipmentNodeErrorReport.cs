@@ -1,7 +1,6 @@
 using System;
 using BelneLia.Common.Library;
 using BelneLia.Ethylene.Downstream.Properties;
-using BelneLia.Ethylene.Errors;
 using BelneLia.Ethylene.Furnace;
 
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Drawing;
-using BelneLia.Common;
 using BelneLia.Common.Library;
 using BelneLia.Ethylene.Common;
 using BelneLia.Ethylene.Downstream.Properties;

@@ -1,8 +1,5 @@
 using System;
 
-using BelneLia.Ethylene.Common;
-using BelneLia.Ethylene.Regression.Objects;
-using BelneLia.Ethylene.Database;
 
 namespace BelneLia.Ethylene.Downstream
 {

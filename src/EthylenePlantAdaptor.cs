@@ -1531,8 +1531,8 @@ namespace BelneLia.Ethylene.Downstream
 					// The Need flags tell Orion which values SetDownstreamFeedStreamInfo will
 					// actually apply for this mixer.
 					downstreamStreamConfiguration.NeedComposition = !mixer.FixedComposition;
-					downstreamStreamConfiguration.NeedMassFlowRate = mixer.MixerType == MixingType.Flow && mixer.MixFlowValueType != MixingValueType.Fixed;
-					downstreamStreamConfiguration.NeedMassFlowRatio = mixer.MixerType == MixingType.FlowRatio && mixer.MixFlowValueType != MixingValueType.Fixed;
+					downstreamStreamConfiguration.NeedMassFlowRate = mixer.MixerType == MixingType.Flow && mixer.MixFlowValueType != MixingFlowValueType.Fixed;
+					downstreamStreamConfiguration.NeedMassFlowRatio = mixer.MixerType == MixingType.FlowRatio && mixer.MixFlowValueType != MixingFlowValueType.Fixed;
 					return;
 				}
 
@@ -1544,8 +1544,8 @@ namespace BelneLia.Ethylene.Downstream
 						{
 							downstreamStreamConfiguration.Description = multiMixer.Description;
 							downstreamStreamConfiguration.NeedComposition = !test.FixedComposition;
-							downstreamStreamConfiguration.NeedMassFlowRate = test.MixerType == MixingType.Flow && test.MixFlowValueType != MixingValueType.Fixed;
-							downstreamStreamConfiguration.NeedMassFlowRatio = test.MixerType == MixingType.FlowRatio && test.MixFlowValueType != MixingValueType.Fixed;
+							downstreamStreamConfiguration.NeedMassFlowRate = test.MixerType == MixingType.Flow && test.MixFlowValueType != MixingFlowValueType.Fixed;
+							downstreamStreamConfiguration.NeedMassFlowRatio = test.MixerType == MixingType.FlowRatio && test.MixFlowValueType != MixingFlowValueType.Fixed;
 							return;
 						}
 				}
@@ -2318,9 +2318,9 @@ namespace BelneLia.Ethylene.Downstream
 					// matching the Need flags from GetDownstreamFeedStreamConfiguration.
 					if (!mixer.FixedComposition)
 						LoadComposition(mixer.MixStreamCompositionDatum, downstreamStreamInfo.IsCompositionLumped, downstreamStreamInfo.Composition);
-					if (mixer.MixerType == MixingType.Flow && mixer.MixFlowValueType != MixingValueType.Fixed)
+					if (mixer.MixerType == MixingType.Flow && mixer.MixFlowValueType != MixingFlowValueType.Fixed)
 						mixer.MixMassFlow = Units.MassFlowrate.Orion.Internal(downstreamStreamInfo.MassFlowRate);
-					if (mixer.MixerType == MixingType.FlowRatio && mixer.MixFlowValueType != MixingValueType.Fixed)
+					if (mixer.MixerType == MixingType.FlowRatio && mixer.MixFlowValueType != MixingFlowValueType.Fixed)
 						mixer.MixRatioFlow = downstreamStreamInfo.MassFlowRatio;
 					mixer.MixStreamCostDatum.CurrentValue = Units.PerMass.Orion.Internal(downstreamStreamInfo.CostFactor);
 					return;
@@ -2334,9 +2334,9 @@ namespace BelneLia.Ethylene.Downstream
 						{
 							if (!test.FixedComposition)
 								LoadComposition(test.MixStreamCompositionDatum, downstreamStreamInfo.IsCompositionLumped, downstreamStreamInfo.Composition);
-							if (test.MixerType == MixingType.Flow && test.MixFlowValueType != MixingValueType.Fixed)
+							if (test.MixerType == MixingType.Flow && test.MixFlowValueType != MixingFlowValueType.Fixed)
 								test.MixMassFlow = Units.MassFlowrate.Orion.Internal(downstreamStreamInfo.MassFlowRate);
-							if (test.MixerType == MixingType.FlowRatio && test.MixFlowValueType != MixingValueType.Fixed)
+							if (test.MixerType == MixingType.FlowRatio && test.MixFlowValueType != MixingFlowValueType.Fixed)
 								test.MixRatioFlow = downstreamStreamInfo.MassFlowRatio;
 							test.MixStreamCostDatum.CurrentValue = Units.PerMass.Orion.Internal(downstreamStreamInfo.CostFactor);
 							return;

@@ -10,7 +10,6 @@ using System.Xml;
 using System.Globalization;
 using System.Xml.XPath;
 using BelneLia.Ethylene.Downstream.Properties;
-using BelneLia.Ethylene.ConfigCore;
 using BelneLia.Ethylene.Furnace;
 
 #endregion

@@ -1,14 +1,12 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Text;
 using System.Xml;
 using System.Xml.XPath;
 using BelneLia.Ethylene.Furnace;
 using System.IO;
 using BelneLia.Ethylene.Downstream.PropertyEditors;
 using BelneLia.Ethylene.Common;
-using System.Xml.Xsl;
 using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
@@ -16,7 +14,6 @@ using BelneLia.Common.MovesEngineer;
 using BelneLia.Ethylene.Furnace.Regression;
 using BelneLia.Ethylene.Furnace.Block;
 using System.Globalization;
-using System.Configuration;
 using BelneLia.Ethylene.Database;
 using BelneLia.Common.Library;
 using BelneLia.Ethylene.Downstream.Properties;
@@ -2252,7 +2249,7 @@ namespace BelneLia.Ethylene.Downstream
                         if (mixerNode.MixFlowValueType == MixingFlowValueType.Limited &&
                             mixerNode.InternalStreamNode == null)
                             {
-                            if (mixerNode.MixerType == MixerTypes.FlowMixer)
+                            if (mixerNode.MixerType == MixingType.FlowRate)
                                 {
                                 mixerNode.MixMassFlow = mixerNode.CalcMixMassFlow.CurrentValue;
                                 }
@@ -2269,7 +2266,7 @@ namespace BelneLia.Ethylene.Downstream
                             {
                             if (mixerStream.MixFlowValueType == MixingFlowValueType.Limited && mixerStream.InternalStreamNode == null)
                                 {
-                                if (mixerStream.MixerType == MixerTypes.FlowMixer)
+                                if (mixerStream.MixerType == MixingType.FlowRate)
                                     {
                                     mixerStream.MixMassFlow = mixerStream.CalcMassFlowDatum.CurrentValue;
                                     }

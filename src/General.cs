@@ -1,13 +1,7 @@
 using System;
-using System.Collections.Generic;
 using BelneLia.Ethylene.Furnace;
 using BelneLia.Ethylene.Maths.Nlp;
-using BelneLia.Ethylene.CommonUI;
-using GraphLib;
-using BelneLia.Ethylene.Furnace.MaterialPropertyStrategies;
-using BelneLia.Common.GraphMath;
 using BelneLia.Ethylene.Downstream.PropertyEditors;
-using System.Drawing.Drawing2D;
 using System.Xml;
 using System.Xml.XPath;
 

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.Xml;
 using System.Xml.XPath;
 using BelneLia.Ethylene.Downstream.Properties;
-using BelneLia.Ethylene.ConfigCore;
 using BelneLia.Ethylene.Furnace;
 using BelneLia.Ethylene.Maths.Nlp;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using System.Xml.XPath;
-using BelneLia.Ethylene.Common;
 using System.Globalization;
 
 namespace BelneLia.Ethylene.Downstream

@@ -1,14 +1,9 @@
 using System;
 using System.Globalization;
 using System.Windows.Forms;
-using BelneLia.Ethylene.Common;
-using BelneLia.Ethylene.Common.Units;
 using BelneLia.Ethylene.Downstream.PropertyEditors;
 using BelneLia.Ethylene.Downstream.Properties;
 using BelneLia.Ethylene.Furnace;
-using BelneLia.Ethylene.Maths;
-using BelneLia.Ethylene.Maths.Nlp;
-using BelneLia.Ethylene.Tubes;
 
 namespace BelneLia.Ethylene.Downstream
 {

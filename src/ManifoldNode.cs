@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using System.Xml.XPath;
-using System.Diagnostics;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Globalization;

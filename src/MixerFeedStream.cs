@@ -2,11 +2,8 @@ namespace BelneLia.Ethylene.Downstream
 {
     using BelneLia.Common.Library;
     using BelneLia.Ethylene.Common;
-    using BelneLia.Ethylene.Common.Library;
     using BelneLia.Ethylene.Downstream.Properties;
-    using BelneLia.Ethylene.Furnace;
     using System;
-    using System.ComponentModel;
     using System.Globalization;
     using System.Xml;
     using System.Xml.XPath;

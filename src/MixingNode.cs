@@ -1,17 +1,9 @@
 using System;
-using System.Collections.Generic;
-using System.ComponentModel;
 using System.Drawing;
-using System.Drawing.Imaging;
-using System.Drawing.Text;
 using System.Windows.Forms;
-using BelneLia.Common.Library;
-using BelneLia.Ethylene.Common.Gui;
 using BelneLia.Ethylene.Downstream.Properties;
 using BelneLia.Ethylene.Furnace;
 using BelneLia.Ethylene.Maths.Nlp;
-using BelneLia.Ethylene.MathSupport.Nlp;
-using BelneLia.Ethylene.RegressionSupport;
 using BelneLia.Ethylene.Common;
 using System.Xml.XPath;
 using System.Xml;

@@ -4,10 +4,8 @@ using System.Linq;
 using System.Drawing;
 using System.Xml;
 
-using System.ComponentModel;
 using BelneLia.Ethylene.Maths.Nlp;
 using BelneLia.Ethylene.Furnace;
-using BelneLia.Ethylene.Config;
 
 namespace BelneLia.Ethylene.Downstream
 {
@@ -343,7 +341,7 @@ namespace BelneLia.Ethylene.Downstream
             {
                 // need to build the equations
                 this.Downstream[0].EquationVariables = new CompositionVariableCollection();   // need areas to apply - fill in the volume before the area
-                for (int i = 0; i < this.CompositionDataCollection.Components.Count; i++)
+                for (int i = 0; i < CompositionDataCollection.Components.Count; i++)
                     GetDownstreamEquation(i, equations);
             }
 
@@ -352,7 +350,7 @@ namespace BelneLia.Ethylene.Downstream
                 // During the setup pass, some things will be null, we need to check if its close to ready to go
                 if (_mixStream.InternalStreamNode.EquationVariables != null)
                 {
-                    for (int i = 0; i < this.CompositionDataCollection.Components.Count; i++)
+                    for (int i = 0; i < CompositionDataCollection.Components.Count; i++)
                     {
                         if (_mixStream.InternalStreamNode.EquationVariables[i] != null)
                         {
@@ -523,7 +521,7 @@ namespace BelneLia.Ethylene.Downstream
                                 // added to that component's balance.
                                 if (_mixStream.FixedComposition)
                                 {
-                                    for (int i = 0; i < this.CompositionDataCollection.Components.Count; i++)
+                                    for (int i = 0; i < CompositionDataCollection.Components.Count; i++)
                                         GetDownstreamEquation(i, equations).AddTermConstant(_mixStream.MixMassFlow * _mixStream.MixStreamComposition[i]);
                                     // Returning here skips the rest of the method; nothing follows
                                     // it for this case.
@@ -532,7 +530,7 @@ namespace BelneLia.Ethylene.Downstream
                                 else
                                 {
                                     // VAR-Composition
-                                    for (int i = 0; i < this.CompositionDataCollection.Components.Count; i++)
+                                    for (int i = 0; i < CompositionDataCollection.Components.Count; i++)
                                         GetDownstreamEquation(i, equations).AddTerm(1.0, new NlpVariable[] { activeCompositions[i] }); // combine specific and var composition
                                     return;
                                 }
@@ -540,7 +538,7 @@ namespace BelneLia.Ethylene.Downstream
                             case MixingFlowValueType.Schedulable:
                             case MixingFlowValueType.Calculated:
                             case MixingFlowValueType.Limited:
-                                for (int i = 0; i < this.CompositionDataCollection.Components.Count; i++)
+                                for (int i = 0; i < CompositionDataCollection.Components.Count; i++)
                                 {
                                     // Components with a fraction of exactly zero are skipped so no
                                     // zero terms are added.
@@ -590,7 +588,7 @@ namespace BelneLia.Ethylene.Downstream
                                 break;
                         }
 
-                        for (int i = 0; i < this.CompositionDataCollection.Components.Count; i++)
+                        for (int i = 0; i < CompositionDataCollection.Components.Count; i++)
                         {
                             if (_mixStream.FixedComposition && (_mixStream.MixStreamComposition[i] == 0.0))
                                 continue;       // speed up a little bit by removing our chemical constants that are 0.0

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using Equation = BelneLia.Ethylene.Maths.Nlp.NlpEquation;
 using Variable = BelneLia.Ethylene.Maths.Nlp.NlpVariable;

@@ -1,7 +1,5 @@
 #region Using Directives
 
-using System;
-using System.Collections.Generic;
 using System.Text;
 
 #endregion

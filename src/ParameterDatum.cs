@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using System.Xml.XPath;
-using BelneLia.Ethylene.Common;
 
 namespace BelneLia.Ethylene.Downstream
 {

@@ -1,12 +1,7 @@
-using System.Diagnostics.CodeAnalysis;
 using System.Windows.Forms;
-using System.Xml.XPath;
-using BelneLia.Ethylene.Common;
-using BelneLia.Ethylene.Common.Units;
 using BelneLia.Ethylene.Downstream.PropertyEditors;
 using BelneLia.Ethylene.Downstream.Properties;
 using BelneLia.Ethylene.Furnace;
-using BelneLia.Ethylene.Maths;
 using BelneLia.Ethylene.Maths.Nlp;
 
 namespace BelneLia.Ethylene.Downstream

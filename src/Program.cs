@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 
-using BelneLia.Ethylene.Downstream;
 
 namespace BelneLia.Ethylene.Downstream
 {

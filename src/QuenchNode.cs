@@ -1,11 +1,5 @@
 using System;
 
-using System.ComponentModel;
-using BelneLia.Ethylene.Downstream.Properties;
-using BelneLia.Ethylene.Maths.Nlp;
-using BelneLia.Ethylene.Program;
-using BelneLia.Ethylene.Furnace;
-using BelneLia.Ethylene.Config;
 
 namespace BelneLia.Ethylene.Downstream
 {
@@ -33,7 +27,7 @@ namespace BelneLia.Ethylene.Downstream
             // components H2, CH4 and H2O, the result is 0, 0, 1.
             for (int i = 0; i < defFlowComposition.Count; i++)
             {
-                if (String.Compare(this.CompositionDataCollection.Components[i].Formula, "H2O", true, System.Globalization.CultureInfo.InvariantCulture) == 0)
+                if (String.Compare(CompositionDataCollection.Components[i].Formula, "H2O", true, System.Globalization.CultureInfo.InvariantCulture) == 0)
                     defFlowComposition[i] = 1.0;
                 else
                     defFlowComposition[i] = 0.0;

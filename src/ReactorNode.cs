@@ -1,18 +1,13 @@
 namespace BelneLia.Ethylene.Downstream {
   using System;
-  using System.Collections.Generic;
   using System.Windows.Forms;
   using System.Xml;
-  using System.Xml.XPath;
   using System.Globalization;
 
-  using BelneLia.Ethylene;
   using BelneLia.Ethylene.Furnace;
   using BelneLia.Ethylene.Maths.Nlp;
   using BelneLia.Ethylene.Downstream.PropertyEditors;
-  using BelneLia.Ethylene.Downstream.Properties;
 
-  using Names = BelneLia.Ethylene.Names;
 
   //-------------------------------------------------------------------------------------
 
@@ -240,7 +235,7 @@ namespace BelneLia.Ethylene.Downstream {
         if (downMass[b] < 0 && downMass[b] < currentMass[b]) {
           status = CombineErrors(status, MessageType.Error);
           error(MessageType.Error, string.Format(CultureInfo.CurrentCulture,
-            BelneLia.Ethylene.Downstream.Properties.Resources.ReactantNegative, this.CompositionDataCollection.Components[b].Component), this);
+            BelneLia.Ethylene.Downstream.Properties.Resources.ReactantNegative, CompositionDataCollection.Components[b].Component), this);
         }
       }
 

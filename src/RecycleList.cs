@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using BelneLia.Ethylene.Common;
 
 namespace BelneLia.Ethylene.Downstream
 {

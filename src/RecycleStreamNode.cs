@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using BelneLia.Ethylene.Downstream.Properties;
 using BelneLia.Ethylene.Furnace;
 using BelneLia.Ethylene.Furnace.Common;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml;
 using System.Configuration;
 using System.Reflection;
-using BelneLia.Common;
 
 namespace BelneLia.Ethylene.Downstream
 {
@@ -41,7 +40,7 @@ namespace BelneLia.Ethylene.Downstream
         {
             // The configuration is opened for this assembly's own location, so the settings come
             // from that executable's configuration file.
-            string applicationPath = Library.Support.Location(Assembly.GetExecutingAssembly());
+            string applicationPath = BelneLia.Common.Library.Support.Location(Assembly.GetExecutingAssembly());
             System.Configuration.Configuration config = ConfigurationManager.OpenExeConfiguration(applicationPath);
             // The lpSettings section is cast to AppSettingsSection, so it must be declared with
             // that section type or the cast throws.

@@ -1,15 +1,10 @@
 using System;
-using System.ComponentModel;
-using System.Data;
 using System.Windows.Forms;
 using System.Xml;
 using System.Xml.XPath;
 using System.Globalization;
 
 using BelneLia.Ethylene.Maths.Nlp;
-using BelneLia.Ethylene.Maths.DataSolvers.Adapters;
-using BelneLia.Ethylene.Maths.DataSolvers;
-using BelneLia.Ethylene.Economics;
 using BelneLia.Ethylene.Downstream.Properties;
 using BelneLia.Ethylene.Downstream.PropertyEditors;
 using BelneLia.Ethylene.Furnace;

@@ -1,15 +1,8 @@
 using System;
-using System.Windows.Forms;
 using System.Xml;
 using System.Xml.XPath;
-using System.IO;
 
-using BelneLia.Common.Library;
-using BelneLia.Ethylene.Support;
 using BelneLia.Ethylene.Furnace;
-using BelneLia.Ethylene.UI;
-using BelneLia.Ethylene.Database;
-using BelneLia.Ethylene.Downstream.UI;
 using System.Globalization;
 
 namespace BelneLia.Ethylene.Downstream

@@ -1,16 +1,5 @@
 using System.ComponentModel;
-using System.Windows.Forms;
-using System.Xml.XPath;
 
-using BelneLia.Common.Library;
-using BelneLia.Common.UI;
-using BelneLia.Ethylene.Furnace;
-using BelneLia.Ethylene.Regression;
-using BelneLia.Ethylene.UI;
-using BelneLia.Ethylene.Database;
-using BelneLia.Ethylene.Support;
-using BelneLia.Ethylene.Common;
-using BelneLia.Ethylene.Downstream.UI;
 
 namespace BelneLia.Ethylene.Downstream
 {

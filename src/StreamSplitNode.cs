@@ -5,12 +5,8 @@ using System.Xml.XPath;
 using System.Windows.Forms;
 
 using BelneLia.Common.Library;
-using BelneLia.Common.Transfer;
-using BelneLia.Ethylene.Database;
 using BelneLia.Ethylene.Furnace;
-using BelneLia.Ethylene.Maths;
 using BelneLia.Ethylene.Maths.Nlp;
-using BelneLia.Maths.ValueTypes;
 
 
 namespace BelneLia.Ethylene.Downstream

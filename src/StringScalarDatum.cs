@@ -1,11 +1,7 @@
 using System;
-using System.Globalization;
-using System.Linq;
 using System.Xml;
-using System.Xml.XPath;
 
 using BelneLia.Common.Library;
-using BelneLia.Ethylene.Common;
 using BelneLia.Ethylene.Downstream.Properties;
 
 namespace BelneLia.Ethylene.Downstream

@@ -6,9 +6,7 @@ namespace BelneLia.Ethylene.Downstream {
     using BelneLia.Ethylene.Furnace;
     using System;
     using System.Collections.Generic;
-    using System.ComponentModel;
     using System.Diagnostics;
-    using System.Drawing;
     using System.Drawing.Imaging;
     using System.Globalization;
     using System.IO;

@@ -1,7 +1,4 @@
 using System;
-using System.Globalization;
-using System.Linq;
-using System.ComponentModel;
 using System.Xml;
 
 using BelneLia.Common.Library;

@@ -1,15 +1,12 @@
 namespace BelneLia.Ethylene.Downstream {
   using System;
   using System.Windows.Forms;
-  using System.Xml.XPath;
 
-  using BelneLia.Ethylene;
   using BelneLia.Ethylene.Furnace;
   using BelneLia.Ethylene.Maths.Nlp;
   using BelneLia.Ethylene.Downstream.PropertyEditors;
   using BelneLia.Ethylene.Downstream.Properties;
 
-  using Names = BelneLia.Ethylene.Names;
 
   //-------------------------------------------------------------------------------------
 

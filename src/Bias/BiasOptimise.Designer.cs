@@ -1,4 +1,3 @@
-using BelneLia.Ethylene.Downstream.Properties;
 namespace BelneLia.Ethylene.Downstream.Bias
 {
   partial class BiasOptimise

@@ -9,7 +9,6 @@ using BelneLia.Ethylene.Downstream.Properties;
 
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Globalization;
 using System.Text;
 using System.Windows.Forms;

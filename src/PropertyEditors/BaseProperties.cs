@@ -3,10 +3,7 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
     using System;
     using System.ComponentModel;
     using System.Diagnostics.CodeAnalysis;
-    using System.Drawing;
     using System.Windows.Forms;
-    using BelneLia.Ethylene.Furnace;
-    using BelneLia.Ethylene.Regression;
 
     /// <summary>
     /// A control that will display a charge's properties.

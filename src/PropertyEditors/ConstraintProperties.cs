@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using BelneLia.Ethylene.Common;
-using BelneLia.Ethylene.CommonUI;
 
 namespace BelneLia.Ethylene.Downstream.PropertyEditors
 {
@@ -248,18 +247,18 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
 		{
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ConstraintProperties));
 			this.groupBox1 = new System.Windows.Forms.GroupBox();
-			this.feedMassUnitControl = new BelneLia.Ethylene.CommonUI.UnitControl();
+			this.feedMassUnitControl = new UnitControl();
 			this.downstreamBaseGrid = new BelneLia.Ethylene.Downstream.PropertyEditors.DownstreamBaseGridCtrl();
 			this.componentMassFlowRadioButton = new System.Windows.Forms.RadioButton();
 			this.totalMassFlowRadioButton = new System.Windows.Forms.RadioButton();
-			this.maximumUnitControl = new BelneLia.Ethylene.CommonUI.UnitControl();
-			this.minimumUnitControl = new BelneLia.Ethylene.CommonUI.UnitControl();
+			this.maximumUnitControl = new UnitControl();
+			this.minimumUnitControl = new UnitControl();
 			this.label2 = new System.Windows.Forms.Label();
 			this.label3 = new System.Windows.Forms.Label();
 			this.cbSchedulableMinimum = new System.Windows.Forms.CheckBox();
 			this.cbSchedulableMaximum = new System.Windows.Forms.CheckBox();
-			this.penaltyUnitControl = new BelneLia.Ethylene.CommonUI.UnitControl();
-			this.ValueUnitControl = new BelneLia.Ethylene.CommonUI.UnitControl();
+			this.penaltyUnitControl = new UnitControl();
+			this.ValueUnitControl = new UnitControl();
 			this.groupBox1.SuspendLayout();
 			this.SuspendLayout();
 			// 
@@ -288,7 +287,7 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
 			// downstreamBaseGrid
 			// 
 			resources.ApplyResources(this.downstreamBaseGrid, "downstreamBaseGrid");
-			this.downstreamBaseGrid.CompositionDisplayType = BelneLia.Ethylene.CommonUI.CompositionType.Percent;
+			this.downstreamBaseGrid.CompositionDisplayType = CompositionType.Percent;
 			this.downstreamBaseGrid.Name = "downstreamBaseGrid";
 			this.downstreamBaseGrid.OnCloseCalled = null;
 			this.downstreamBaseGrid.ReadOnly = false;

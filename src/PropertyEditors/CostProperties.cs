@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using System.Windows.Forms;
 using BelneLia.Ethylene.Common;
 
 namespace BelneLia.Ethylene.Downstream.PropertyEditors

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Drawing;
 using System.Globalization;
 using BelneLia.Common.Library;
 using BelneLia.Ethylene.Common;

@@ -1,11 +1,9 @@
 using System;
-using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
-using BelneLia.Ethylene.Common.Gui;
 
 namespace BelneLia.Ethylene.Downstream.PropertyEditors
 {

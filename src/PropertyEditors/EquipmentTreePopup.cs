@@ -1,9 +1,6 @@
 using System;
-using System.ComponentModel;
 using System.Windows.Forms;
 
-using BelneLia.Ethylene.Common;
-using BelneLia.Ethylene.Common.Units;
 using BelneLia.Ethylene.Downstream.Properties;
 
 namespace BelneLia.Ethylene.Downstream.PropertyEditors

@@ -2,7 +2,6 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
 {
   #region namespaces
 
-  using BelneLia.Ethylene.Config;
 
   #endregion
 

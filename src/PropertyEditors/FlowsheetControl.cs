@@ -6,7 +6,6 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
     using System.Drawing;
     using System.Drawing.Drawing2D;
     using System.Windows.Forms;
-    using BelneLia.Ethylene.Furnace;
 
     /// <summary>
     /// A control to present a drawing of the flowsheet.

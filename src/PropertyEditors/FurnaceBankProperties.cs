@@ -4,13 +4,10 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
 
     using System;
     using System.ComponentModel;
-    using System.Drawing;
     using System.Windows.Forms;
 
     using BelneLia.Common.Library;
     using BelneLia.Ethylene.Common;
-    using BelneLia.Ethylene.Yield.Blocks;
-    using BelneLia.Ethylene.Furnace;
 
     using Properties = BelneLia.Ethylene.Downstream.Properties;
     using BelneLia.Ethylene.Config;

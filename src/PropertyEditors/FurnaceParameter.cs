@@ -1,10 +1,4 @@
 using System;
-using System.Windows.Forms;
-using BelneLia.Ethylene.Common;
-using BelneLia.Ethylene.Downstream.DataAccess;
-using BelneLia.Ethylene.Downstream.Optimisation;
-using BelneLia.Ethylene.Furnace;
-using BelneLia.Ethylene.Maths;
 
 namespace BelneLia.Ethylene.Downstream.PropertyEditors
 {

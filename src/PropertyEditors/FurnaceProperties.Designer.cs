@@ -2,8 +2,6 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
 {
   #region namespaces
 
-  using Config;
-  using Furnace;
 
   #endregion
 

@@ -6,9 +6,6 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
   using System.Collections.Generic;
   using System.Globalization;
   using System.Windows.Forms;
-  using BelneLia.Common.Library;
-  using Config;
-  using Furnace;
 
   #endregion
 
@@ -247,9 +244,9 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
 
       // Components are matched by position, so OutputMassFlow is assumed to be in the same order
       // and at least as long as the component list.
-      for (int icmp = 0; icmp < Common.CompositionDataCollection.Components.Count; icmp++)
+      for (int icmp = 0; icmp < CompositionDataCollection.Components.Count; icmp++)
       {
-        if (Common.CompositionDataCollection.Components[icmp].Component == "H2O")
+        if (CompositionDataCollection.Components[icmp].Component == "H2O")
         {
           // Steam fed with the furnace leaves as H2O in the product, so its mass is taken off
           // before comparing; for example 0.5 times a feed rate of 100 removes 50 from the H2O

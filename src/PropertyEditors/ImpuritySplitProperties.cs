@@ -1,6 +1,4 @@
 using System;
-using BelneLia.Ethylene.Common;
-using BelneLia.Ethylene.Common.Controls;
 
 namespace BelneLia.Ethylene.Downstream.PropertyEditors
 {

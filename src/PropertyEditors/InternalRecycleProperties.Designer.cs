@@ -1,7 +1,3 @@
-using BelneLia.Ethylene.Downstream;
-using BelneLia.Ethylene.Downstream.Components;
-using BelneLia.Ethylene.Common;
-using BelneLia.Ethylene.Utilities;
 
 namespace BelneLia.Ethylene.Downstream.PropertyEditors
 {

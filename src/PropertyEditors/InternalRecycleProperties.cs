@@ -1,12 +1,5 @@
 using System;
-using System.ComponentModel;
-using System.Windows.Forms;
 
-using BelneLia.Ethylene.Downstream;
-using BelneLia.Ethylene.Downstream.Components;
-using BelneLia.Ethylene.Common;
-using BelneLia.Ethylene.Utilities;
-using System.Diagnostics.CodeAnalysis;
 
 namespace BelneLia.Ethylene.Downstream.PropertyEditors
 {

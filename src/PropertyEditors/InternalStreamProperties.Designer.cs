@@ -41,7 +41,7 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
             this.dbgcGrid.Anchor = (System.Windows.Forms.AnchorStyles) (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
             | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right);
-            this.dbgcGrid.CompositionDisplayType = BelneLia.Ethylene.Downstream.PropertyEditors.CompositionType.Percent;
+            this.dbgcGrid.CompositionDisplayType = CompositionType.Percent;
             this.dbgcGrid.Location = new System.Drawing.Point(6, 81);
             this.dbgcGrid.Name = "dbgcGrid";
             this.dbgcGrid.OnCloseCalled = null;

@@ -1,7 +1,4 @@
-using BelneLia.Ethylene.Common;
 using System;
-using System.ComponentModel;
-using System.Windows.Forms;
 
 namespace BelneLia.Ethylene.Downstream.PropertyEditors
 {

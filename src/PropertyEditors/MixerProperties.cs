@@ -1,12 +1,3 @@
-using System;
-using System.ComponentModel;
-using System.Windows.Forms;
-using BelneLia.Ethylene.Common;
-using BelneLia.Ethylene.Common.GUITools;
-using BelneLia.Ethylene.Common.Units;
-using BelneLia.Ethylene.DatabaseAccess;
-using BelneLia.Ethylene.EquipmentNodes;
-using ATEthyleneCommonUI;
 
 namespace BelneLia.Ethylene.Downstream.PropertyEditors
 {
@@ -237,7 +228,7 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
             this.pMixStreamSource = new System.Windows.Forms.Panel();
             this.cbMixStreamSource = new System.Windows.Forms.ComboBox();
             this.lMixStreamSource = new System.Windows.Forms.Label();
-            this.decDatums = new BelneLia.Ethylene.Common.GUITools.DatumEditorCtrl();
+            this.decDatums = new DatumEditorCtrl();
             this.pExternalStream.SuspendLayout();
             this.pMixStreamSource.SuspendLayout();
             this.SuspendLayout();
@@ -293,9 +284,9 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
             // decDatums
             // 
             resources.ApplyResources(this.decDatums, "decDatums");
-            this.decDatums.CurrentDisplayMode = BelneLia.Ethylene.Common.GUITools.DisplayMode.Edit;
-            this.decDatums.CurrentEditMode = BelneLia.Ethylene.Common.GUITools.EditModes.Design;
-            this.decDatums.Filter = BelneLia.Ethylene.Common.GUITools.EditorFilter.All;
+            this.decDatums.CurrentDisplayMode = DisplayMode.Edit;
+            this.decDatums.CurrentEditMode = EditModes.Design;
+            this.decDatums.Filter = EditorFilter.All;
             this.decDatums.FlowsheetModel = null;
             this.decDatums.MultiKey = false;
             this.decDatums.Name = "decDatums";

@@ -1,7 +1,3 @@
-using Aspen.Types;
-using BelneLia.Ethylene.Common;
-using BelneLia.Ethylene.Common.Controls;
-using BelneLia.Ethylene.InternalCalculations;
 
 namespace BelneLia.Ethylene.Downstream.PropertyEditors
 {

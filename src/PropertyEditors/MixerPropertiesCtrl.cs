@@ -1,9 +1,6 @@
 using System;
 using System.Windows.Forms;
 
-using Aspen.Types;
-using BelneLia.Ethylene.Common;
-using BelneLia.Ethylene.InternalCalculations;
 
 namespace BelneLia.Ethylene.Downstream.PropertyEditors
 {

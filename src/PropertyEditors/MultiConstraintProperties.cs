@@ -1,8 +1,4 @@
 using BelneLia.Ethylene.Common;
-using BelneLia.Ethylene.Common.Units;
-using BelneLia.Ethylene.Downstream.EquipmentNodeData;
-using System;
-using System.ComponentModel;
 using System.Windows.Forms;
 
 namespace BelneLia.Ethylene.Downstream.PropertyEditors

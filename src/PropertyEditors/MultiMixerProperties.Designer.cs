@@ -1,5 +1,3 @@
-using BelneLia.Ethylene.Common;
-using BelneLia.Ethylene.Common.Controls;
 
 namespace BelneLia.Ethylene.Downstream.PropertyEditors
 {

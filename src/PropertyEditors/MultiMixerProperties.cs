@@ -1,8 +1,6 @@
 using System;
-using System.Data;
 using System.Windows.Forms;
 
-using BelneLia.Ethylene.Common;
 
 namespace BelneLia.Ethylene.Downstream.PropertyEditors
 {

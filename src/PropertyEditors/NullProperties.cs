@@ -1,9 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Windows.Forms;
-using BelneLia.Ethylene.Data;
-using BelneLia.Ethylene.Downstream.Common;
-using BelneLia.Ethylene.Downstream.Properties;
 
 namespace BelneLia.Ethylene.Downstream.PropertyEditors
 {
@@ -21,8 +17,8 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
 		}
 		#region Data Members
 		private System.Windows.Forms.Label	lInfoText;
-		private BelneLia.Ethylene.Downstream.Common.DownstreamBaseGridCtrl	dbgcGrid;
-		private BelneLia.Ethylene.Downstream.Common.UnitControl	feedMassFlowUnitControl;
+		private DownstreamBaseGridCtrl	dbgcGrid;
+		private UnitControl	feedMassFlowUnitControl;
 		#endregion
 		
 		#region Methods
@@ -76,8 +72,8 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
         {
             ComponentResourceManager resources = new ComponentResourceManager( typeof( NullProperties ) );
             this.lInfoText = new System.Windows.Forms.Label();
-            this.dbgcGrid = new BelneLia.Ethylene.Downstream.Common.DownstreamBaseGridCtrl();
-            this.feedMassFlowUnitControl = new BelneLia.Ethylene.Downstream.Common.UnitControl();
+            this.dbgcGrid = new DownstreamBaseGridCtrl();
+            this.feedMassFlowUnitControl = new UnitControl();
             this.SuspendLayout();
             resources.ApplyResources( this.descriptionTextBox, "descriptionTextBox" );
             // 
@@ -89,7 +85,7 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
             // dbgcGrid
             // 
             resources.ApplyResources( this.dbgcGrid, "dbgcGrid" );
-            this.dbgcGrid.CompositionDisplayType = BelneLia.Ethylene.Data.CompositionType.Percent;
+            this.dbgcGrid.CompositionDisplayType = CompositionType.Percent;
             this.dbgcGrid.Name = "dbgcGrid";
             this.dbgcGrid.OnCloseCalled = null;
             this.dbgcGrid.ReadOnly = false;

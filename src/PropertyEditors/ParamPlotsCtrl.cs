@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using System.Drawing.Design;
 using System.Xml.XPath;
 
-using BelneLia.Ethylene.Downstream.PropertyEditors;
 using BelneLia.Ethylene.Common;
-using BelneLia.Ethylene.FurnacePlotter;
-using BelneLia.Downstream.ObjectModel.DatumPathHandling;
 using BelneLia.Ethylene.Downstream.Properties;
 
 namespace BelneLia.Ethylene.Downstream.PropertyEditors
@@ -252,7 +248,7 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
             this.tpScalarPlot = new System.Windows.Forms.TabPage();
             this.dpcScalarPlot = new BelneLia.Ethylene.Downstream.PropertyEditors.DatumPlotCtrl();
             this.tpListPlot = new System.Windows.Forms.TabPage();
-            this.cpcListPlot = new BelneLia.Ethylene.Downstream.PropertyEditors.CompositionPlotCtrl();
+            this.cpcListPlot = new CompositionPlotCtrl();
             this.toolTip1 = new System.Windows.Forms.ToolTip(this.components);
             this.bRemove = new System.Windows.Forms.Button();
             this.pClosePlots = new System.Windows.Forms.Panel();

@@ -4,9 +4,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.Drawing;
 using System.ComponentModel;
-using System.Data;
 using System.Globalization;
-using BelneLia.Ethylene.Downstream;
 using BelneLia.Common.Interfaces;
 using BelneLia.Common.UnitConversion;
 using BelneLia.Common.Library;
@@ -16,7 +14,6 @@ using BelneLia.Plotter;
 using BelneLia.Ethylene.Common;
 using BelneLia.Ethylene.Common.Configuration;
 using BelneLia.Ethylene.Common.Plotter;
-using BelneLia.Ethylene.Downstream.Controls;
 using BelneLia.Ethylene.Downstream.Bias;
 using System.IO;
 
@@ -1451,7 +1448,7 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
             this.lData = new System.Windows.Forms.Label();
             this.cbShowIdentical = new System.Windows.Forms.CheckBox();
             this.lCurrentNode = new System.Windows.Forms.Label();
-            this.nscCurrentNode = new BelneLia.Ethylene.Downstream.Controls.NodeSelectCtrl();
+            this.nscCurrentNode = new NodeSelectCtrl();
             this.rightHandEditorPanel = new BelneLia.Ethylene.Downstream.PropertyEditors.EditorPanel();
             this.toolStrip1 = new System.Windows.Forms.ToolStrip();
             this.tsbEditMode = new System.Windows.Forms.ToolStripButton();
@@ -2013,7 +2010,7 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.Panel panel3;
         private System.Windows.Forms.ToolTip toolTip1;
-        private BelneLia.Ethylene.Downstream.Controls.NodeSelectCtrl nscCurrentNode;
+        private NodeSelectCtrl nscCurrentNode;
         private System.Windows.Forms.Label lCurrentNode;
         private System.Windows.Forms.ToolStripContainer toolStripContainer1;
         private BelneLia.Ethylene.Downstream.PropertyEditors.EditorPanel pEditor;

@@ -2,8 +2,6 @@ using System;
 using System.Globalization;
 using System.Windows.Forms;
 using BelneLia.Ethylene.Common;
-using BelneLia.Ethylene.Downstream.Common;
-using BelneLia.Ethylene.Downstream.Properties;
 
 namespace BelneLia.Ethylene.Downstream.PropertyEditors
 {

@@ -1,12 +1,3 @@
-using System;
-using System.ComponentModel;
-using System.Windows.Forms;
-using BelneLia.Ethylene.Common;
-using BelneLia.Ethylene.Common.PowerTools;
-using BelneLia.Ethylene.Common.Units;
-using BelneLia.Ethylene.Common.GUITools;
-using BelneLia.Ethylene.DatabaseAccess;
-using BelneLia.Ethylene.EquipmentNodes;
 
 
 namespace BelneLia.Ethylene.Downstream.PropertyEditors
@@ -133,10 +124,10 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
         private void InitializeComponent()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ProductProperties));
-            this.dbgcGrid = new BelneLia.Ethylene.Common.GUITools.DownstreamBaseGridCtrl();
-            this.ucValue = new BelneLia.Ethylene.Common.GUITools.UnitControl();
-            this.nettValueUnitControl = new BelneLia.Ethylene.Common.GUITools.UnitControl();
-            this.feedMassFlowUnitControl = new BelneLia.Ethylene.Common.GUITools.UnitControl();
+            this.dbgcGrid = new DownstreamBaseGridCtrl();
+            this.ucValue = new UnitControl();
+            this.nettValueUnitControl = new UnitControl();
+            this.feedMassFlowUnitControl = new UnitControl();
             this.SuspendLayout();
             // 
             // descriptionTextBox
@@ -146,7 +137,7 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
             // dbgcGrid
             // 
             resources.ApplyResources(this.dbgcGrid, "dbgcGrid");
-            this.dbgcGrid.CompositionDisplayType = BelneLia.Ethylene.Common.GUITools.CompositionType.Percent;
+            this.dbgcGrid.CompositionDisplayType = CompositionType.Percent;
             this.dbgcGrid.Name = "dbgcGrid";
             this.dbgcGrid.OnCloseCalled = null;
             this.dbgcGrid.ReadOnly = false;

@@ -1,5 +1,3 @@
-using System.Drawing;
-using System.ComponentModel;
 using System.Windows.Forms;
 using System.Xml.XPath;
 using System.IO;
@@ -68,7 +66,7 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
 
                 // Force current key to refer to design so that changes are
                 // permitted.
-                KeyExpressionBase key = node.FlowsheetModel.CurrentKey;
+                object key = node.FlowsheetModel.CurrentKey;
                 // The caller's key is put back in finally, even if creating or showing the dialog
                 // throws.
                 try

@@ -1,6 +1,3 @@
-using BelneLia.Ethylene.Common;
-using BelneLia.Ethylene.Downstream.Components;
-using BelneLia.Ethylene.Downstream.BaseClasses;
 
 namespace BelneLia.Ethylene.Downstream.PropertyEditors
 {

@@ -4,11 +4,7 @@ using System.Windows.Forms;
 
 using BelneLia.Ethylene.Common;
 using System.Globalization;
-using System.ComponentModel;
 using System.Drawing;
-using BelneLia.Ethylene.Downstream.Components;
-using BelneLia.Ethylene.Downstream.BaseClasses;
-using System.Diagnostics.CodeAnalysis;
 
 namespace BelneLia.Ethylene.Downstream.PropertyEditors
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using BelneLia.Ethylene.Downstream.Nodes;
 using BelneLia.Ethylene.Common;
 using System.Text;
 using System.Globalization;

@@ -1,9 +1,5 @@
-using System;
 using System.ComponentModel;
 using System.Windows.Forms;
-using BelneLia.Ethylene.Data;
-using BelneLia.Ethylene.Downstream.Common;
-using BelneLia.Ethylene.Downstream.Properties;
 
 namespace BelneLia.Ethylene.Downstream.PropertyEditors
 {
@@ -108,7 +104,7 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
 			this.PropertyName.ReadOnly = true;
 			// dbgcGrid
 			resources.ApplyResources( this.dbgcGrid, "dbgcGrid" );
-			this.dbgcGrid.CompositionDisplayType = BelneLia.Ethylene.Data.CompositionType.Percent;
+			this.dbgcGrid.CompositionDisplayType = CompositionType.Percent;
 			this.dbgcGrid.Name = "dbgcGrid";
 			this.dbgcGrid.OnCloseCalled = null;
 			this.dbgcGrid.ReadOnly = false;

@@ -1,7 +1,3 @@
-using System;
-using System.Windows.Forms;
-using BelneLia.Ethylene.PropertyClasses.Downstream;
-using BelneLia.Common;
 
 namespace BelneLia.Ethylene.Downstream.PropertyEditors
 {

@@ -1,8 +1,5 @@
 using System;
-using System.Windows.Forms;
-using BelneLia.Ethylene.PropertyClasses.Downstream;
 using System.Globalization;
-using BelneLia.Common;
 
 namespace BelneLia.Ethylene.Downstream.PropertyEditors
 {

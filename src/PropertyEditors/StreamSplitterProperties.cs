@@ -1,7 +1,4 @@
 using System;
-using System.Windows.Forms;
-using BelneLia.Ethylene.Common.OLGR;
-using BelneLia.Ethylene.CommonUI.OLGR;
 
 namespace BelneLia.Ethylene.Downstream.PropertyEditors
 {
@@ -17,7 +14,7 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
 
 		private System.Windows.Forms.Panel pMixType;
 		private System.Windows.Forms.Label lInfoText;
-		private BelneLia.Ethylene.CommonUI.OLGR.DatumEditorCtrl decDatums;
+		private DatumEditorCtrl decDatums;
 		private System.Windows.Forms.Panel panel2;
 		private System.Windows.Forms.RadioButton rbLimited;
 		private System.Windows.Forms.RadioButton rbSchedulable;
@@ -240,7 +237,7 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
 			this.rbFixedRatio = new System.Windows.Forms.RadioButton();
 			this.lFlowValueType = new System.Windows.Forms.Label();
 			this.lInfoText = new System.Windows.Forms.Label();
-			this.decDatums = new BelneLia.Ethylene.CommonUI.OLGR.DatumEditorCtrl();
+			this.decDatums = new DatumEditorCtrl();
 			this.pMixType.SuspendLayout();
 			this.panel2.SuspendLayout();
 			this.panel1.SuspendLayout();
@@ -325,9 +322,9 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
 			// decDatums
 			// 
 			resources.ApplyResources(this.decDatums, "decDatums");
-			this.decDatums.CurrentDisplayMode = BelneLia.Ethylene.CommonUI.DisplayMode.Edit;
-			this.decDatums.CurrentEditMode = BelneLia.Ethylene.Common.EditModes.Design;
-			this.decDatums.Filter = BelneLia.Ethylene.CommonUI.OLGR.EditorFilter.All;
+			this.decDatums.CurrentDisplayMode = DisplayMode.Edit;
+			this.decDatums.CurrentEditMode = EditModes.Design;
+			this.decDatums.Filter = EditorFilter.All;
 			this.decDatums.FlowsheetModel = null;
 			this.decDatums.MultiKey = false;
 			this.decDatums.Name = "decDatums";

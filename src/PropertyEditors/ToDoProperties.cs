@@ -1,8 +1,4 @@
 using System;
-using System.ComponentModel;
-using System.Windows.Forms;
-using BelneLia.Ethylene.PropertyClasses.Downstream;
-using BelneLia.Common;
 
 namespace BelneLia.Ethylene.Downstream.PropertyEditors
 {
