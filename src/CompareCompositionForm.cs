@@ -115,7 +115,7 @@ namespace BelneLia.Ethylene.Downstream
           {
             foreach (SRFeedstock sr in feedstockType.Feedstocks)
             {
-              if (sr.CharacterisationType == CharacterisationType.FullAnalysis)
+              if (sr.CharacterisationType == CharacterisationType.Full)
               {
                 List<double> data = new List<double>( CompositionDataCollection.Components.Count );
 

@@ -326,7 +326,7 @@ namespace BelneLia.Ethylene.Downstream
                 }
                 return MessageType.Error;
             }
-            return MessageType.NoMessage;
+            return MessageType.None;
         }
 
         public virtual CompositionDataCollection CloneList()

@@ -114,7 +114,7 @@ namespace BelneLia.Ethylene.Downstream
             NlpEquation equation = equations.CreateEquation(
                 node,
                 _totalFlow.Name,
-                NlpEquationType.EqualsZero,
+                NlpEquationType.Equal,
                 0.0);
             // This writes sum(component flows) - total = 0. PreBuildTotalFlow must have run first,
             // or _totalFlow is null here.

@@ -534,7 +534,7 @@ namespace BelneLia.Ethylene.Downstream
                 case DataModelDatumType.Existing:
                     if (dmd.Options.IndexOf(',') < 0)
                     {
-                        units = Units.GetUnitSetById(dmd.Options);
+                        units = BelneLia.Ethylene.Common.Units.GetUnitSetById(dmd.Options);
                     }
                     else
                     {
@@ -545,18 +545,18 @@ namespace BelneLia.Ethylene.Downstream
                         {
                             case "fromExistingProduct":
                                 units = UnitSet.FromExistingProduct
-                                    (Units.GetUnitSetById(options[1]), 
-                                    Units.GetUnitSetById(options[2]));
+                                    (BelneLia.Ethylene.Common.Units.GetUnitSetById(options[1]), 
+                                    BelneLia.Ethylene.Common.Units.GetUnitSetById(options[2]));
                                 break;
                             case "fromExistingInverse":
                                 units = UnitSet.FromExistingInverse
-                                    (Units.GetUnitSetById(options[1]), 
-                                    Units.GetUnitSetById(options[2]));
+                                    (BelneLia.Ethylene.Common.Units.GetUnitSetById(options[1]), 
+                                    BelneLia.Ethylene.Common.Units.GetUnitSetById(options[2]));
                                 break;
                             case "fromExistingInverseSquare":
                                 units = UnitSet.FromExistingInverseSquare
-                                    (Units.GetUnitSetById(options[1]), 
-                                    Units.GetUnitSetById(options[2]));
+                                    (BelneLia.Ethylene.Common.Units.GetUnitSetById(options[1]), 
+                                    BelneLia.Ethylene.Common.Units.GetUnitSetById(options[2]));
                                 break;
                             default:
                                 units = null;

@@ -38,13 +38,13 @@ namespace BelneLia.Ethylene.Downstream
                         switch (strings[0])
                         {
                             case "fromExistingProduct":
-                                unitSet = UnitSet.FromExistingProduct(BelneLia.Common.Library.Units.GetUnitSetById(strings[1]), BelneLia.Common.Library.Units.GetUnitSetById(strings[2]));
+                                unitSet = UnitSet.FromExistingProduct(BelneLia.Ethylene.Common.Units.GetUnitSetById(strings[1]), BelneLia.Ethylene.Common.Units.GetUnitSetById(strings[2]));
                                 break;
                             case "fromExistingInverse":
-                                unitSet = UnitSet.FromExistingInverse(BelneLia.Common.Library.Units.GetUnitSetById(strings[1]), BelneLia.Common.Library.Units.GetUnitSetById(strings[2]));
+                                unitSet = UnitSet.FromExistingInverse(BelneLia.Ethylene.Common.Units.GetUnitSetById(strings[1]), BelneLia.Ethylene.Common.Units.GetUnitSetById(strings[2]));
                                 break;
                             case "fromExistingInverseSquare":
-                                unitSet = UnitSet.FromExistingInverseSquare(BelneLia.Common.Library.Units.GetUnitSetById(strings[1]), BelneLia.Common.Library.Units.GetUnitSetById(strings[2]));
+                                unitSet = UnitSet.FromExistingInverseSquare(BelneLia.Ethylene.Common.Units.GetUnitSetById(strings[1]), BelneLia.Ethylene.Common.Units.GetUnitSetById(strings[2]));
                                 break;
                             default:
                                 unitSet = null;
@@ -53,7 +53,7 @@ namespace BelneLia.Ethylene.Downstream
                     }
                     else
                     {
-                        unitSet = BelneLia.Common.Library.Units.GetUnitSetById(datum.Options);
+                        unitSet = BelneLia.Ethylene.Common.Units.GetUnitSetById(datum.Options);
                     }
                     break;
                 default:
@@ -63,7 +63,7 @@ namespace BelneLia.Ethylene.Downstream
             }
 
             // A missing data model default falls back to zero.
-            DoubleScalarDatum doubleDatum = new DoubleScalarDatum(modelId, datum.Prompt, datum.Description, behaviour, node, unitSet, userEditable, multiValue, datum.Default ?? default(double));
+            DoubleScalarDatum doubleDatum = new DoubleScalarDatum(modelId, datum.Prompt, datum.Description, behaviour, node, unitSet, userEditable, multiValue, (double)(datum.Default ?? default(double)));
 
             // Limits the entry does not define keep the base defaults of double.MinValue and
             // double.MaxValue.

@@ -9,7 +9,6 @@ using Font = System.Drawing.Font;
 using PieData = System.Collections.Generic.KeyValuePair<string, double>;
 using System.Globalization;
 using BelneLia.Common.Library;
-using BelneLia.Common.Library.ParameterEditor;
 using BelneLia.Ethylene.Maths.Nlp;
 using BelneLia.Ethylene.Maths.Xlp;
 using BelneLia.Ethylene.Downstream.PropertyEditors;
@@ -129,7 +128,7 @@ namespace BelneLia.Ethylene.Downstream {
         }
 
         /// <summary>
-        /// lumps=true builds in LUMPS mode and false in SEPARATE mode.
+        /// lumps=true builds in PIMS (lumped) mode and false in Plant mode.
         /// </summary>
         private void DoSolve(bool lumps) {
             DBProgressDialog.ShowDBProgressDialog(this, "Solving equations...");
@@ -139,15 +138,15 @@ namespace BelneLia.Ethylene.Downstream {
                 // throws. The outer finally always closes the progress dialog.
                 try {
                     DBProgressDialog.IncrementProgressDialog("Building equations.");
-                    nodeEquationSupport.BuildMode = lumps ? EquipmentNodeEquationSupport.EquationBuildMode.LUMPS : EquipmentNodeEquationSupport.EquationBuildMode.SEPARATE;
-                    nodeEquationSupport.Build();
+                    nodeEquationSupport.BuildMode = lumps ? EquipmentNodeEquationSupport.EquationBuildMode.PIMS : EquipmentNodeEquationSupport.EquationBuildMode.Plant;
+                    nodeEquationSupport.Build(null);
                     // Debug is switched on only after Build, so it affects the solve and report
                     // steps.
                     nodeEquationSupport.Debug = true;
                     MessageLogCollector log = new MessageLogCollector();
                     DBProgressDialog.IncrementProgressDialog("Solving equations.");
                     nodeEquationSupport.Log = log;
-                    nodeEquationSupport.Solve();
+                    nodeEquationSupport.Solve(null);
                     DBProgressDialog.IncrementProgressDialog("Generating report.");
                     // The solution report also links the XSLP control log and the XPress log from
                     // the temporary folder.
@@ -199,8 +198,8 @@ namespace BelneLia.Ethylene.Downstream {
         private void algeraicReportToolStripMenuItem_Click(object sender, EventArgs e) {
             EquipmentNodeEquationSupport nodeEquationSupport = new EquipmentNodeEquationSupport(_flowsheetModel.Root);
 
-            nodeEquationSupport.Build();
-            nodeEquationSupport.Solve();
+            nodeEquationSupport.Build(null);
+            nodeEquationSupport.Solve(null);
             nodeEquationSupport.ReportEquations();
         }
 
@@ -279,7 +278,7 @@ namespace BelneLia.Ethylene.Downstream {
 
             EquipmentNodeEquationSupport nodeEquationSupport = new EquipmentNodeEquationSupport(_flowsheetModel.Root) { BuildMode = EquipmentNodeEquationSupport.EquationBuildMode.PIMS };
 
-            nodeEquationSupport.Build();
+            nodeEquationSupport.Build(null);
             // Each check overwrites the same temporary file.
             string pimsFile = DBSupport.TemporaryFile("Pims.Test.xlp");
             nodeEquationSupport.SaveXslpFile(pimsFile);
@@ -307,7 +306,7 @@ namespace BelneLia.Ethylene.Downstream {
 
             EquipmentNodeEquationSupport nodeEquationSupport = new EquipmentNodeEquationSupport(_flowsheetModel.Root);
             nodeEquationSupport.BuildMode = EquipmentNodeEquationSupport.EquationBuildMode.PIMS;
-            nodeEquationSupport.Build();
+            nodeEquationSupport.Build(null);
             string pimsFile = DBSupport.TemporaryFile("Pims.Test.xlp");
             nodeEquationSupport.SaveXslpFile(pimsFile);
             EquationCheck.PimsCheckout(pimsFile, Support.RelativeFile(Assembly.GetExecutingAssembly(), @"..\Refs\OOMFStandalone\OOMF.exe"), messages);

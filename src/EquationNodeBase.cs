@@ -218,7 +218,7 @@ namespace BelneLia.Ethylene.Downstream
             {
                 LastSolveLine line = new LastSolveLine();
                 line.Value = variable.VariableValue(equations.Solver);
-                string tag = variable.Tag;
+                object tag = variable.Tag;
 
                 line.Prompt = indent + variable.Name;
                 line.Scale = scale;

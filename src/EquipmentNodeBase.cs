@@ -29,7 +29,7 @@ namespace BelneLia.Ethylene.Downstream
         /// <summary>
         /// cache of previously constructed equipment, icon and shadow pairs.
         /// </summary>
-        protected Dictionary<Type, IconShadow> ClassIconShadowCache
+        protected static Dictionary<Type, IconShadow> ClassIconShadowCache
         {
             get
             {
@@ -78,7 +78,7 @@ namespace BelneLia.Ethylene.Downstream
                 }
 
                 // Clears the cached shadow so Draw rebuilds it from the new icon the next time it
-                // runs in Regular mode.
+                // runs in Normal mode.
                 _shadow = null;
             }
         }
@@ -142,7 +142,7 @@ namespace BelneLia.Ethylene.Downstream
                 throw new ArgumentNullException("support");
             }
 
-            if (DrawMode.Regular == support.DrawMode)
+            if (DrawMode.Normal == support.DrawMode)
             {
                 if (null == _shadow)
                 {

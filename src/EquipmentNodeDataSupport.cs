@@ -247,7 +247,7 @@ namespace BelneLia.Ethylene.Downstream
 
         public static MessageType CalculateDerivedFromMassFlows(EquipmentNodeBase node, EquipmentNodeErrorDelegate error)
         {
-            MessageType result = MessageType.NoError;
+            MessageType result = MessageType.None;
 
             try
             {

@@ -25,7 +25,7 @@ namespace BelneLia.Ethylene.Downstream
         private Brush _chartFillBrush;
         private Font _textFont;
 
-        private DrawMode _drawMode = DrawMode.ProductInformation;
+        private DrawMode _drawMode = DrawMode.Normal;
         private bool _labelStreams = false;
         private bool _connectInternalStreams = false;
         private bool _disposed = false;

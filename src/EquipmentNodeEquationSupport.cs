@@ -294,6 +294,8 @@ namespace BelneLia.Ethylene.Downstream
 
         private FurnaceBankNode _root;
 
+        private SolverLPSettings LPSettings => this._root.FlowsheetModel.PlantSettings.SolverLPSettings;
+
 		/// <summary>
 		/// Input variables for defibrillation go into one shared input collection, created on first
 		/// use.
@@ -325,7 +327,7 @@ namespace BelneLia.Ethylene.Downstream
 
             if (equation == null)
             {
-                equation = this.CreateEquation(this._root, name, NlpEquationType.Nonlinear, 0);
+                equation = this.CreateEquation(this._root, name, NlpEquationType.Equal, 0);
                 variable = this.CreateVariable(this._root, name, -1E20, 1E20, 0, 1);
 
                 equation.AddTerm(-1, variable);
@@ -782,7 +784,7 @@ namespace BelneLia.Ethylene.Downstream
         /// </summary>
         public MessageType Update(EquipmentNodeErrorDelegate errors)
         {
-            MessageType result = MessageType.Output;
+            MessageType result = MessageType.None;
 
             foreach (EquipmentNodeBase node in this._equipment)
             {
@@ -839,7 +841,7 @@ namespace BelneLia.Ethylene.Downstream
 
 				if (!this.Equations.Equations.TryGetValue(name, out equation))
 				{
-					equation = this.CreateEquation(this._root, name, NlpEquationType.Nonlinear, 0);
+					equation = this.CreateEquation(this._root, name, NlpEquationType.Equal, 0);
 					NlpVariable variable = this.CreateVariable(this._root, name, -1E20, 1E20, 0, 1);
 
 					equation.AddTerm(-1, variable);
@@ -904,7 +906,7 @@ namespace BelneLia.Ethylene.Downstream
 		/// </summary>
 		public MessageType Build(EquipmentNodeErrorDelegate errors, bool debug)
 		{
-            MessageType result = MessageType.Output;
+            MessageType result = MessageType.None;
 
             this.AssignEquationPrefix();
 
@@ -918,11 +920,11 @@ namespace BelneLia.Ethylene.Downstream
 
 			this._equationSet.BeginBuild();
 
-			this._productValueEquation = this._equationSet.CreateEquation(Names.ProductValue, NlpEquationType.Nonlinear, 0);
+			this._productValueEquation = this._equationSet.CreateEquation(Names.ProductValue, NlpEquationType.Equal, 0);
 			this._productValueVariable = this._equationSet.CreateVariable(this._productValueEquation.Name, -1E20, 1E20, 1, 1);
 			this._productValueEquation.AddTerm(-1, this._productValueVariable);
 
-			this._feedCostEquation = this._equationSet.CreateEquation(Names.FeedCost, NlpEquationType.Nonlinear, 0);
+			this._feedCostEquation = this._equationSet.CreateEquation(Names.FeedCost, NlpEquationType.Equal, 0);
 			this._feedCostVariable = this._equationSet.CreateVariable(this._feedCostEquation.Name, -1E20, 1E20, 1, 100);
 			this._feedCostEquation.AddTerm(-1, this._feedCostVariable);
 
@@ -930,13 +932,13 @@ namespace BelneLia.Ethylene.Downstream
 
             this._root.BuildBranchEquationsPhase2(this);
 
-            this._equationSet.CreateEquation(Names.NettValue, NlpEquationType.Nonlinear, 0).AddTerm(-1,
+            this._equationSet.CreateEquation(Names.NettValue, NlpEquationType.Equal, 0).AddTerm(-1,
                 this._equationSet.CreateVariable(Names.NettValue, -1E20, 1E20, 1, 100)).AddTerm(1, this._productValueVariable).AddTerm(-1, this._feedCostVariable);
 
 			if (this.BuildMode == EquationBuildMode.Plant)
 			{
 				this._objectiveVariable = this._equationSet.CreateVariable("OBJECTIVE", -1E20, 1E20, 1, 1);
-				this._objectiveEquation = this._equationSet.CreateEquation(this._objectiveVariable.Name, NlpEquationType.Nonlinear, 0);
+				this._objectiveEquation = this._equationSet.CreateEquation(this._objectiveVariable.Name, NlpEquationType.Equal, 0);
 				this._objectiveEquation.AddTerm(-1, this._objectiveVariable);
 				// Nett value enters the objective weighted by ValueBonus / CostScaling.
 				this._objectiveEquation.AddTerm(this._root.FlowsheetModel.PlantSettings.SolverLPSettings.ValueBonus / this._root.FlowsheetModel.CostScaling,
@@ -1411,7 +1413,7 @@ namespace BelneLia.Ethylene.Downstream
 		/// </summary>
 		public MessageType Solve(EquipmentNodeErrorDelegate errors)
 		{
-			MessageType result = MessageType.Output;
+			MessageType result = MessageType.None;
 			if (this._solver != null)
 			{
                 this._solver.Dispose();
@@ -1441,7 +1443,7 @@ namespace BelneLia.Ethylene.Downstream
 		/// </summary>
 		private MessageType ProcessSolve(EquipmentNodeErrorDelegate errors, int errorNumber)
 		{
-			MessageType result = MessageType.Output;
+			MessageType result = MessageType.None;
 
 			string error = XlpSolver.ErrorMessage(errorNumber);
 
@@ -1510,7 +1512,7 @@ namespace BelneLia.Ethylene.Downstream
 
 				NlpVariable flow = this.CreateVariable(node, Names.Combine(node.EquationPrefix, Names.TotalFlow, suffix, "OUT"), total.Minimum, total.Maximum, total.Default, total.Typical);
 
-				this.CreateEquation(node, flow.Name, NlpEquationType.Nonlinear, 0).AddTerm(-1, flow).AddTerm(1,  total);
+				this.CreateEquation(node, flow.Name, NlpEquationType.Equal, 0).AddTerm(-1, flow).AddTerm(1,  total);
 			
 				collection.Add(flow);
 
@@ -1518,7 +1520,7 @@ namespace BelneLia.Ethylene.Downstream
 
 				// This fixes scale*total = 100, so scale*componentFlow is a percentage. Example: a
 				// component flow of 20 in a total of 200 gives 10.
-				this.CreateEquation(node, scale.Name, NlpEquationType.Nonlinear, 100).AddTerm(1, scale, total);
+				this.CreateEquation(node, scale.Name, NlpEquationType.Equal, 100).AddTerm(1, scale, total);
 
 				MassFlowCollection flows = node.CalculatedCurrentFullMassComposition;
 
@@ -1591,7 +1593,7 @@ namespace BelneLia.Ethylene.Downstream
 
 					collection.Add(variable);
 
-					equation = this.CreateEquation(node, variable.Name, NlpEquationType.Nonlinear, 0);
+					equation = this.CreateEquation(node, variable.Name, NlpEquationType.Equal, 0);
 
 					equation.AddTerm(-1, variable);
 
@@ -1612,7 +1614,7 @@ namespace BelneLia.Ethylene.Downstream
 						// A lump with several children gets an intermediate variable equal to the
 						// sum of their flows.
 						NlpVariable totalm = this.CreateVariable(node, Names.Combine(suffix, "LUMP", name, "SUM"), -1, 500, total3, 1);
-						NlpEquation equationm = this.CreateEquation(node, totalm.Name, NlpEquationType.Nonlinear, 0);
+						NlpEquation equationm = this.CreateEquation(node, totalm.Name, NlpEquationType.Equal, 0);
 						equationm.AddTerm(-1, totalm);
 						equation.AddTerm(1, scale, totalm);
 
@@ -1664,11 +1666,11 @@ namespace BelneLia.Ethylene.Downstream
 
             NlpVariable totalInput = this.CreateVariable(node, Names.Combine(equationPrefix, Names.TotalFlow, "IN"), -1, 500, total, totalx);
             NlpVariable totalEntry = this.CreateVariable(node, Names.Combine(equationPrefix, "SUM"), -1E20, 1E20, 100, 100);
-            NlpEquation totalEquation = this.CreateEquation(node, totalEntry.Name, NlpEquationType.Nonlinear, 0);
+            NlpEquation totalEquation = this.CreateEquation(node, totalEntry.Name, NlpEquationType.Equal, 0);
             totalEquation.AddTerm(-1, totalEntry);
 
             NlpVariable scale = this.CreateVariable(node, Names.Combine(equationPrefix, "SCALE"), 0, 1E20, 0.01, 0.01);
-            NlpEquation scaleEquation = this.CreateEquation(node, scale.Name, NlpEquationType.Nonlinear, 0);
+            NlpEquation scaleEquation = this.CreateEquation(node, scale.Name, NlpEquationType.Equal, 0);
             // This gives scale*SUM = total input, so scale converts percent into flow. Example:
             // total 200 with percentages summing to 100 gives scale 2, and a 15% component gives a
             // flow of 30.
@@ -1751,7 +1753,7 @@ namespace BelneLia.Ethylene.Downstream
 						NlpVariable variablex = this.CreateVariable(node, Names.Combine(equationPrefix, CompositionDataCollection.Components[childs.CompositionIndex - 1].Component.ToUpperInvariant()),
                             -1, 500, totalFlow != null ? totalFlow.CurrentValue / CompositionDataCollection.Components.Count : 0, 1);
 
-							NlpEquation equationx = this.CreateEquation(node, variablex.Name, NlpEquationType.Nonlinear, 0);
+							NlpEquation equationx = this.CreateEquation(node, variablex.Name, NlpEquationType.Equal, 0);
 							equationx.AddTerm(-1, variablex);
 							// A lump's flow is shared among children with a positive
 							// ComponentFraction in proportion to it. Example: fractions 0.3 and
@@ -1769,7 +1771,7 @@ namespace BelneLia.Ethylene.Downstream
 						NlpVariable variablex = this.CreateVariable(node, Names.Combine(equationPrefix, CompositionDataCollection.Components[child.CompositionIndex - 1].Component.ToUpperInvariant()),
 							-1, 500, totalFlow != null ?  totalFlow.CurrentValue / CompositionDataCollection.Components.Count : 0, 1);
 
-						NlpEquation equationx = this.CreateEquation(node, variablex.Name, NlpEquationType.Nonlinear, 0);
+						NlpEquation equationx = this.CreateEquation(node, variablex.Name, NlpEquationType.Equal, 0);
 						equationx.AddTerm(-1, variablex);
 						equationx.AddTerm(1, variable, scale);
 
@@ -1812,10 +1814,10 @@ namespace BelneLia.Ethylene.Downstream
 			{
 				totalEntry = this.CreateVariable(node, Names.Combine(equationPrefix, "SUM", "IN"), -1E20, 1E20, 100, 100);
 				scale = this.CreateVariable(node, Names.Combine(equationPrefix, "SCALE"), 0, 1E20, (totalFlow != null ? totalFlow.CurrentValue : 1) / 100, 0.01);
-				totalEquation = this.CreateEquation(node, totalEntry.Name, NlpEquationType.Nonlinear, 0);
+				totalEquation = this.CreateEquation(node, totalEntry.Name, NlpEquationType.Equal, 0);
 				totalEquation.AddTerm(-1, totalEntry);
 
-				NlpEquation scaleEquation = this.CreateEquation(node, scale.Name, NlpEquationType.Nonlinear, 0);
+				NlpEquation scaleEquation = this.CreateEquation(node, scale.Name, NlpEquationType.Equal, 0);
 				scaleEquation.AddTerm(-1, scale, totalEntry);
 				scaleEquation.AddTerm(1, totalInput);
 			}
@@ -1859,7 +1861,7 @@ namespace BelneLia.Ethylene.Downstream
 
 					flows[i] = this.CreateVariable(node, Names.Combine(equationPrefix, CompositionDataCollection.Components[i].Component.ToUpperInvariant()), -1, 500, def, 1);
 
-					NlpEquation equation = this.CreateEquation(node, flows[i].Name, NlpEquationType.Nonlinear, 0);
+					NlpEquation equation = this.CreateEquation(node, flows[i].Name, NlpEquationType.Equal, 0);
 					equation.AddTerm(-1, flows[i]);
 
 					if (this.BuildMode == EquationBuildMode.PIMS)
@@ -1948,11 +1950,11 @@ namespace BelneLia.Ethylene.Downstream
 							NlpVariable max1 = this.CreateVariable(node, Names.Combine(variable.Name, "MAX", "IN"), 
 								operationMaximum, operationMaximum, operationMaximum, variable.Typical);
 							collection.Add(max1);
-							variable.AddMaximum(max1, 1 / scale, Maths.Nlp.PenaltyDeviation.Deviation, operationPenalty, LPSettings.UsePenaltySquared ? PenaltyMode.SquaredOnly : PenaltyMode.LinearOnly);
+							variable.AddMaximum(max1, 1 / scale, Maths.Nlp.PenaltyDeviation.Subtract, operationPenalty, LPSettings.UsePenaltySquared ? PenaltyMode.Squared : PenaltyMode.Linear);
 						}
 						else
 						{
-							variable.AddMaximum(operationMaximum, 1 / scale, Maths.Nlp.PenaltyDeviation.Deviation, operationPenalty, LPSettings.UsePenaltySquared ? PenaltyMode.SquaredOnly : PenaltyMode.LinearOnly);
+							variable.AddMaximum(operationMaximum, 1 / scale, Maths.Nlp.PenaltyDeviation.Subtract, operationPenalty, LPSettings.UsePenaltySquared ? PenaltyMode.Squared : PenaltyMode.Linear);
 						}
 					}
 
@@ -1963,11 +1965,11 @@ namespace BelneLia.Ethylene.Downstream
 							NlpVariable min1 = this.CreateVariable(node, Names.Combine(variable.Name, "MIN", "IN"), 
 								operationMinimum, operationMinimum, operationMinimum, variable.Typical);
 							collection.Add(min1);
-							variable.AddMinimum(min1, 1 / scale, Maths.Nlp.PenaltyDeviation.Deviation, operationPenalty, LPSettings.UsePenaltySquared ? PenaltyMode.SquaredOnly : PenaltyMode.LinearOnly);
+							variable.AddMinimum(min1, 1 / scale, Maths.Nlp.PenaltyDeviation.Subtract, operationPenalty, LPSettings.UsePenaltySquared ? PenaltyMode.Squared : PenaltyMode.Linear);
 						}
 						else
 						{
-							variable.AddMinimum(operationMinimum, 1 / scale, Maths.Nlp.PenaltyDeviation.Deviation, operationPenalty, LPSettings.UsePenaltySquared ? PenaltyMode.SquaredOnly : PenaltyMode.LinearOnly);
+							variable.AddMinimum(operationMinimum, 1 / scale, Maths.Nlp.PenaltyDeviation.Subtract, operationPenalty, LPSettings.UsePenaltySquared ? PenaltyMode.Squared : PenaltyMode.Linear);
 						}
 					}
 				}
@@ -1996,12 +1998,12 @@ namespace BelneLia.Ethylene.Downstream
 					{
 						// For regression limits the looser of the operation and regression limits
 						// is used: the larger maximum and the smaller minimum.
-						variable.AddMaximum(Math.Max(operationMaximum, regressionMaximum), 1 / scale, Maths.Nlp.PenaltyDeviation.Deviation, regressionPenalty, LPSettings.UsePenaltySquared ? PenaltyMode.SquaredOnly : PenaltyMode.LinearOnly);
+						variable.AddMaximum(Math.Max(operationMaximum, regressionMaximum), 1 / scale, Maths.Nlp.PenaltyDeviation.Subtract, regressionPenalty, LPSettings.UsePenaltySquared ? PenaltyMode.Squared : PenaltyMode.Linear);
 					}
 
 					if (regressionMinimum > actualMinimum)
 					{
-						variable.AddMinimum(Math.Min(operationMinimum, regressionMinimum), 1 / scale, Maths.Nlp.PenaltyDeviation.Deviation, regressionPenalty, LPSettings.UsePenaltySquared ? PenaltyMode.SquaredOnly : PenaltyMode.LinearOnly);
+						variable.AddMinimum(Math.Min(operationMinimum, regressionMinimum), 1 / scale, Maths.Nlp.PenaltyDeviation.Subtract, regressionPenalty, LPSettings.UsePenaltySquared ? PenaltyMode.Squared : PenaltyMode.Linear);
 					}
 				}
 		}
@@ -2018,12 +2020,12 @@ namespace BelneLia.Ethylene.Downstream
 					if (collection != null)
 					{
 						NlpVariable min1 = this.CreateVariable(node, Names.Combine(variable.Name, "MIN", "IN"), min, min, min, variable.Typical);
-						this.CreateEquation(node, min1.Name, NlpEquationType.LessThan, 0).AddTerm(-1, variable).AddTerm(1, min1);
+						this.CreateEquation(node, min1.Name, NlpEquationType.LessOrEqual, 0).AddTerm(-1, variable).AddTerm(1, min1);
 						collection.Add(min1);
 					}
 					else
 					{
-						this.CreateEquation(node, Names.Combine(variable.Name, "MIN"), NlpEquationType.GreaterThan, min).AddTerm(1, variable);
+						this.CreateEquation(node, Names.Combine(variable.Name, "MIN"), NlpEquationType.GreaterOrEqual, min).AddTerm(1, variable);
 					}
 				}
 
@@ -2034,12 +2036,12 @@ namespace BelneLia.Ethylene.Downstream
 					if (collection != null)
 					{
 						NlpVariable max1 = this.CreateVariable(node, Names.Combine(variable.Name, "MAX", "IN"), max, max, max, variable.Typical);
-						this.CreateEquation(node, max1.Name, NlpEquationType.GreaterThan, 0).AddTerm(-1, variable).AddTerm(1, max1);
+						this.CreateEquation(node, max1.Name, NlpEquationType.GreaterOrEqual, 0).AddTerm(-1, variable).AddTerm(1, max1);
 						collection.Add(max1);
 					}
 					else
 					{
-						this.CreateEquation(node, Names.Combine(variable.Name, "MAX"), NlpEquationType.LessThan, max).AddTerm(1, variable);
+						this.CreateEquation(node, Names.Combine(variable.Name, "MAX"), NlpEquationType.LessOrEqual, max).AddTerm(1, variable);
 					}
 				}
 			}
@@ -2048,7 +2050,7 @@ namespace BelneLia.Ethylene.Downstream
 		/// <summary>
 		/// Links are refreshed in Update and cleared on each Build.
 		/// </summary>
-		public void LinkAdd(NlpVariable variable, DoubleScalarDatum datum, double offset)
+		public void LinkAdd(NlpVariable variable, DoubleScalarDatum datum, double offset = 0)
 		{
 			this._variableLinks.Add(new VariableToDoubleDatumLink(variable, datum, offset));
 		}
@@ -2119,13 +2121,13 @@ namespace BelneLia.Ethylene.Downstream
 			// Example: percent 0.1 and input 50 give 45..55; with range 20 they give 48..52.
 			if (range != null)
 			{
-				this.CreateEquation(node, actualLow.Name, NlpEquationType.Nonlinear, percent * range.Value)
+				this.CreateEquation(node, actualLow.Name, NlpEquationType.Equal, percent * range.Value)
 					.AddTerm(-1, actualLow)
 					.AddTerm(1, input);
 			}
 			else
 			{
-				this.CreateEquation(node, actualLow.Name, NlpEquationType.Nonlinear, 0)
+				this.CreateEquation(node, actualLow.Name, NlpEquationType.Equal, 0)
 					.AddTerm(-1, actualLow)
 					.AddTerm(1 - percent, input);
 			}
@@ -2135,13 +2137,13 @@ namespace BelneLia.Ethylene.Downstream
 
 			if (range != null)
 			{
-				this.CreateEquation(node, actualHigh.Name, NlpEquationType.Nonlinear, -percent * range.Value)
+				this.CreateEquation(node, actualHigh.Name, NlpEquationType.Equal, -percent * range.Value)
 					.AddTerm(-1, actualHigh)
 					.AddTerm(1, input);
 			}
 			else
 			{
-				this.CreateEquation(node, actualHigh.Name, NlpEquationType.Nonlinear, 0)
+				this.CreateEquation(node, actualHigh.Name, NlpEquationType.Equal, 0)
 					.AddTerm(-1, actualHigh)
 					.AddTerm(1 + percent, input);
 			}
@@ -2150,8 +2152,8 @@ namespace BelneLia.Ethylene.Downstream
 			// value when there is no range.
 			double sd = penalty / (range == null ? currentValue.Typical : range.Value);
 
-			currentValue.AddMaximum(actualHigh, sd, Maths.Nlp.PenaltyDeviation.Deviation, this.DefibrillationPenaltyEquation, PenaltyMode.LinearOnly);
-			currentValue.AddMinimum(actualLow, sd, Maths.Nlp.PenaltyDeviation.Deviation, this.DefibrillationPenaltyEquation, PenaltyMode.LinearOnly);
+			currentValue.AddMaximum(actualHigh, sd, Maths.Nlp.PenaltyDeviation.Subtract, this.DefibrillationPenaltyEquation, PenaltyMode.Linear);
+			currentValue.AddMinimum(actualLow, sd, Maths.Nlp.PenaltyDeviation.Subtract, this.DefibrillationPenaltyEquation, PenaltyMode.Linear);
 		}
 		#endregion
 

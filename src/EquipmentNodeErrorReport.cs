@@ -50,7 +50,7 @@ namespace BelneLia.Ethylene.Downstream
                 case MessageType.Warning:
                     _report.Style("background-color:LemonChiffon;");
                     break;
-                case MessageType.Info:
+                case MessageType.Information:
                     _report.Style("background-color:Salmon;");
                     break;
                 case MessageType.Error:

@@ -1017,7 +1017,6 @@ namespace BelneLia.Ethylene.Downstream
 		{
 			report.TableEnd();
 			report.CellEnd();
-			report.CellBegin();
 			report.RowEnd();
 			report.TableEnd();
 			report.SectionEnd();
@@ -1531,7 +1530,7 @@ namespace BelneLia.Ethylene.Downstream
 					// The Need flags tell Orion which values SetDownstreamFeedStreamInfo will
 					// actually apply for this mixer.
 					downstreamStreamConfiguration.NeedComposition = !mixer.FixedComposition;
-					downstreamStreamConfiguration.NeedMassFlowRate = mixer.MixerType == MixingType.Flow && mixer.MixFlowValueType != MixingFlowValueType.Fixed;
+					downstreamStreamConfiguration.NeedMassFlowRate = mixer.MixerType == MixingType.FlowRate && mixer.MixFlowValueType != MixingFlowValueType.Fixed;
 					downstreamStreamConfiguration.NeedMassFlowRatio = mixer.MixerType == MixingType.FlowRatio && mixer.MixFlowValueType != MixingFlowValueType.Fixed;
 					return;
 				}
@@ -1544,7 +1543,7 @@ namespace BelneLia.Ethylene.Downstream
 						{
 							downstreamStreamConfiguration.Description = multiMixer.Description;
 							downstreamStreamConfiguration.NeedComposition = !test.FixedComposition;
-							downstreamStreamConfiguration.NeedMassFlowRate = test.MixerType == MixingType.Flow && test.MixFlowValueType != MixingFlowValueType.Fixed;
+							downstreamStreamConfiguration.NeedMassFlowRate = test.MixerType == MixingType.FlowRate && test.MixFlowValueType != MixingFlowValueType.Fixed;
 							downstreamStreamConfiguration.NeedMassFlowRatio = test.MixerType == MixingType.FlowRatio && test.MixFlowValueType != MixingFlowValueType.Fixed;
 							return;
 						}
@@ -2318,7 +2317,7 @@ namespace BelneLia.Ethylene.Downstream
 					// matching the Need flags from GetDownstreamFeedStreamConfiguration.
 					if (!mixer.FixedComposition)
 						LoadComposition(mixer.MixStreamCompositionDatum, downstreamStreamInfo.IsCompositionLumped, downstreamStreamInfo.Composition);
-					if (mixer.MixerType == MixingType.Flow && mixer.MixFlowValueType != MixingFlowValueType.Fixed)
+					if (mixer.MixerType == MixingType.FlowRate && mixer.MixFlowValueType != MixingFlowValueType.Fixed)
 						mixer.MixMassFlow = Units.MassFlowrate.Orion.Internal(downstreamStreamInfo.MassFlowRate);
 					if (mixer.MixerType == MixingType.FlowRatio && mixer.MixFlowValueType != MixingFlowValueType.Fixed)
 						mixer.MixRatioFlow = downstreamStreamInfo.MassFlowRatio;
@@ -2334,7 +2333,7 @@ namespace BelneLia.Ethylene.Downstream
 						{
 							if (!test.FixedComposition)
 								LoadComposition(test.MixStreamCompositionDatum, downstreamStreamInfo.IsCompositionLumped, downstreamStreamInfo.Composition);
-							if (test.MixerType == MixingType.Flow && test.MixFlowValueType != MixingFlowValueType.Fixed)
+							if (test.MixerType == MixingType.FlowRate && test.MixFlowValueType != MixingFlowValueType.Fixed)
 								test.MixMassFlow = Units.MassFlowrate.Orion.Internal(downstreamStreamInfo.MassFlowRate);
 							if (test.MixerType == MixingType.FlowRatio && test.MixFlowValueType != MixingFlowValueType.Fixed)
 								test.MixRatioFlow = downstreamStreamInfo.MassFlowRatio;
@@ -2560,9 +2559,9 @@ namespace BelneLia.Ethylene.Downstream
 				{
 					case EthylenePlantSolveOption.LPOptimiserSimulation:
 						solveResult = EquipmentNodeBase.CombineErrors(solveResult, _model.SimulateOrSolve(clutch.EquipmentNodeErrorDelegate, SolverSetting.LPOptimiser));
-						// A Fatal LP result clears the equations whether or not the fallback runs.
+						// An Error LP result clears the equations whether or not the fallback runs.
 						// Any retry therefore starts without the LP's equation state.
-						if (solveResult == MessageType.Fatal)
+						if (solveResult == MessageType.Error)
 						{
 							// Constraint errors thrown by the LP may prevent a solution getting calculated. If so, try using
 							// rigorous SQS calculation... which is non-linear.

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Xml;
 using System.Xml.XPath;
 using BelneLia.Ethylene.Common;
-using BelneLia.Ethylene.Common.Units;
 using BelneLia.Ethylene.Downstream.Properties;
 using BelneLia.Ethylene.Furnace;
 using BelneLia.Ethylene.Maths;
@@ -241,8 +240,8 @@ namespace BelneLia.Ethylene.Downstream
           error(MessageType.Warning,
                 string.Format(CultureInfo.CurrentCulture,
                               Resources.TooMuchReactant,
-                              MassFlowrate.Display.ExternalPretty(outCompFlow),
-                              MassFlowrate.Display.ExternalPretty(reactantExcessFlow)),
+                              Units.MassFlowrate.Display.ExternalPretty(outCompFlow),
+                              Units.MassFlowrate.Display.ExternalPretty(reactantExcessFlow)),
                 this);
         }
       }
@@ -486,7 +485,7 @@ namespace BelneLia.Ethylene.Downstream
         //  allocate an feed Variable and add to input collection
         NlpDictionary inputCollection = equations.CreateCollection(this, 
           Names.Combine(EquationPrefix, "OP", "IN"), 
-          NlpDictionary.TransferDirection.In);
+          NlpDictionary.TransferDirection.Input);
         // Outside PIMS mode the cost is fixed by equal bounds; in PIMS mode it is left free and
         // set through the input collection.
         NlpVariable feedCostVariable = equations.CreateVariable(this, 
@@ -499,17 +498,17 @@ namespace BelneLia.Ethylene.Downstream
         //  allocate an external Variable and add to output collection
         NlpDictionary outputCollection = equations.CreateCollection(this, 
           Names.Combine(EquationPrefix, "OP", "OUT"), 
-          NlpDictionary.TransferDirection.Out);
+          NlpDictionary.TransferDirection.Output);
         outputCollection.Add(inCompFlowVariable);
         //  write allocated stream equation
         NlpEquation allocateEquation = equations.CreateEquation(this, 
-          fromDownstreamVariable.Name, NlpEquationType.Eq, 0.0);
+          fromDownstreamVariable.Name, NlpEquationType.Equal, 0.0);
         allocateEquation.AddTerm(-1.0, outCompFlowVariable);
         allocateEquation.AddTerm(1.0, fromDownstreamVariable);
         allocateEquation.AddTerm(1.0, inCompFlowVariable);
         //  write composition balance equation
         allocateEquation = equations.CreateEquation(this, 
-          Names.Combine(EquationPrefix, "BALANCE"), NlpEquationType.Ge, 0.0);
+          Names.Combine(EquationPrefix, "BALANCE"), NlpEquationType.GreaterOrEqual, 0.0);
         // Without an upstream variable the inflow term is dropped and treated as zero.
         if (null != fromUpstreamVariable)
         {
@@ -524,12 +523,12 @@ namespace BelneLia.Ethylene.Downstream
           // the feed is forced to zero, so reactant can only be fed when there is no surplus.
           NlpVariable errorVariable = equations.CreateVariable(this, 
             Names.Combine(EquationPrefix, "ERROR"), 0.0, 1e20, 1.0);
-          equations.CreateEquation(this, errorVariable.Name, NlpEquationType.Eq, 0.0)
+          equations.CreateEquation(this, errorVariable.Name, NlpEquationType.Equal, 0.0)
             .AddTerm(-1.0, errorVariable)
             .AddTerm(1.0, outCompFlowVariable).AddTerm(-ReactantExcessDatum.CurrentValue, fromUpstreamVariable)
             .AddTerm(ReactantExcessDatum.CurrentValue, fromDownstreamVariable);
           equations.CreateEquation(this, 
-            Names.Combine(EquationPrefix, "TEMP"), NlpEquationType.Eq, 0.0)
+            Names.Combine(EquationPrefix, "TEMP"), NlpEquationType.Equal, 0.0)
             .AddTerm(1.0, errorVariable, inCompFlowVariable);
         }
       }

@@ -267,7 +267,7 @@ namespace BelneLia.Ethylene.Downstream
             try
             {
                 CalculateComponentMassFlows(this.EstimatedCurrentMassFlowRate);
-                return MessageType.Ok;
+                return MessageType.None;
             }
             catch (Exception ex)
             {

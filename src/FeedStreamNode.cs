@@ -69,7 +69,7 @@ namespace BelneLia.Ethylene.Downstream
             }
 
             // Every limit and cost variable made below is added to this receiving collection.
-            NlpDictionary out2In = equations.CreateCollection(this, Names.Combine(EquationPrefix, "OP", "IN"), NlpDictionary.TransferDirection.Receives);
+            NlpDictionary out2In = equations.CreateCollection(this, Names.Combine(EquationPrefix, "OP", "IN"), NlpDictionary.TransferDirection.Input);
 
             if (!canoniq)
             {
@@ -105,23 +105,23 @@ namespace BelneLia.Ethylene.Downstream
                 // Each limit variable is fixed at the datum value by making its minimum, maximum
                 // and default equal. LinkAdd ties it to the datum.
                 limit = equations.CreateVariable(this, Names.Combine(root.Name, "MIN", "IN"), value, value, value, root.Typical);
-                equations.LinkAdd(limit, MinimumFlow);
+                equations.LinkAdd(limit, MinimumFlow, 0);
                 out2In.Add(limit);
                 // The root may cross a limit only against a hard penalty weighted by 1/span. The
                 // penalty is squared when the LP settings ask for it.
-                root.AddMinimum(limit, 1.0 / overOne, PenaltyDeviation.Hard, equations.OperationalPenaltyEquation, FlowsheetModel.PlantSettings.SolverLPSettings.UsePenaltySquared ? PenaltyMode.ModeTwo : PenaltyMode.ModeOne);
+                root.AddMinimum(limit, 1.0 / overOne, PenaltyDeviation.Subtract, equations.OperationalPenaltyEquation, FlowsheetModel.PlantSettings.SolverLPSettings.UsePenaltySquared ? PenaltyMode.Squared : PenaltyMode.Linear);
 
                 value = MaximumFlow.CurrentValue;
                 limit = equations.CreateVariable(this, Names.Combine(root.Name, "MAX", "IN"), value, value, value, root.Typical);
-                equations.LinkAdd(limit, MaximumFlow);
+                equations.LinkAdd(limit, MaximumFlow, 0);
                 out2In.Add(limit);
-                root.AddMaximum(limit, 1.0 / overOne, PenaltyDeviation.Hard, equations.OperationalPenaltyEquation, FlowsheetModel.PlantSettings.SolverLPSettings.UsePenaltySquared ? PenaltyMode.ModeTwo : PenaltyMode.ModeOne);
+                root.AddMaximum(limit, 1.0 / overOne, PenaltyDeviation.Subtract, equations.OperationalPenaltyEquation, FlowsheetModel.PlantSettings.SolverLPSettings.UsePenaltySquared ? PenaltyMode.Squared : PenaltyMode.Linear);
 
                 // OUT is appended only after the MIN and MAX names have been formed from the root
                 // name, so those names do not carry it.
                 root.Name = Names.Combine(root.Name, "OUT");
 
-                equations.CreateCollection(this, Names.Combine(EquationPrefix, "OP", "OUT"), NlpDictionary.TransferDirection.Supplies)
+                equations.CreateCollection(this, Names.Combine(EquationPrefix, "OP", "OUT"), NlpDictionary.TransferDirection.Output)
                     .Add(root);
             }
             else if (UnderlyingStream.StreamType == FeedStreamType.PyrolysisFeed)
@@ -135,7 +135,7 @@ namespace BelneLia.Ethylene.Downstream
             NlpVariable feedCostVariable = equations.CreateVariable(this, Names.Combine(EquationPrefix, Names.FeedCost, "IN"), (canoniq) ? -1e+20 : FeedCost.CurrentValue, (canoniq) ? 1e+20 : FeedCost.CurrentValue, FeedCost.CurrentValue, 100.0);
             // The cost variable is fixed at the current unit cost, except in PIMS mode, where its
             // bounds of -1e+20 and 1e+20 leave it free.
-            equations.LinkAdd(feedCostVariable, FeedCost);
+            equations.LinkAdd(feedCostVariable, FeedCost, 0);
             // Adds flow times unit cost to the feed cost equation, e.g. a flow of 40 at a cost of
             // 2.5 adds 100.
             equations.FeedCostEquation.AddTerm(1.0, root, feedCostVariable);

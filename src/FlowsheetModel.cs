@@ -1456,7 +1456,7 @@ namespace BelneLia.Ethylene.Downstream
 		/// <param name="function">Function to run</param>
 		public MessageType ForBranch(EquipmentNodeBase node, EquipmentNodeErrorDelegate error, FlowsheetEquipmentDelegate function)
 			{
-			MessageType errorReturn = MessageType.Okay;
+			MessageType errorReturn = MessageType.None;
 
 			if (node != null)
 				{
@@ -1665,9 +1665,9 @@ namespace BelneLia.Ethylene.Downstream
 				{
 				if (error != null)
 					{
-					error(MessageType.Severe, Resources.InvalidCostScaling, null);
+					error(MessageType.Error, Resources.InvalidCostScaling, null);
 					}
-				errorReturn = EquipmentNodeBase.CombineErrors(errorReturn, MessageType.Severe);
+				errorReturn = EquipmentNodeBase.CombineErrors(errorReturn, MessageType.Error);
 				}
 			return errorReturn;
 			}
@@ -1836,7 +1836,7 @@ namespace BelneLia.Ethylene.Downstream
         /// <returns></returns>
         public MessageType SimulateOrSolve(EquipmentNodeErrorDelegate errors, SolverSetting setting)
 			{
-			MessageType ret = MessageType.Okay;
+			MessageType ret = MessageType.None;
 
 			try
 				{

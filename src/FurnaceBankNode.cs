@@ -139,10 +139,10 @@ namespace BelneLia.Ethylene.Downstream
                 BelneLia.Ethylene.Maths.Nlp.NlpEquation outletTempEquation = null;
 
                 // Set up equations based on load balance algorithm being used
-                if (this.FlowsheetModel.PlantSettings.LoadBalanceAlgorithm == LoadBalanceRegressionAlgorithmType.PenaliseView)
+                if (this.FlowsheetModel.PlantSettings.LoadBalanceAlgorithm == PlantSettings.PlantLoadBalanceAlgorithm.Mean)
                 {
                     steamEquation = equations.CreateEquation(this, steamVariable.Name, BelneLia.Ethylene.Maths.Nlp.NlpEquationType.Equal, 0);
-                    // PenaliseView also adds a hard equation: sum of the member values minus count
+                    // Mean also adds a hard equation: sum of the member values minus count
                     // times the group value equals 0, which makes the group variable the exact
                     // mean.
                     steamEquation.AddTerm(-count, steamVariable);
@@ -158,7 +158,7 @@ namespace BelneLia.Ethylene.Downstream
                     {
                         // Tie the furnace steam / control values to the equations as required
 
-                        if (this.FlowsheetModel.PlantSettings.LoadBalanceAlgorithm == LoadBalanceRegressionAlgorithmType.PenaliseView)
+                        if (this.FlowsheetModel.PlantSettings.LoadBalanceAlgorithm == PlantSettings.PlantLoadBalanceAlgorithm.Mean)
                         {
                             outletTempEquation.AddTerm(1, FurnaceNodes[i].ActualControlVariable);
                             steamEquation.AddTerm(1, FurnaceNodes[i].ActualSteamHydrocarbonRatioVariable);
@@ -168,13 +168,13 @@ namespace BelneLia.Ethylene.Downstream
                         // the deviation in either direction, whatever algorithm is used.
                         FurnaceNodes[i].ActualSteamHydrocarbonRatioVariable.AddEqual(steamVariable
                             , 1.0,
-                            BelneLia.Ethylene.Maths.Nlp.PenaltyDeviation.LeftRight, equations.LoadBalanceSteamHydrocarbonPenaltyEquation,
-                            BelneLia.Ethylene.Maths.Nlp.PenaltyMode.Normal);
+                            BelneLia.Ethylene.Maths.Nlp.PenaltyDeviation.Subtract, equations.LoadBalanceSteamHydrocarbonPenaltyEquation,
+                            BelneLia.Ethylene.Maths.Nlp.PenaltyMode.Linear);
 
                         FurnaceNodes[i].ActualControlVariable.AddEqual(controlVariable
                             , 1.0,
-                            BelneLia.Ethylene.Maths.Nlp.PenaltyDeviation.LeftRight, equations.LoadBalanceControlPenaltyEquation,
-                            BelneLia.Ethylene.Maths.Nlp.PenaltyMode.Normal);
+                            BelneLia.Ethylene.Maths.Nlp.PenaltyDeviation.Subtract, equations.LoadBalanceControlPenaltyEquation,
+                            BelneLia.Ethylene.Maths.Nlp.PenaltyMode.Linear);
 
                     }
                 }
@@ -218,7 +218,7 @@ namespace BelneLia.Ethylene.Downstream
                         BelneLia.Ethylene.Maths.Nlp.NlpEquation splitEquation = null;
 
                         // Set up equations based on load balance algorithm being used
-                        if (this.FlowsheetModel.PlantSettings.LoadBalanceAlgorithm == LoadBalanceRegressionAlgorithmType.PenaliseView)
+                        if (this.FlowsheetModel.PlantSettings.LoadBalanceAlgorithm == PlantSettings.PlantLoadBalanceAlgorithm.Mean)
                         {
                             splitEquation = equations.CreateEquation(
                                 this,
@@ -252,17 +252,17 @@ namespace BelneLia.Ethylene.Downstream
                                      FurnaceNodes[i].EquationPrefix,
                                      FeedNodes[iFeed].EquationPrefix,
                                      "SPLIT",
-                                     (equations.BuildMode == EquipmentNodeEquationSupport.EquationBuildMode.Nonlinear) ? "" : "IN")];
+                                     (equations.BuildMode == EquipmentNodeEquationSupport.EquationBuildMode.Plant) ? "" : "IN")];
 
-                                if (this.FlowsheetModel.PlantSettings.LoadBalanceAlgorithm == LoadBalanceRegressionAlgorithmType.PenaliseView)
+                                if (this.FlowsheetModel.PlantSettings.LoadBalanceAlgorithm == PlantSettings.PlantLoadBalanceAlgorithm.Mean)
                                 {
                                     splitEquation.AddTerm(1, v);
                                 }
 
                                 v.AddEqual(equationVariable
                                     , 1.0,
-                                    BelneLia.Ethylene.Maths.Nlp.PenaltyDeviation.LeftRight, equations.LoadBalanceFlowPenaltyEquation,
-                                    BelneLia.Ethylene.Maths.Nlp.PenaltyMode.Normal);
+                                    BelneLia.Ethylene.Maths.Nlp.PenaltyDeviation.Subtract, equations.LoadBalanceFlowPenaltyEquation,
+                                    BelneLia.Ethylene.Maths.Nlp.PenaltyMode.Linear);
                             }
                         }
                     }
@@ -289,13 +289,13 @@ namespace BelneLia.Ethylene.Downstream
                     deferSolving ? 10000000 : OutletPressure.CurrentValue,
                     OutletPressure.CurrentValue,
                     200000);
-                // The link ties the solved pressure back to the OutletPressure datum; the FromNlp
-                // collection copies the result out after the solve.
+                // The link ties the pressure to the OutletPressure datum; the input collection
+                // hands it in to the model.
                 equations.LinkAdd(_outputPressureVariable, OutletPressure, 0);
                 equations.CreateCollection(
                     this,
                     Names.Combine(EquationPrefix, "OP", "IN"),
-                    BelneLia.Ethylene.Maths.Nlp.NlpDictionary.TransferDirection.FromNlp).Add(_outputPressureVariable);
+                    BelneLia.Ethylene.Maths.Nlp.NlpDictionary.TransferDirection.Input).Add(_outputPressureVariable);
 
                 // Build the feed node equations
                 foreach (FeedNodeBase feed in FeedNodes)
@@ -385,7 +385,7 @@ namespace BelneLia.Ethylene.Downstream
                     EquationVariables = null;
                 }
 
-                if (equations.BuildMode == EquipmentNodeEquationSupport.EquationBuildMode.Nonlinear)
+                if (equations.BuildMode == EquipmentNodeEquationSupport.EquationBuildMode.Plant)
                 {
                     // The sum of the flow rate should always meet the last flow rate - only do this if not PIMS
                     BuildLoadBalanceEquations(equations);
@@ -410,7 +410,7 @@ namespace BelneLia.Ethylene.Downstream
                 BelneLia.Ethylene.Maths.Nlp.NlpVariable feedCost =
                     equations.CreateVariable(this, Names.Combine(EquationPrefix, Names.FeedCost, "IN"), deferSolving ? -1.0E+20 : this.FeedCost.CurrentValue, deferSolving ? 1.0E+20 : this.FeedCost.CurrentValue, this.FeedCost.CurrentValue, 100);
                 equations.LinkAdd(feedCost, this.FeedCost, 0);
-                equations.CreateCollection(this, Names.Combine(EquationPrefix, "OP", "IN"), BelneLia.Ethylene.Maths.Nlp.NlpDictionary.TransferDirection.FromNlp).Add(feedCost);
+                equations.CreateCollection(this, Names.Combine(EquationPrefix, "OP", "IN"), BelneLia.Ethylene.Maths.Nlp.NlpDictionary.TransferDirection.Input).Add(feedCost);
 
                 // This adds a feedCost × total flow product term to the plant feed cost equation,
                 // which requires the TotalFlow "IN" variable to exist already.
@@ -950,7 +950,7 @@ namespace BelneLia.Ethylene.Downstream
 
             if (error != null)
             {
-                error(Furnace.MessageType.Ok, "Total internal recycle solves: " + recycleIterations.ToString(), null);
+                error(Furnace.MessageType.None, "Total internal recycle solves: " + recycleIterations.ToString(), null);
             }
 
             // Check convergence of the mixers
@@ -1146,7 +1146,7 @@ namespace BelneLia.Ethylene.Downstream
                     }
                 }
 
-                return Furnace.MessageType.Ok;
+                return Furnace.MessageType.None;
             }
             catch (Exception e)
             {
@@ -1188,7 +1188,7 @@ namespace BelneLia.Ethylene.Downstream
         /// </summary>
         public Furnace.MessageType CalculateGlobals(EquipmentNodeErrorDelegate error)
         {
-            Furnace.MessageType messageType = Furnace.MessageType.Ok;
+            Furnace.MessageType messageType = Furnace.MessageType.None;
 
             double totalInput = 0;
             double totalOutput = 0;

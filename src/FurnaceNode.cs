@@ -1111,19 +1111,19 @@ namespace BelneLia.Ethylene.Downstream
             base.AddDatumsToCollection();
             Datums.AddDatum(_normalisationProtection = EnumScalarDatum.Create(FlowsheetModel.DataModel, "furnace.normalisationProtection", DatumBehaviour.Schedulable, this, true, true, false, typeof(KeyComponentProtection)));
             Datums.AddDatum(_state = EnumScalarDatum.Create(FlowsheetModel.DataModel, "furnace.furnaceState", DatumBehaviour.Schedulable, this, true, true, false, typeof(FurnaceState)));
-            Datums.AddDatum(_requestFlow = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.flowRequested", DatumBehaviour.Schedulable, this));
-            Datums.AddDatum(_minimumFlow = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.flowOverrideMinimum", DatumBehaviour.Schedulable, this));
-            Datums.AddDatum(_maximumFlow = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.flowOverrideMaximum", DatumBehaviour.Schedulable, this));
+            Datums.AddDatum(_requestFlow = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.flowRequested", DatumBehaviour.Schedulable, this, true, true));
+            Datums.AddDatum(_minimumFlow = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.flowOverrideMinimum", DatumBehaviour.Schedulable, this, true, true));
+            Datums.AddDatum(_maximumFlow = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.flowOverrideMaximum", DatumBehaviour.Schedulable, this, true, true));
             Datums.AddDatum(_nettMinimumFlow = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.flowNettMinimum", DatumBehaviour.Intermediate, this, false, true)).SupportedSolvers = SupportedSolvers.LP;
             Datums.AddDatum(_nettMaximumFlow = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.flowNettMaximum", DatumBehaviour.Intermediate, this, false, true)).SupportedSolvers = SupportedSolvers.LP;
             RequestFlow.MinWarningDatum = CalculatedFeedFlowRateDatum.MinWarningDatum = _nettMinimumFlow;
             RequestFlow.MaxWarningDatum = CalculatedFeedFlowRateDatum.MaxWarningDatum = _nettMaximumFlow;
-            Datums.AddDatum(_requestControl = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.controlRequested", DatumBehaviour.Schedulable, this));
+            Datums.AddDatum(_requestControl = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.controlRequested", DatumBehaviour.Schedulable, this, true, true));
             _requestControl.SupportedSolvers = SupportedSolvers.Sequential;
             _requestControl.DefaultValueDatum = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.controlDefault", DatumBehaviour.Intermediate, this, false, true);
-            Datums.AddDatum(_minimumControl = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.controlOverrideMinimum", DatumBehaviour.Schedulable, this));
+            Datums.AddDatum(_minimumControl = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.controlOverrideMinimum", DatumBehaviour.Schedulable, this, true, true));
             _minimumControl.MinErrorDatum = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.controlConfiguredMinimum", DatumBehaviour.Intermediate, this, false, true);
-            Datums.AddDatum(_maximumControl = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.controlOverrideMaximum", DatumBehaviour.Schedulable, this));
+            Datums.AddDatum(_maximumControl = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.controlOverrideMaximum", DatumBehaviour.Schedulable, this, true, true));
             _maximumControl.MaxErrorDatum = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.controlConfiguredMaximum", DatumBehaviour.Intermediate, this, false, true);
             Datums.AddDatum(_nettMinimumControl = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.controlNettMinimum", DatumBehaviour.Intermediate, this, false, true));
             Datums.AddDatum(_nettMaximumControl = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.controlNettMaximum", DatumBehaviour.Intermediate, this, false, true));
@@ -1133,25 +1133,25 @@ namespace BelneLia.Ethylene.Downstream
             _requestControl.Units = _minimumControl.Units = _maximumControl.Units = _nettMinimumControl.Units = _nettMaximumControl.Units = _actualControl.Units = _controlUOM;
             _requestControl.MinWarningDatum = _actualControl.MinWarningDatum = _nettMinimumControl;
             _requestControl.MaxWarningDatum = _actualControl.MaxWarningDatum = _nettMaximumControl;
-            Datums.AddDatum(_requestSH = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.steamRatioRequested", DatumBehaviour.Schedulable, this));
+            Datums.AddDatum(_requestSH = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.steamRatioRequested", DatumBehaviour.Schedulable, this, true, true));
             _requestSH.SupportedSolvers = SupportedSolvers.Sequential;
             _requestSH.DefaultValueDatum = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.steamRatioDefault", DatumBehaviour.Intermediate, this, false, true);
-            Datums.AddDatum(_minimumSH = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.steamRatioOverrideMinimum", DatumBehaviour.Schedulable, this));
-            Datums.AddDatum(_maximumSH = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.steamRatioOverrideMaximum", DatumBehaviour.Schedulable, this));
+            Datums.AddDatum(_minimumSH = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.steamRatioOverrideMinimum", DatumBehaviour.Schedulable, this, true, true));
+            Datums.AddDatum(_maximumSH = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.steamRatioOverrideMaximum", DatumBehaviour.Schedulable, this, true, true));
             Datums.AddDatum(_nettMinimumSH = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.steamRatioNettMinimum", DatumBehaviour.Intermediate, this, false, true)).SupportedSolvers = SupportedSolvers.LP;
             Datums.AddDatum(_nettMaximumSH = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.steamRatioNettMaximum", DatumBehaviour.Intermediate, this, false, true)).SupportedSolvers = SupportedSolvers.LP;
             Datums.AddDatum(_actualSH = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.steamRatioAchieved", DatumBehaviour.Output, this, false, true));
             _requestSH.MinWarningDatum = _actualSH.MinWarningDatum = _nettMinimumSH;
             _requestSH.MaxWarningDatum = _actualSH.MaxWarningDatum = _nettMaximumSH;
-            Datums.AddDatum(_inletTemp = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.inletTemperature", DatumBehaviour.Schedulable, this));
-            Datums.AddDatum(_efficiency = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.firingEfficiency", DatumBehaviour.Schedulable, this));
-            Datums.AddDatum(_cokeThickness = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.cokeThickness", DatumBehaviour.Schedulable, this));
+            Datums.AddDatum(_inletTemp = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.inletTemperature", DatumBehaviour.Schedulable, this, true, true));
+            Datums.AddDatum(_efficiency = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.firingEfficiency", DatumBehaviour.Schedulable, this, true, true));
+            Datums.AddDatum(_cokeThickness = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.cokeThickness", DatumBehaviour.Schedulable, this, true, true));
 
             Datums.AddDatum(_maximumCokeRate = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.cokingRate", DatumBehaviour.Output, this, false, true));
             Datums.AddDatum(_severity = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.severity", DatumBehaviour.Output, this, false, true));
             Datums.AddDatum(_coilDeltaP = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.coilPressureDrop", DatumBehaviour.Output, this, false, true));
             Datums.AddDatum(_coilTemp = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.coilTemperature", DatumBehaviour.Output, this, false, true));
-            Datums.AddDatum(_maximumTMTLimit = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.tmtOverrideMaximum", DatumBehaviour.Schedulable, this));
+            Datums.AddDatum(_maximumTMTLimit = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.tmtOverrideMaximum", DatumBehaviour.Schedulable, this, true, true));
             Datums.AddDatum(_actualMaximumTMT = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.maximumTMT", DatumBehaviour.Output, this, false, true));
             _actualMaximumTMT.MaxWarningDatum = _maximumTMTLimit;
             Datums.AddDatum(_duty = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.duty", DatumBehaviour.Output, this, false, true));
@@ -1159,13 +1159,13 @@ namespace BelneLia.Ethylene.Downstream
             Datums.AddDatum(_nettMaximumDuty = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.dutyNettMaximum", DatumBehaviour.Intermediate, this, false, true)).SupportedSolvers = SupportedSolvers.LP;
             _duty.MinWarningDatum = _nettMinimumDuty;
             _duty.MaxWarningDatum = _nettMaximumDuty;
-            Datums.AddDatum(_dutyCost = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.dutyUnitCost", DatumBehaviour.Schedulable, this));
+            Datums.AddDatum(_dutyCost = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.dutyUnitCost", DatumBehaviour.Schedulable, this, true, true));
             Datums.AddDatum(_dutyActualCost = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.dutyTotalCost", DatumBehaviour.Output, this, false, true));
             Datums.AddDatum(_transferTemp = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.transferTemperature", DatumBehaviour.Output, this, false, true));
             Datums.AddDatum(_transferDeltaP = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.transferPressureDrop", DatumBehaviour.Output, this, false, true));
             Datums.AddDatum(_decokeTime = DoubleScalarDatum.Create(FlowsheetModel.DataModel, "furnace.timeToDecoke", DatumBehaviour.Output, this, false, true));
 
-            Datums.AddDatum(_scaling = CompositionScalingListDatum.Create(FlowsheetModel.DataModel, "furnace.scaling", DatumBehaviour.Configurable, this));
+            Datums.AddDatum(_scaling = CompositionScalingListDatum.Create(FlowsheetModel.DataModel, "furnace.scaling", DatumBehaviour.Configurable, this, true, true, null));
             Datums.AddDatum(_outputMassComposition = new MassFlowCompositionDatum(
                                                          "OutputMassFlows",
                                                          Properties.Resources.OutputMassComposition,
@@ -1635,11 +1635,11 @@ namespace BelneLia.Ethylene.Downstream
                             double flowNormalised = formula == null ? 0.0 : formula.Value();
                             if (Double.IsNaN(flowNormalised) || Double.IsInfinity(flowNormalised))
                             {
-                                ok = CombineErrors(ok, MessageType.Fatal);
+                                ok = CombineErrors(ok, MessageType.Error);
                                 // formula.Output is read here even though formula was null-checked
                                 // above. A null formula gives 0, though, so this path is not
                                 // reached in that case.
-                                error(MessageType.Fatal, String.Format(CultureInfo.CurrentCulture, Properties.Resources.UnableToCalculate, formula.Output, flowNormalised), this);
+                                error(MessageType.Error, String.Format(CultureInfo.CurrentCulture, Properties.Resources.UnableToCalculate, formula.Output, flowNormalised), this);
                                 flowNormalised = 0;
                             }
                             outputMassFlow[i] = flowNormalised;

@@ -291,7 +291,7 @@ namespace BelneLia.Ethylene.Downstream
             NlpVariable amountUsed;
             // Mass flow constraints reuse the node's summed mass flow variable rather than
             // building a weighted sum.
-            if (Constraint.ConstraintType == EquipmentNodeDataSupport.MassFlowTypeEntry.MassFlowType)
+            if (Constraint.ConstraintType == ConstraintType.TotalMassFlow)
             {
                 amountUsed = equations.BuildMassFlowSumVariable(this);
             }
@@ -300,7 +300,7 @@ namespace BelneLia.Ethylene.Downstream
                 // Free variable, bounded by plus or minus 1e20, which the equation below sets
                 // equal to the weighted sum.
                 amountUsed = equations.CreateVariable(this, Names.Combine(new[] { EquationPrefix, "CONSTRAINT" }), -1e20, 1e20, 0, 1);
-                NlpEquation e = equations.CreateEquation(this, Names.Combine(new[] { EquationPrefix, "CONSTRAINT" }), NlpEquationType.eq, 0);
+                NlpEquation e = equations.CreateEquation(this, Names.Combine(new[] { EquationPrefix, "CONSTRAINT" }), NlpEquationType.Equal, 0);
                 // The equation reads -amountUsed + sum(weight[i] * x[i]) = 0, so amountUsed =
                 // sum(weight[i] * x[i]). For example, weights 1 and 0.5 on flows 10 and 4 give 12.
                 e.AddTerm(-1, amountUsed);
@@ -319,18 +319,18 @@ namespace BelneLia.Ethylene.Downstream
             if (pims)
             {
                 // for pims simply provide the lower and upper bounds on the variable
-                NlpDictionary outputs = equations.CreateCollection(this, Names.Combine(new[] { EquationPrefix, "CONSTRAINT", "OUT" }), NlpDictionary.TransferDirection.Outputs);
+                NlpDictionary outputs = equations.CreateCollection(this, Names.Combine(new[] { EquationPrefix, "CONSTRAINT", "OUT" }), NlpDictionary.TransferDirection.Output);
                 outputs.Add(amountUsed);
             }
             else
             {
                 // for optimisation create a penalty variable to apply the primal equations and allow the violations to be measured
-                NlpDictionary inputs = equations.CreateCollection(this, Names.Combine(new[] { EquationPrefix, "OP", "IN" }), NlpDictionary.TransferDirection.Inputs);
+                NlpDictionary inputs = equations.CreateCollection(this, Names.Combine(new[] { EquationPrefix, "OP", "IN" }), NlpDictionary.TransferDirection.Input);
                 // All four values equal the penalty, so the solver treats it as a fixed input;
                 // LinkAdd ties it back to the penalty datum.
                 NlpVariable penalty = equations.CreateVariable(this, Names.Combine(new[] { EquationPrefix, "PENALTY", "IN" }), Constraint.Penalty, Constraint.Penalty, Constraint.Penalty, Constraint.Penalty);
                 inputs.Add(penalty);
-                equations.LinkAdd(penalty, Constraint.PenaltyDatum);
+                equations.LinkAdd(penalty, Constraint.PenaltyDatum, 0);
 
                 // set the limit as a fixed value or as an optimisable variable
                 if (!Double.IsNaN(Constraint.MaximumValue))
@@ -342,15 +342,15 @@ namespace BelneLia.Ethylene.Downstream
                         // This branch only runs when not in PIMS mode, so the bounds and start
                         // value all resolve to the maximum itself.
                         NlpVariable limit = equations.CreateVariable(this, Names.Combine(new[] { EquationPrefix, "MAX", "IN" }), pims ? -1e20 : Constraint.MaximumValue, pims ? 1e20 : Constraint.MaximumValue, Constraint.MaximumValue, 1.0);
-                        equations.LinkAdd(limit, Constraint.MaximumDatum);
+                        equations.LinkAdd(limit, Constraint.MaximumDatum, 0);
                         inputs.Add(limit);
                         // A breach above the maximum is allowed but costs the penalty in the
                         // constraint penalty equation.
-                        amountUsed.AddMaximum(limit, 1d, penalty, PenaltyDeviation.Up, equations.ConstraintPenaltyEquation, PenaltyMode.SoftConstraint);
+                        amountUsed.AddMaximum(limit, 1d, penalty, PenaltyDeviation.Subtract, equations.ConstraintPenaltyEquation, PenaltyMode.Linear);
                     }
                     else
                     {
-                        amountUsed.AddMaximum(Constraint.MaximumValue, 1d, penalty, PenaltyDeviation.Up, equations.ConstraintPenaltyEquation, PenaltyMode.SoftConstraint);
+                        amountUsed.AddMaximum(Constraint.MaximumValue, 1d, penalty, PenaltyDeviation.Subtract, equations.ConstraintPenaltyEquation, PenaltyMode.Linear);
                     }
                 }
                 if (!Double.IsNaN(Constraint.MinimumValue))
@@ -359,14 +359,13 @@ namespace BelneLia.Ethylene.Downstream
                     {
                         // As with the maximum, the bounds here resolve to the minimum value.
                         NlpVariable limit = equations.CreateVariable(this, Names.Combine(new[] { EquationPrefix, "MIN", "IN" }), pims ? -1e20 : Constraint.MinimumValue, pims ? 1e20 : Constraint.MinimumValue, Constraint.MinimumValue, 1.0);
-                        equations.LinkAdd(limit, Constraint.MinimumDatum);
+                        equations.LinkAdd(limit, Constraint.MinimumDatum, 0);
                         inputs.Add(limit);
-                        // The minimum also uses PenaltyDeviation.Up, the same as the maximum.
-                        amountUsed.AddMinimum(limit, 1d, penalty, PenaltyDeviation.Up, equations.ConstraintPenaltyEquation, PenaltyMode.SoftConstraint);
+                        amountUsed.AddMinimum(limit, 1d, penalty, PenaltyDeviation.Subtract, equations.ConstraintPenaltyEquation, PenaltyMode.Linear);
                     }
                     else
                     {
-                        amountUsed.AddMinimum(Constraint.MinimumValue, 1d, penalty, PenaltyDeviation.Up, equations.ConstraintPenaltyEquation, PenaltyMode.SoftConstraint);
+                        amountUsed.AddMinimum(Constraint.MinimumValue, 1d, penalty, PenaltyDeviation.Subtract, equations.ConstraintPenaltyEquation, PenaltyMode.Linear);
                     }
                 }
             }
@@ -439,7 +438,7 @@ namespace BelneLia.Ethylene.Downstream
             Double value;
             // This must match the choice in BuildEquationsPhase1 so the reported value is the same
             // quantity the equations constrain.
-            if (_constraint.ConstraintType == EquipmentNodeDataSupport.MassFlowTypeEntry.MassFlowType)
+            if (_constraint.ConstraintType == ConstraintType.TotalMassFlow)
             {
                 value = CalculatedCurrentFeedFlowRate;
             }
@@ -542,7 +541,7 @@ namespace BelneLia.Ethylene.Downstream
 
             // create the equation you add together the relevant variables to calculate the amount you are using by
             NlpVariable amountUsed = equations.CreateVariable(this, Names.Combine(new[] { EquationPrefix, "CONSTRAINT" }), -1e20, 1e20, 0, 1); // yes, we sum the constraints
-            NlpEquation e = equations.CreateEquation(this, Names.Combine(new[] { EquationPrefix, "CONSTRAINT" }), NlpEquationType.eq, 0);
+            NlpEquation e = equations.CreateEquation(this, Names.Combine(new[] { EquationPrefix, "CONSTRAINT" }), NlpEquationType.Equal, 0);
             e.AddTerm(-1, amountUsed);
 
             foreach (MultipleConstraintItem item in Constraint)
@@ -577,13 +576,13 @@ namespace BelneLia.Ethylene.Downstream
             if (equations.BuildMode == EquipmentNodeEquationSupport.EquationBuildMode.PIMS)
             {
                 // for pims simply provide the lower and upper bounds on the variable
-                NlpDictionary outputs = equations.CreateCollection(this, Names.Combine(new[] { EquationPrefix, "CONSTRAINT", "OUT" }), NlpDictionary.TransferDirection.Outputs);
+                NlpDictionary outputs = equations.CreateCollection(this, Names.Combine(new[] { EquationPrefix, "CONSTRAINT", "OUT" }), NlpDictionary.TransferDirection.Output);
                 outputs.Add(amountUsed);
             }
             else
             {
                 // for optimisation create a penalty variable to apply the primal equations and allow the violations to be measured
-                NlpDictionary inputs = equations.CreateCollection(this, Names.Combine(new[] { EquationPrefix, "OP", "IN" }), NlpDictionary.TransferDirection.Inputs);
+                NlpDictionary inputs = equations.CreateCollection(this, Names.Combine(new[] { EquationPrefix, "OP", "IN" }), NlpDictionary.TransferDirection.Input);
 
                 // set the limit as a fixed value or as an optimisable variable
                 if (!Double.IsNaN(Constraint.MaximumValue))
@@ -596,15 +595,15 @@ namespace BelneLia.Ethylene.Downstream
                                                                                             Constraint.MaximumValue,
                                                                                             Constraint.MaximumValue,
                                                                                             Constraint.MaximumValue, 1.0);
-                        equations.LinkAdd(limit, Constraint.MaximumDatum);
+                        equations.LinkAdd(limit, Constraint.MaximumDatum, 0);
                         inputs.Add(limit);
                         // Unlike ConstraintNode, no penalty variable is created; the penalty value
                         // is passed directly.
-                        amountUsed.AddMaximum(limit, Constraint.Penalty, PenaltyDeviation.Up, equations.ConstraintPenaltyEquation, PenaltyMode.SoftConstraint);
+                        amountUsed.AddMaximum(limit, Constraint.Penalty, PenaltyDeviation.Subtract, equations.ConstraintPenaltyEquation, PenaltyMode.Linear);
                     }
                     else
                     {
-                        amountUsed.AddMaximum(Constraint.MaximumValue, Constraint.Penalty, PenaltyDeviation.Up, equations.ConstraintPenaltyEquation, PenaltyMode.SoftConstraint);
+                        amountUsed.AddMaximum(Constraint.MaximumValue, Constraint.Penalty, PenaltyDeviation.Subtract, equations.ConstraintPenaltyEquation, PenaltyMode.Linear);
                     }
                 }
                 if (!Double.IsNaN(Constraint.MinimumValue))
@@ -615,13 +614,13 @@ namespace BelneLia.Ethylene.Downstream
                                                                                             Constraint.MinimumValue,
                                                                                             Constraint.MinimumValue,
                                                                                             Constraint.MinimumValue, 1.0);
-                        equations.LinkAdd(limit, Constraint.MinimumDatum);
+                        equations.LinkAdd(limit, Constraint.MinimumDatum, 0);
                         inputs.Add(limit);
-                        amountUsed.AddMinimum(limit, Constraint.Penalty, PenaltyDeviation.Up, equations.ConstraintPenaltyEquation, PenaltyMode.SoftConstraint);
+                        amountUsed.AddMinimum(limit, Constraint.Penalty, PenaltyDeviation.Subtract, equations.ConstraintPenaltyEquation, PenaltyMode.Linear);
                     }
                     else
                     {
-                        amountUsed.AddMinimum(Constraint.MinimumValue, Constraint.Penalty, PenaltyDeviation.Up, equations.ConstraintPenaltyEquation, PenaltyMode.SoftConstraint);
+                        amountUsed.AddMinimum(Constraint.MinimumValue, Constraint.Penalty, PenaltyDeviation.Subtract, equations.ConstraintPenaltyEquation, PenaltyMode.Linear);
                     }
                 }
             }

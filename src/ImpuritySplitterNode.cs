@@ -80,14 +80,14 @@ namespace BelneLia.Ethylene.Downstream
                                 1.0);
 
                             // This is the mass balance: inlet = outlet 1 + outlet 2.
-                            equations.CreateEquation(this, String.Format("{0}_{1}", EquationCompositionVariableName(i), "1"), NlpEquationType.EqualsZero, 0.0)
+                            equations.CreateEquation(this, String.Format("{0}_{1}", EquationCompositionVariableName(i), "1"), NlpEquationType.Equal, 0.0)
                                 .AddTerm(-1.0, Downstream[0].EquationVariables[i])
                                 .AddTerm(+1.0, EquationVariables[i])
                                 .AddTerm(-1.0, Downstream[1].EquationVariables[i]);
 
                             // Outlet 2's component flow equals its fraction times outlet 2's total
                             // flow. For example, 0.01 × 50 = 0.5.
-                            equations.CreateEquation(this, String.Format("{0}_{1}", EquationCompositionVariableName(i), "2"), NlpEquationType.EqualsZero, 0.0)
+                            equations.CreateEquation(this, String.Format("{0}_{1}", EquationCompositionVariableName(i), "2"), NlpEquationType.Equal, 0.0)
                                 .AddTerm(-1.0, Downstream[1].EquationVariables[i])
                                 .AddTerm(Streams[1][i], totalFlow2);
 
@@ -118,11 +118,11 @@ namespace BelneLia.Ethylene.Downstream
 
                         // Outlet 1's component flow equals Streams[0][i] times outlet 1's total
                         // flow. The second equation balances the rest into outlet 2.
-                        equations.CreateEquation(this, String.Format("{0}_{1}", EquationCompositionVariableName(i), "1"), NlpEquationType.EqualsZero, 0.0)
+                        equations.CreateEquation(this, String.Format("{0}_{1}", EquationCompositionVariableName(i), "1"), NlpEquationType.Equal, 0.0)
                             .AddTerm(-1.0, Downstream[0].EquationVariables[i])
                             .AddTerm(Streams[0][i], totalFlow1);
 
-                        equations.CreateEquation(this, String.Format("{0}_{1}", EquationCompositionVariableName(i), "2"), NlpEquationType.EqualsZero, 0.0)
+                        equations.CreateEquation(this, String.Format("{0}_{1}", EquationCompositionVariableName(i), "2"), NlpEquationType.Equal, 0.0)
                             .AddTerm(-1.0, Downstream[1].EquationVariables[i])
                             .AddTerm(1.0, EquationVariables[i])
                             .AddTerm(-1.0, Downstream[0].EquationVariables[i]);
@@ -290,7 +290,7 @@ namespace BelneLia.Ethylene.Downstream
                 {
                     p1.EndUpdate();
                 }
-                return MessageType.Ok;
+                return MessageType.None;
             }
             catch (Exception ex)
             {

@@ -328,7 +328,7 @@ namespace BelneLia.Ethylene.Downstream
 			NlpDictionary vars = null;
 			if (pims)
 			{
-				vars = equations.CreateCollection(this, Names.Combine(EquationPrefix, "SPLIT", "IN"), NlpDictionary.TransferDirection.In);
+				vars = equations.CreateCollection(this, Names.Combine(EquationPrefix, "SPLIT", "IN"), NlpDictionary.TransferDirection.Input);
 			}
 
 			// Create generic variables
@@ -360,7 +360,7 @@ namespace BelneLia.Ethylene.Downstream
 									NlpVariable flowVar = equations.CreateVariable(this, Names.Combine(EquationPrefix, furnaces[furnaceIndex].EquationPrefix, streams[streamIndex].EquationPrefix, Names.Flow), -1.0, 500.0, manifold[furnaceIndex, streamIndex] * streams[streamIndex].EstimatedCurrentMassFlowRate, 1.0);
 
 									// Create the equation x = y*z
-									equations.CreateEquation(this, flowVar.Name, NlpEquationType.Equality, 0.0).AddTerm(-1.0, flowVar).AddTerm(1.0, _manifoldSplit[furnaceIndex, streamIndex], equations.BuildMassFlowSumVariable(streams[streamIndex]));
+									equations.CreateEquation(this, flowVar.Name, NlpEquationType.Equal, 0.0).AddTerm(-1.0, flowVar).AddTerm(1.0, _manifoldSplit[furnaceIndex, streamIndex], equations.BuildMassFlowSumVariable(streams[streamIndex]));
 									equations.AddDefibrillationEquations(this, flowVar, null, "flow", UpdateLastManifold, new LinkUpdateData(streamIndex, furnaceIndex));
 								}
 							}
@@ -384,7 +384,7 @@ namespace BelneLia.Ethylene.Downstream
 				// Create stream summation equations (these apply to a fired heater only
 				for (int streamIndex = 0; streamIndex < streamCount; ++streamIndex)
 				{
-					NlpEquation eq = equations.CreateEquation(this, Names.Combine(EquationPrefix, streams[streamIndex].EquationPrefix, "SPLIT", "SUM"), NlpEquationType.Equality, 1.0);
+					NlpEquation eq = equations.CreateEquation(this, Names.Combine(EquationPrefix, streams[streamIndex].EquationPrefix, "SPLIT", "SUM"), NlpEquationType.Equal, 1.0);
 					for (int furnaceIndex = 0; furnaceIndex < furnaceCount; ++furnaceIndex)
 					{
 						if (_manifoldSplit[furnaceIndex, streamIndex] != null)
@@ -408,7 +408,7 @@ namespace BelneLia.Ethylene.Downstream
 							// same way.
 							if (headerSplit[furnaceIndex, headerIndex] != null && streamHeaders[streamIndex] == headerIndex)
 							{
-								equations.CreateEquation(this, Names.Combine(EquationPrefix, string.Format(CultureInfo.InvariantCulture, "H{0}_", headerIndex), furnaces[furnaceIndex].EquationPrefix, streams[streamIndex].EquationPrefix), NlpEquationType.Equality, 0.0).AddTerm(-1.0, headerSplit[furnaceIndex, headerIndex]).AddTerm(1.0, _manifoldSplit[furnaceIndex, streamIndex]);
+								equations.CreateEquation(this, Names.Combine(EquationPrefix, string.Format(CultureInfo.InvariantCulture, "H{0}_", headerIndex), furnaces[furnaceIndex].EquationPrefix, streams[streamIndex].EquationPrefix), NlpEquationType.Equal, 0.0).AddTerm(-1.0, headerSplit[furnaceIndex, headerIndex]).AddTerm(1.0, _manifoldSplit[furnaceIndex, streamIndex]);
 							}
 						}
 					}
@@ -437,7 +437,7 @@ namespace BelneLia.Ethylene.Downstream
 								// split × stream composition.
 								if (eq[compIndex] == null)
 								{
-									eq[compIndex] = equations.CreateEquation(this, furnaces[furnaceIndex].EquationCompositionVariableName(compIndex, "FEED"), NlpEquationType.Equality, 0.0);
+									eq[compIndex] = equations.CreateEquation(this, furnaces[furnaceIndex].EquationCompositionVariableName(compIndex, "FEED"), NlpEquationType.Equal, 0.0);
 									furnaces[furnaceIndex].EquationVariables[compIndex] = equations.CreateVariable(this, eq[compIndex].Name, -1.0, 500.0, Math.Max(0.0, furnaces[furnaceIndex].CalculatedCurrentFullMassComposition[compIndex]), 1.0);
 									eq[compIndex].AddTerm(-1.0, furnaces[furnaceIndex].EquationVariables[compIndex]);
 								}
@@ -634,8 +634,8 @@ namespace BelneLia.Ethylene.Downstream
 			}
 			if (!anyEntries)
 			{
-				error(MessageType.Severe, Properties.Resources.NoManifoldEntries, this);
-				err = CombineErrors(err, MessageType.Severe);
+				error(MessageType.Error, Properties.Resources.NoManifoldEntries, this);
+				err = CombineErrors(err, MessageType.Error);
 			}
 			return err;
 		}

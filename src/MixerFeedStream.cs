@@ -1019,10 +1019,10 @@ namespace BelneLia.Ethylene.Downstream
             {
                 if (!EquipmentNodeDataSupport.BuildInternalStreamList(_node, true).Contains(_internalStreamNode))
                 {
-                    messageType = EquipmentNodeBase.CombineErrors(messageType, BelneLia.Ethylene.Furnace.MessageType.Core);
+                    messageType = EquipmentNodeBase.CombineErrors(messageType, BelneLia.Ethylene.Furnace.MessageType.Error);
                     if (error != null)
                     {
-                        error(BelneLia.Ethylene.Furnace.MessageType.Core, string.Format(CultureInfo.CurrentCulture, Downstream.Properties.Resources.Mixer4, _node.Name + " " + this.MixStreamName, _internalStreamNode.Name), _node);
+                        error(BelneLia.Ethylene.Furnace.MessageType.Error, string.Format(CultureInfo.CurrentCulture, Downstream.Properties.Resources.Mixer4, _node.Name + " " + this.MixStreamName, _internalStreamNode.Name), _node);
                     }
                     
                 }
@@ -1035,22 +1035,22 @@ namespace BelneLia.Ethylene.Downstream
             // culture. IsDuplicateName reports through the error callback itself.
             if (!_node.FlowsheetModel.PlantSettings.ValidNamePattern.IsMatch(this.MixStreamName))
             {
-                messageType = EquipmentNodeBase.CombineErrors(messageType, BelneLia.Ethylene.Furnace.MessageType.Core);
+                messageType = EquipmentNodeBase.CombineErrors(messageType, BelneLia.Ethylene.Furnace.MessageType.Error);
                 if (error != null)
                 {
-                    error(BelneLia.Ethylene.Furnace.MessageType.Core, string.Format(CultureInfo.CurrentCulture, Downstream.Properties.Resources.InvalidFeedStreamName, this.MixStreamName), _node);
+                    error(BelneLia.Ethylene.Furnace.MessageType.Error, string.Format(CultureInfo.CurrentCulture, Downstream.Properties.Resources.InvalidFeedStreamName, this.MixStreamName), _node);
                 }
             }
             else if (EquipmentNodeDataSupport.IsDuplicateName(_node, this.MixStreamName, error))
             {
-                messageType = EquipmentNodeBase.CombineErrors(messageType, BelneLia.Ethylene.Furnace.MessageType.Core);
+                messageType = EquipmentNodeBase.CombineErrors(messageType, BelneLia.Ethylene.Furnace.MessageType.Error);
             }
             else if (string.Equals(_node.Name, this.MixStreamName, StringComparison.CurrentCultureIgnoreCase))
             {
-                messageType = EquipmentNodeBase.CombineErrors(messageType, BelneLia.Ethylene.Furnace.MessageType.Core);
+                messageType = EquipmentNodeBase.CombineErrors(messageType, BelneLia.Ethylene.Furnace.MessageType.Error);
                 if (error != null)
                 {
-                    error(BelneLia.Ethylene.Furnace.MessageType.Core, string.Format(CultureInfo.CurrentCulture, Downstream.Properties.Resources.InvalidFeedStreamName, this.MixStreamName), _node);
+                    error(BelneLia.Ethylene.Furnace.MessageType.Error, string.Format(CultureInfo.CurrentCulture, Downstream.Properties.Resources.InvalidFeedStreamName, this.MixStreamName), _node);
                 }
             }
 
@@ -1071,10 +1071,10 @@ namespace BelneLia.Ethylene.Downstream
             if (currentFlow < 0.0)
             {
                 // Do not allow negative mixing fractions
-                messageType = EquipmentNodeBase.CombineErrors(messageType, BelneLia.Ethylene.Furnace.MessageType.Core);
+                messageType = EquipmentNodeBase.CombineErrors(messageType, BelneLia.Ethylene.Furnace.MessageType.Error);
                 if (error != null)
                 {
-                    error(BelneLia.Ethylene.Furnace.MessageType.Core, string.Format(CultureInfo.CurrentCulture, Downstream.Properties.Resources.Mixer1, _node.Name + " " + this.MixStreamName), _node);
+                    error(BelneLia.Ethylene.Furnace.MessageType.Error, string.Format(CultureInfo.CurrentCulture, Downstream.Properties.Resources.Mixer1, _node.Name + " " + this.MixStreamName), _node);
                 }
             }
             else if (IsSignificantly.LessThan(currentFlow, _minimumFlow.CurrentValue))
@@ -1097,7 +1097,7 @@ namespace BelneLia.Ethylene.Downstream
             // Without a composition, the check stops here with an error.
             if (this.MixStreamComposition == null)
             {
-                messageType = EquipmentNodeBase.CombineErrors(messageType, BelneLia.Ethylene.Furnace.MessageType.Core);
+                messageType = EquipmentNodeBase.CombineErrors(messageType, BelneLia.Ethylene.Furnace.MessageType.Error);
                 return messageType;
             }
 
@@ -1106,10 +1106,10 @@ namespace BelneLia.Ethylene.Downstream
             // A composition that uses combined components is an error for a mixing stream.
             if (_node.FlowsheetModel.CheckStreamUsingCombinedComponents(this.MixStreamComposition))
             {
-                messageType = EquipmentNodeBase.CombineErrors(messageType, BelneLia.Ethylene.Furnace.MessageType.Core);
+                messageType = EquipmentNodeBase.CombineErrors(messageType, BelneLia.Ethylene.Furnace.MessageType.Error);
                 if (error != null)
                 {
-                    error(BelneLia.Ethylene.Furnace.MessageType.Core, string.Format(CultureInfo.CurrentCulture, Downstream.Properties.Resources.HighMwInMixStream, _node.Name + " " + this.MixStreamName), _node);
+                    error(BelneLia.Ethylene.Furnace.MessageType.Error, string.Format(CultureInfo.CurrentCulture, Downstream.Properties.Resources.HighMwInMixStream, _node.Name + " " + this.MixStreamName), _node);
                 }
             }
             return messageType;

@@ -222,7 +222,7 @@ namespace BelneLia.Ethylene.Downstream
 							{
 								try
 								{
-									NlpEquation massFlowEquation = equations.CreateEquation(this, massFlowName, NlpEquationType.Eq, zero).AddTerm(-1.0,
+									NlpEquation massFlowEquation = equations.CreateEquation(this, massFlowName, NlpEquationType.Equal, zero).AddTerm(-1.0,
 										Downstream[0].EquationVariables[index]);
 
 									if (EquationVariables[index] != null)
@@ -267,7 +267,7 @@ namespace BelneLia.Ethylene.Downstream
 						Downstream[0].EquationVariables[index] = equations.CreateVariable(this, Names.Combine(EquationCompositionVariableName(index), "MIX"), -1.0, 500.0,
 							Math.Max(0.0, Downstream[0].CalculatedCurrentFullMassComposition[index]), 1.0);
 
-						equations.CreateEquation(this, Names.Combine(EquationCompositionVariableName(index), "MIX"), NlpEquationType.Eq, zero)
+						equations.CreateEquation(this, Names.Combine(EquationCompositionVariableName(index), "MIX"), NlpEquationType.Equal, zero)
 							.AddTerm(-1.0, Downstream[0].EquationVariables[index])
 							.AddTerm(1.0, EquationVariables[index])
 							.AddTerm(1.0, InternalStreamNode.EquationVariables[index]);
@@ -282,9 +282,9 @@ namespace BelneLia.Ethylene.Downstream
 			// collection takes values it reports back, so which one a flow variable lands in
 			// decides whether it is held or solved for.
 			NlpDictionary inputFeeds = equations.CreateCollection(this, Names.Combine(EquationPrefix,
-				"OP", "IN"), NlpDictionary.TransferDirection.In);
+				"OP", "IN"), NlpDictionary.TransferDirection.Input);
 			NlpDictionary inputCosts = equations.CreateCollection(this, Names.Combine(EquationPrefix,
-				"OP", "OUT"), NlpDictionary.TransferDirection.Out);
+				"OP", "OUT"), NlpDictionary.TransferDirection.Output);
 
 			if (FixedComposition == false)
 			{
@@ -307,7 +307,7 @@ namespace BelneLia.Ethylene.Downstream
 					// and is linked back to the datum, so the scheduled value flows in as an
 					// input.
 					_massFlowVariable.Maximum = _massFlowVariable.Minimum = _mixMassFlowDatum.CurrentValue;
-					equations.LinkAdd(_massFlowVariable, _mixMassFlowDatum);
+					equations.LinkAdd(_massFlowVariable, _mixMassFlowDatum, 0);
 					inputFeeds.Add(_massFlowVariable);
 				}
 				else if (MixerType == MixingType.FlowRate && MixFlowValueType == MixingFlowValueType.Fixed)
@@ -329,7 +329,7 @@ namespace BelneLia.Ethylene.Downstream
 				{
 					_massFlowVariable = equations.CreateVariable(this, Names.Combine(EquationPrefix, Names.TotalFlow, "IN"),
 						MixMassFlow, MixMassFlow, MixMassFlow, 1.0);
-					equations.LinkAdd(_massFlowVariable, _mixMassFlowDatum);
+					equations.LinkAdd(_massFlowVariable, _mixMassFlowDatum, 0);
 					inputFeeds.Add(_massFlowVariable);
 				}
 				else if (MixerType == MixingType.FlowRate && MixFlowValueType == MixingFlowValueType.Fixed)
@@ -361,21 +361,21 @@ namespace BelneLia.Ethylene.Downstream
 
 					lumpedMinVariable = equations.CreateVariable(this, Names.Combine(_massFlowVariable.Name, "MIN",
 						"IN"), value, value, value, _massFlowVariable.Typical);
-					equations.LinkAdd(lumpedMinVariable, MinimumFlow);
+					equations.LinkAdd(lumpedMinVariable, MinimumFlow, 0);
 					inputFeeds.Add(lumpedMinVariable);
 					// The penalty is squared or linear according to the solver's plant-wide LP
 					// setting.
 					_massFlowVariable.AddMinimum(lumpedMinVariable, 1 / softWeight, 
-						PenaltyDeviation.Real, equations.OperationalPenaltyEquation,
+						PenaltyDeviation.Subtract, equations.OperationalPenaltyEquation,
 						FlowsheetModel.PlantSettings.SolverLPSettings.UsePenaltySquared ? PenaltyMode.Squared : PenaltyMode.Linear);
 
 					value = MaximumFlow.HasCurrentState(DatumState.Unknown) ? 500.0 : MaximumFlow.CurrentValue;
 					lumpedMinVariable = equations.CreateVariable(this, Names.Combine(_massFlowVariable.Name, "MAX",
 						"IN"), value, value, value, _massFlowVariable.Typical);
-					equations.LinkAdd(lumpedMinVariable, MaximumFlow);
+					equations.LinkAdd(lumpedMinVariable, MaximumFlow, 0);
 					inputFeeds.Add(lumpedMinVariable);
 					_massFlowVariable.AddMaximum(lumpedMinVariable, 1 / softWeight,
-						PenaltyDeviation.Real, equations.OperationalPenaltyEquation,
+						PenaltyDeviation.Subtract, equations.OperationalPenaltyEquation,
 						FlowsheetModel.PlantSettings.SolverLPSettings.UsePenaltySquared ? PenaltyMode.Squared : PenaltyMode.Linear);
 				}
 				else
@@ -390,7 +390,7 @@ namespace BelneLia.Ethylene.Downstream
 			// flow is added to the feed cost equation. For example, 12 t/h at a cost of 3 adds 36.
 			lumpVariable = equations.CreateVariable(this, Names.Combine(EquationPrefix, Names.MixCost, "IN"), MixStreamValue,
 				MixStreamValue, MixStreamValue, 100.0);
-			equations.LinkAdd(lumpVariable, MixStreamCostDatum);
+			equations.LinkAdd(lumpVariable, MixStreamCostDatum, 0);
 			equations.FeedCostEquation.AddTerm(1.0, _massFlowVariable, lumpVariable);
 			inputFeeds.Add(lumpVariable);
 			// Replaces any downstream composition variables, so the mixed outlet always starts
@@ -423,7 +423,7 @@ namespace BelneLia.Ethylene.Downstream
 										// The fixed flow goes on the constant side: outlet = inlet
 										// + MixMassFlow × fraction. For example, 10 × 0.2 puts 2
 										// into that component.
-										NlpEquation equation = equations.CreateEquation(this, equationVariable.Name, NlpEquationType.Eq, -MixMassFlow *
+										NlpEquation equation = equations.CreateEquation(this, equationVariable.Name, NlpEquationType.Equal, -MixMassFlow *
 											localFullComposition[index]);
 
 										equation.AddTerm(-1.0, equationVariable);
@@ -446,7 +446,7 @@ namespace BelneLia.Ethylene.Downstream
 
 										Downstream[0].EquationVariables[index] = equationVariable;
 
-										NlpEquation equation = equations.CreateEquation(this, equationVariable.Name, NlpEquationType.Eq, 0.0);
+										NlpEquation equation = equations.CreateEquation(this, equationVariable.Name, NlpEquationType.Equal, 0.0);
 
 										equation.AddTerm(-1.0, equationVariable)
 												.AddTerm(1.0, mixStreamCompositionVariables[index])
@@ -471,7 +471,7 @@ namespace BelneLia.Ethylene.Downstream
 									Downstream[0].EquationVariables[index] = equationVariable;
 
 									NlpEquation equation = equations.CreateEquation(this, equationVariable.Name,
-										NlpEquationType.Eq, 0.0);
+										NlpEquationType.Equal, 0.0);
 
 									equation.AddTerm(-1.0, equationVariable);
 
@@ -496,7 +496,7 @@ namespace BelneLia.Ethylene.Downstream
 					// FlowRatio mode ties the mix flow to the upstream total: mixFlow = ratio ×
 					// upstream total flow. For example, 0.1 × 80 gives 8.
 					NlpEquation massFlowEquation = equations.CreateEquation(this, Names.Combine(EquationPrefix, "BALANCE"),
-						NlpEquationType.Eq, 0.0);
+						NlpEquationType.Equal, 0.0);
 
 					massFlowEquation.AddTerm(-1.0, _massFlowVariable);
 					equations.BuildMassFlowSumVariable(this);
@@ -513,7 +513,7 @@ namespace BelneLia.Ethylene.Downstream
 							MixFlowValueType != MixingFlowValueType.Limited)
 						{
 							massFlowRatioVariable.Maximum = massFlowRatioVariable.Minimum = MixRatioFlow;
-							equations.LinkAdd(massFlowRatioVariable, _mixRatioDatum);
+							equations.LinkAdd(massFlowRatioVariable, _mixRatioDatum, 0);
 							inputFeeds.Add(massFlowRatioVariable);
 						}
 						else
@@ -538,7 +538,7 @@ namespace BelneLia.Ethylene.Downstream
 							Downstream[0].EquationVariables[index] = massFlowCompositionVariable;
 
 							NlpEquation massFlowCompositionEquation = equations.CreateEquation(this, massFlowCompositionVariable.Name,
-								NlpEquationType.Eq, 0.0);
+								NlpEquationType.Equal, 0.0);
 
 							massFlowCompositionEquation.AddTerm(-1.0, massFlowCompositionVariable);
 
@@ -922,7 +922,7 @@ namespace BelneLia.Ethylene.Downstream
 			if (InternalStreamNode == null)
 			{
 				ParameterDatumSupport.SetDatumBehaviourType(_mixStreamCompositionDatum, _fixedComposition ?
-					DatumBehaviour.Input : DatumBehaviour.Configurable);
+					DatumBehaviour.DesignTime : DatumBehaviour.Configurable);
 				ParameterDatumSupport.SetDatumBehaviourType(_mixStreamCostDatum, DatumBehaviour.Schedulable);
 
 			}
@@ -1215,7 +1215,7 @@ namespace BelneLia.Ethylene.Downstream
 
 		internal override MessageType Simulate(EquipmentNodeErrorDelegate error)
 		{
-			const MessageType rv = MessageType.Normal;
+			const MessageType rv = MessageType.None;
 
 			try
 			{
@@ -1295,7 +1295,7 @@ namespace BelneLia.Ethylene.Downstream
 			if (InternalStreamNode != null && InternalStreamNode is InternalStreamNode &&
 				_internalStreamNode.SimulationCount != simulationCount)
 			{
-				return MessageType.Normal;
+				return MessageType.None;
 			}
 			else
 				return base.SimulateBranch(simulationCount, error);
@@ -1310,11 +1310,11 @@ namespace BelneLia.Ethylene.Downstream
 				//Check that we aren't being fed back on something we feed.
 				if (!EquipmentNodeDataSupport.BuildInternalStreamList(this, true).Contains(_internalStreamNode))
 				{
-					returnValue = CombineErrors(returnValue, MessageType.Critical);
+					returnValue = CombineErrors(returnValue, MessageType.Error);
 
 					if (error != null)
 					{
-						error(MessageType.Critical,
+						error(MessageType.Error,
 							String.Format(CultureInfo.CurrentCulture, Resources.Mixer4, Name,
 							_internalStreamNode.Name), this);
 					}
@@ -1326,23 +1326,23 @@ namespace BelneLia.Ethylene.Downstream
 			{
 				if (FlowsheetModel.PlantSettings.ValidNamePattern.IsMatch(MixStreamName) == false)
 				{
-					returnValue = CombineErrors(returnValue, MessageType.Critical);
+					returnValue = CombineErrors(returnValue, MessageType.Error);
 
 					if (error != null)
 					{
-						error(MessageType.Critical,
+						error(MessageType.Error,
 							String.Format(CultureInfo.CurrentCulture, Resources.InvalidFeedStreamName, MixStreamName), this);
 					}
 				}
 				else if (EquipmentNodeDataSupport.IsDuplicateName(this, MixStreamName, error))
-					returnValue = CombineErrors(returnValue, MessageType.Critical);
+					returnValue = CombineErrors(returnValue, MessageType.Error);
 				else if (String.Compare(Name, MixStreamName, true, CultureInfo.CurrentCulture) == 0)
 				{
-					returnValue = CombineErrors(returnValue, MessageType.Critical);
+					returnValue = CombineErrors(returnValue, MessageType.Error);
 
 					if (error != null)
 					{
-						error(MessageType.Critical,
+						error(MessageType.Error,
 							String.Format(CultureInfo.CurrentCulture, Resources.InvalidFeedStreamName, MixStreamName), this);
 					}
 				}
@@ -1361,11 +1361,11 @@ namespace BelneLia.Ethylene.Downstream
 
 			if (massFlow < 0)
 			{
-				returnValue = CombineErrors(returnValue, MessageType.Critical);
+				returnValue = CombineErrors(returnValue, MessageType.Error);
 
 				if (error != null)
 				{
-					error(MessageType.Critical,
+					error(MessageType.Error,
 						String.Format(CultureInfo.CurrentCulture, Resources.Mixer1, Name), this);
 				}
 			}
@@ -1394,11 +1394,11 @@ namespace BelneLia.Ethylene.Downstream
 
 			if (FlowsheetModel.CheckStreamUsingCombinedComponents(MixStreamComposition))
 			{
-				returnValue = CombineErrors(returnValue, MessageType.Critical);
+				returnValue = CombineErrors(returnValue, MessageType.Error);
 
 				if (error != null)
 				{
-					error(MessageType.Critical, String.Format(
+					error(MessageType.Error, String.Format(
 						CultureInfo.CurrentCulture, Resources.HighMwInMixStream, Name), this);
 				}
 			}
@@ -1454,7 +1454,7 @@ namespace BelneLia.Ethylene.Downstream
 				Boolean.TryParse(reader.GetAttribute("fixedComposition", String.Empty),
 					out _fixedComposition);
 				ParameterDatumSupport.SetDatumBehaviourType(_mixStreamCompositionDatum, _fixedComposition ?
-					DatumBehaviour.Input : DatumBehaviour.Configurable);
+					DatumBehaviour.DesignTime : DatumBehaviour.Configurable);
 				MixStreamComposition.ReadXml(reader);
 			}
 		}

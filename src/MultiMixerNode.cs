@@ -304,7 +304,7 @@ namespace BelneLia.Ethylene.Downstream
                 // The balance starts as -outlet + inlet = 0. Each feed then adds its own
                 // contribution, so outlet equals inlet plus the sum of the feeds.
                 eq = equations.CreateEquation(this, eqName,
-                    NlpEquationType.EQ, 0.0D).AddTerm(-1.0D, new NlpVariable[] { GetDownstreamVariable(index, equations) }); // currently just mapping a value instead of adding equations
+                    NlpEquationType.Equal, 0.0D).AddTerm(-1.0D, new NlpVariable[] { GetDownstreamVariable(index, equations) }); // currently just mapping a value instead of adding equations
                 if (this.EquationVariables[index] != null)
                     eq.AddTerm(1.0D, new NlpVariable[] { this.EquationVariables[index] });      // currently just mapping a value instead of adding equations 
             }
@@ -382,10 +382,10 @@ namespace BelneLia.Ethylene.Downstream
 
                 // instream start flow flowIn, flowOut
                 NlpDictionary incomingOutputs = equations.CreateCollection(this,
-                    Names.Combine(new string[] { EquationPrefix, _mixStream.MixStreamName, "OP", "IN" }), NlpDictionary.TransferDirection.Incoming);
+                    Names.Combine(new string[] { EquationPrefix, _mixStream.MixStreamName, "OP", "IN" }), NlpDictionary.TransferDirection.Input);
 
                 NlpDictionary outgoingOutputs = equations.CreateCollection(this,
-                    Names.Combine(new string[] { EquationPrefix, _mixStream.MixStreamName, "OP", "OUT" }), NlpDictionary.TransferDirection.Outgoing);
+                    Names.Combine(new string[] { EquationPrefix, _mixStream.MixStreamName, "OP", "OUT" }), NlpDictionary.TransferDirection.Output);
 
                 // Ignore Specific compositions when we look at schedulable/specificed rates -- because they only use the flow
                 if (!_mixStream.FixedComposition)
@@ -416,7 +416,7 @@ namespace BelneLia.Ethylene.Downstream
                     {
                         // A specified rate is also fixed, but it is listed as an output rather
                         // than linked to the datum.
-                        if ((_mixStream.MixerType == MixingType.FlowRate) && (_mixStream.MixFlowValueType == MixingFlowValueType.Specified))
+                        if ((_mixStream.MixerType == MixingType.FlowRate) && (_mixStream.MixFlowValueType == MixingFlowValueType.Fixed))
                         {
                             // hold the incoming flow steady, but allow new outputs
                             massFlowIn.Minimum = massFlowIn.Maximum = _mixStream.MassFlowDatum.CurrentValue;        // always force into a set position
@@ -443,7 +443,7 @@ namespace BelneLia.Ethylene.Downstream
                         }
                         else
                         {
-                            if (_mixStream.MixFlowValueType == MixingFlowValueType.Specified)
+                            if (_mixStream.MixFlowValueType == MixingFlowValueType.Fixed)
                             {
                                 // hold the incoming flow steady, but allow new outputs
                                 massFlowIn = equations.CreateVariable(this, Names.Combine(new string[] { EquationPrefix, _mixStream.MixStreamName, Names.TotalFlow, "IN" }), _mixStream.MixMassFlow,
@@ -485,14 +485,14 @@ namespace BelneLia.Ethylene.Downstream
                             lowFlow, lowFlow, lowFlow, massFlowIn.Typical);        // just start it at the estimated mix flow
                         equations.LinkAdd(newVar, _mixStream.MinimumFlowDatum, 0.0);
                         incomingOutputs.Add(newVar);
-                        massFlowIn.AddMinimum(newVar, (1.0 / flowWeight), PenaltyDeviation.Directed, equations.OperationalPenaltyEquation, FlowsheetModel.PlantSettings.SolverLPSettings.UsePenaltySquared ? PenaltyMode.Squared : PenaltyMode.Regular);
+                        massFlowIn.AddMinimum(newVar, (1.0 / flowWeight), PenaltyDeviation.Subtract, equations.OperationalPenaltyEquation, FlowsheetModel.PlantSettings.SolverLPSettings.UsePenaltySquared ? PenaltyMode.Squared : PenaltyMode.Linear);
 
                         lowFlow = _mixStream.MaximumFlowDatum.HasCurrentState(DatumState.Unknown) ? 500.0 : _mixStream.MaximumFlowDatum.CurrentValue;
                         newVar = equations.CreateVariable(this, Names.Combine(new string[] { massFlowIn.Name, "MAX", "IN" }),
                             lowFlow, lowFlow, lowFlow, massFlowIn.Typical);        // just start it at the estimated mix flow
                         equations.LinkAdd(newVar, _mixStream.MaximumFlowDatum, 0.0);
                         incomingOutputs.Add(newVar);
-                        massFlowIn.AddMaximum(newVar, (1.0 / flowWeight), PenaltyDeviation.Directed, equations.OperationalPenaltyEquation, FlowsheetModel.PlantSettings.SolverLPSettings.UsePenaltySquared ? PenaltyMode.Squared : PenaltyMode.Regular);
+                        massFlowIn.AddMaximum(newVar, (1.0 / flowWeight), PenaltyDeviation.Subtract, equations.OperationalPenaltyEquation, FlowsheetModel.PlantSettings.SolverLPSettings.UsePenaltySquared ? PenaltyMode.Squared : PenaltyMode.Linear);
                     }
                     else
                     {
@@ -515,7 +515,7 @@ namespace BelneLia.Ethylene.Downstream
                     case MixingType.FlowRate:
                         switch (_mixStream.MixFlowValueType)
                         {
-                            case MixingFlowValueType.Specified:
+                            case MixingFlowValueType.Fixed:
                                 // A specified fixed-composition feed is a constant: for each
                                 // component it adds flow × fraction. Example: 10 × 0.2 = 2 is
                                 // added to that component's balance.
@@ -559,14 +559,14 @@ namespace BelneLia.Ethylene.Downstream
                     // Flow-ratio mode enforces feed flow = ratio × node total flow. Example: a
                     // ratio of 1.0 with a total of 20 gives a feed of 20.
                     case MixingType.FlowRatio:
-                        NlpEquation mixRatioEQ = equations.CreateEquation(this, Names.Combine(new string[] { EquationPrefix, _mixStream.MixStreamName, "BALANCE" }), NlpEquationType.EQ, 0.0D);
+                        NlpEquation mixRatioEQ = equations.CreateEquation(this, Names.Combine(new string[] { EquationPrefix, _mixStream.MixStreamName, "BALANCE" }), NlpEquationType.Equal, 0.0D);
                         // remove all our massFlowIn
                         mixRatioEQ.AddTerm(-1.0, new NlpVariable[] { massFlowIn });
                         // add in all our ratio variable
                         equations.BuildMassFlowSumVariable(this);
                         switch (_mixStream.MixFlowValueType)
                         {
-                            case MixingFlowValueType.Specified:
+                            case MixingFlowValueType.Fixed:
                                 mixRatioEQ.AddTerm(_mixStream.MixRatioFlow, new NlpVariable[] { EquationVariables.TotalFlow });     // how does the flow ratio combine to the mass flow
                                 break;
 
@@ -724,12 +724,12 @@ namespace BelneLia.Ethylene.Downstream
         internal override Furnace.MessageType SimulateBranch(int simulationCount, EquipmentNodeErrorDelegate error)
         {
             // The mixer waits until every internal feed branch has been simulated in this pass.
-            // Returning Success without simulating lets a later visit finish the work.
+            // Returning None without simulating lets a later visit finish the work.
             foreach (MixerFeedStream item in _mixingStreams)
             {
                 if ((item.InternalStreamNode != null) && (item.InternalStreamNode is InternalStreamNode))
                     if (item.InternalStreamNode.SimulationCount != simulationCount)
-                        return MessageType.Success;     // come back when we have a pass by all branches
+                        return MessageType.None;     // come back when we have a pass by all branches
             }
             return base.SimulateBranch(simulationCount, error);
         }
@@ -795,7 +795,7 @@ namespace BelneLia.Ethylene.Downstream
                             rn.IterationCount++;    // ok to accumulate the first one
                     }
 
-                    return MessageType.Success;
+                    return MessageType.None;
                 }
                 finally
                 {

@@ -50,7 +50,7 @@ namespace BelneLia.Ethylene.Downstream
         protected void InternalBuild(EquipmentNodeEquationSupport equations, Boolean isLowerLimit)
         {
             // output stream below
-            StreamNodeBase outStream = this.Downstream[0];
+            EquipmentNodeBase outStream = this.Downstream[0];
 
             // initialize variables
             outStream.EquationVariables = new Downstream.CompositionVariableCollection(this.EquationVariables);
@@ -107,7 +107,7 @@ namespace BelneLia.Ethylene.Downstream
                     else
                     {
                         // reaction equation doesn't exist, need to create it
-                        b = equations.CreateEquation(this, e, NlpEquationType.EqualZero, 0);
+                        b = equations.CreateEquation(this, e, NlpEquationType.Equal, 0);
                         b.AddTerm(-1, a);
                         b.AddTerm(1, this.EquationVariables[reac[0].Index]);
                     }
@@ -139,8 +139,8 @@ namespace BelneLia.Ethylene.Downstream
                             // output variable doesn't exist, need to create it
                             b1 = equations.CreateVariable(this, s, isLowerLimit ? -1 : -500, 500, Math.Max(0, outStream.CalculatedCurrentFullMassComposition[reac[1].Index]), 1);
                             outStream.EquationVariables[reac[1].Index] = b1;
-                            if (isLowerLimit && equations.BuildMode == EquationsTypes.Full)
-                                b1.AddMinimum(0, 1, PenaltyDeviation.Down, equations.ReactionPenaltyEquation, PenaltyMode.Step);
+                            if (isLowerLimit && equations.BuildMode == EquipmentNodeEquationSupport.EquationBuildMode.Plant)
+                                b1.AddMinimum(0, 1, PenaltyDeviation.Subtract, equations.ReactionPenaltyEquation, PenaltyMode.Linear);
                         }
 
                         e = this.EquationCompositionVariableName(reac[1].Index);
@@ -150,7 +150,7 @@ namespace BelneLia.Ethylene.Downstream
                         else
                         {
                             // reaction equation doesn't exist, need to create it
-                            b = equations.CreateEquation(this, e, NlpEquationType.EqualZero, 0);
+                            b = equations.CreateEquation(this, e, NlpEquationType.Equal, 0);
                             b.AddTerm(-1, b1);
                             // A product or secondary reactant absent from the feed has no inlet
                             // term, so its outlet equals only what the reactions add or remove.
@@ -188,7 +188,7 @@ namespace BelneLia.Ethylene.Downstream
                         else
                         {
                             // reaction equation doesn't exist, need to create it
-                            b = equations.CreateEquation(this, e, NlpEquationType.EqualZero, 0);
+                            b = equations.CreateEquation(this, e, NlpEquationType.Equal, 0);
                             b.AddTerm(-1, b1);
                             if (this.EquationVariables[reac[k].Index] != null)
                                 b.AddTerm(1, this.EquationVariables[reac[k].Index]);

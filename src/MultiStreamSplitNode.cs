@@ -58,7 +58,7 @@ namespace BelneLia.Ethylene.Downstream
             {
                 _balanceEquation = equations.CreateEquation(this,
                                                             Names.Combine(EquationPrefix, "BALANCE"),
-                                                            NlpEquationType.Equ,
+                                                            NlpEquationType.Equal,
                                                             1d);
             }
 
@@ -71,7 +71,7 @@ namespace BelneLia.Ethylene.Downstream
             {
                 _splitEquation = equations.CreateEquation(this,
                                                           Names.Combine(EquationPrefix, "SPLIT"),
-                                                          NlpEquationType.Equ,
+                                                          NlpEquationType.Equal,
                                                           0d);
             }
 
@@ -133,7 +133,7 @@ namespace BelneLia.Ethylene.Downstream
 
             NlpDictionary collectionIn = equations.CreateCollection(this,
                                                                     Names.Combine(EquationPrefix, "OP", "IN"),
-                                                                    NlpDictionary.TransferDirection.In);
+                                                                    NlpDictionary.TransferDirection.Input);
             NlpDictionary collectionOut = null;
 
             for (var s = 0; s < _splitStreams.Count; s++)
@@ -158,7 +158,7 @@ namespace BelneLia.Ethylene.Downstream
                         {
                             collectionOut = equations.CreateCollection(this,
                                                                        Names.Combine(EquationPrefix, "OP", "OUT"),
-                                                                       NlpDictionary.TransferDirection.Out);
+                                                                       NlpDictionary.TransferDirection.Output);
                         }
 
                         collectionOut.Add(productFlowVariable);
@@ -175,13 +175,13 @@ namespace BelneLia.Ethylene.Downstream
                                                          Names.Combine(productFlowVariable.Name, "MIN"),
                                                          min, min, min,
                                                          productFlowVariable.Typical);     // overrule the variable value definitions, only come into action if all limits are set
-                        equations.LinkAdd(limit, splitStream.MinimumFlow);
+                        equations.LinkAdd(limit, splitStream.MinimumFlow, 0);
                         collectionIn.Add(limit);       // need to add it to our collection If we want dependence
                         // A weight of 1/penalty is passed on. Whether the penalty term is linear
                         // or squared follows the plant's solver settings.
                         productFlowVariable.AddMinimum(limit,
                                                        1d / penalty,
-                                                       PenaltyDeviation.Normal,
+                                                       PenaltyDeviation.Subtract,
                                                        equations.OperationalPenaltyEquation,
                                                        FlowsheetModel.PlantSettings.SolverLPSettings.UsePenaltySquared
                                                            ? PenaltyMode.Squared
@@ -195,11 +195,11 @@ namespace BelneLia.Ethylene.Downstream
                                                          max, max,
                                                          max,
                                                          productFlowVariable.Typical);     // overrule the variable value definitions, only come into action if all limits are set
-                        equations.LinkAdd(limit, splitStream.MaximumFlow);
+                        equations.LinkAdd(limit, splitStream.MaximumFlow, 0);
                         collectionIn.Add(limit);       // need to add it to our collection If we want dependence
                         productFlowVariable.AddMaximum(limit,
                                                        1d / penalty,
-                                                       PenaltyDeviation.Normal,
+                                                       PenaltyDeviation.Subtract,
                                                        equations.OperationalPenaltyEquation,
                                                        FlowsheetModel.PlantSettings.SolverLPSettings.UsePenaltySquared
                                                            ? PenaltyMode.Squared
@@ -212,7 +212,7 @@ namespace BelneLia.Ethylene.Downstream
                     }
                     
                 }
-                else if (splitStream.SplitterType == SplitType.Balance && splitStream.SchedulableSplitValue == SplitFlowValueType.Schedulable)
+                else if (splitStream.SplitterType == SplitType.FixedFlow && splitStream.SchedulableSplitValue == SplitFlowValueType.Schedulable)
                 {
                     // Outside PIMS mode the bounds are pinned to the requested mass flow, so the
                     // variable is fixed. In PIMS mode it is free between -1 and 500 and becomes a
@@ -237,7 +237,7 @@ namespace BelneLia.Ethylene.Downstream
                     {
                         collectionOut = equations.CreateCollection(this,
                                                                     Names.Combine(EquationPrefix, "OP", "OUT"),
-                                                                    NlpDictionary.TransferDirection.Out);
+                                                                    NlpDictionary.TransferDirection.Output);
                     }
 
                     collectionOut.Add(productFlowVariable);
@@ -258,7 +258,7 @@ namespace BelneLia.Ethylene.Downstream
                 {
                     case SplitType.FixedFraction:
                         // inlet/outlet mass flow fraction equation, otherwise PIMS fraction is schedulable
-                        if (splitStream.SchedulableSplitValue != SplitFlowValueType.Unlimited)
+                        if (splitStream.SchedulableSplitValue != SplitFlowValueType.Fixed)
                         {
                             // For limited streams the fraction is free between 0 and 1 and gets
                             // solved. For schedulable streams it is pinned to the set fraction,
@@ -281,7 +281,7 @@ namespace BelneLia.Ethylene.Downstream
 
                             if (splitStream.SchedulableSplitValue == SplitFlowValueType.Schedulable)  // only add to dictionary if the muyst be known
                             {
-                                equations.LinkAdd(productSplitFractionVariable, splitStream.SplitFractionDatum);
+                                equations.LinkAdd(productSplitFractionVariable, splitStream.SplitFractionDatum, 0);
                                 collectionIn.Add(productSplitFractionVariable);     // add to dictionary for now no pattern for split fractions
                             }
 
@@ -293,7 +293,7 @@ namespace BelneLia.Ethylene.Downstream
                             {
                                 equation = equations.CreateEquation(this,
                                                                     Names.Combine(EquationPrefix, splitStream.Name, "SPLIT"),
-                                                                    NlpEquationType.Equ, 0d);
+                                                                    NlpEquationType.Equal, 0d);
 
                                 equation.AddTerm(-1.0, productFlowVariable);
 
@@ -318,12 +318,12 @@ namespace BelneLia.Ethylene.Downstream
                             {
                                 equation = equations.CreateEquation(this,
                                                                     Names.Combine(EquationPrefix, "SPLIT", splitStream.Name, EquationCompositionVariableName(c)),
-                                                                    NlpEquationType.Equ,
+                                                                    NlpEquationType.Equal,
                                                                     0d);
 
                                 equation.AddTerm(-1, Downstream[s].EquationVariables[c]);
 
-                                if (splitStream.SchedulableSplitValue != SplitFlowValueType.Unlimited)
+                                if (splitStream.SchedulableSplitValue != SplitFlowValueType.Fixed)
                                 {
                                     equation.AddTerm(1, productSplitFractionVariable, EquationVariables[c]);
                                 }
@@ -335,14 +335,14 @@ namespace BelneLia.Ethylene.Downstream
                         }
                         break;
 
-                    case SplitType.Balance:
+                    case SplitType.FixedFlow:
                         // PRODUCT RATE and FRACTION SPECIFIED
 
-                        if (splitStream.SchedulableSplitValue != SplitFlowValueType.Unlimited || isLast)
+                        if (splitStream.SchedulableSplitValue != SplitFlowValueType.Fixed || isLast)
                         {
                             if (splitStream.SchedulableSplitValue == SplitFlowValueType.Schedulable)
                             {
-                                equations.LinkAdd(productFlowVariable, splitStream.SplitMassFlowDatum);
+                                equations.LinkAdd(productFlowVariable, splitStream.SplitMassFlowDatum, 0);
                             }
                             // split fraction x
                             productSplitFractionVariable = equations.CreateVariable(this,
@@ -353,7 +353,7 @@ namespace BelneLia.Ethylene.Downstream
 
                             equation = equations.CreateEquation(this,
                                                                 Names.Combine(EquationPrefix, splitStream.Name, "SPLIT"),
-                                                                NlpEquationType.Equ,
+                                                                NlpEquationType.Equal,
                                                                 0d);
 
                             // add term from plant variables and terms from feed variables
@@ -377,7 +377,7 @@ namespace BelneLia.Ethylene.Downstream
                             // product mass flow fixed
                             equation = equations.CreateEquation(this,
                                                                 Names.Combine(EquationPrefix, splitStream.Name, "SPLIT"),
-                                                                NlpEquationType.Equ,
+                                                                NlpEquationType.Equal,
                                                                 splitStream.SplitMassFlow);
 
                             equation.AddTerm(1d, productSplitFractionVariable,
@@ -394,7 +394,7 @@ namespace BelneLia.Ethylene.Downstream
                             {
                                 equation = equations.CreateEquation(this,
                                                                     Names.Combine(EquationPrefix, "SPLIT", splitStream.Name, EquationCompositionVariableName(c)),
-                                                                    NlpEquationType.Equ,
+                                                                    NlpEquationType.Equal,
                                                                     0d);
 
                                 equation.AddTerm(-1, Downstream[s].EquationVariables[c]);
@@ -557,7 +557,7 @@ namespace BelneLia.Ethylene.Downstream
                         return MessageType.Error;
                     }
 
-                    return MessageType.Valid;
+                    return MessageType.None;
                 }
                 finally
                 {

@@ -137,9 +137,9 @@ namespace BelneLia.Ethylene.Downstream
 					{
 						// Each test skips the datum if it has a bit in the mask that type lacks.
 						// For example, with type 0b011 in the mask, a datum with 0b100 is skipped.
-						if (((d.TypeOfDatum & DatumType.MBase) | (type & DatumType.MBase)) != (type & DatumType.MBase)) continue;
-						if (((d.TypeOfDatum & DatumType.MNodeTypes) | (type & DatumType.MNodeTypes)) != (type & DatumType.MNodeTypes)) continue;
-						if (((d.TypeOfDatum & DatumType.MArea) | (type & DatumType.MArea)) != (type & DatumType.MArea)) continue;
+						if (((d.TypeOfDatum & DatumType.ParamMask) | (type & DatumType.ParamMask)) != (type & DatumType.ParamMask)) continue;
+						if (((d.TypeOfDatum & DatumType.TypeMask) | (type & DatumType.TypeMask)) != (type & DatumType.TypeMask)) continue;
+						if (((d.TypeOfDatum & DatumType.DimensionMask) | (type & DatumType.DimensionMask)) != (type & DatumType.DimensionMask)) continue;
 						return true;
 					}
 				}

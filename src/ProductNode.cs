@@ -52,7 +52,7 @@ namespace BelneLia.Ethylene.Downstream
         equations.BuildMassFlowSumVariable(this));
       equations.CreateCollection(this, 
         Names.Combine(EquationPrefix, "OP", "IN"),
-        NlpDictionary.TransferDirection.In).Add(productValueVariable);
+        NlpDictionary.TransferDirection.Input).Add(productValueVariable);
     }
 
     /// <summary>

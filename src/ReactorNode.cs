@@ -121,10 +121,10 @@ namespace BelneLia.Ethylene.Downstream {
                 conv, this.EquationVariables[this.Reaction[0].Index]);
         }
 
-        // Only the Normal build penalises a co-reactant driven below zero. Other modes leave it
+        // Only the Plant build penalises a co-reactant driven below zero. PIMS leaves it
         // unbounded above the variable's lower limit of -1.
-        if (equations.BuildMode == EquipmentNodeEquationSupport.EquationBuildMode.Normal) {
-          product.AddMinimum(0, 1, PenaltyDeviation.Minimum, equations.ReactionPenaltyEquation, PenaltyMode.None);
+        if (equations.BuildMode == EquipmentNodeEquationSupport.EquationBuildMode.Plant) {
+          product.AddMinimum(0, 1, PenaltyDeviation.Subtract, equations.ReactionPenaltyEquation, PenaltyMode.Linear);
         }
       }
 
@@ -293,7 +293,7 @@ namespace BelneLia.Ethylene.Downstream {
                 * this._reaction[b].Component.MolecularWeight;
           }
 
-          return MessageType.Normal;
+          return MessageType.None;
         } finally {
           // EndUpdate always pairs with the BeginUpdate above, even when a calculation throws.
           downMass.EndUpdate();

@@ -83,10 +83,10 @@ namespace BelneLia.Ethylene.Downstream
                 // the recycle end does not carry is pinned to zero through its bounds and default.
                 if (comp[i] != null)
                 {
-                    // CANOniQ tears the loop with an equality penalised in the recycle penalty
-                    // equation. Other modes use a strict equality in which the source minus this
+                    // Plant mode tears the loop with an equality penalised in the recycle penalty
+                    // equation. PIMS mode uses a strict equality in which the source minus this
                     // node's variable equals zero.
-                    if (equations.BuildMode == EquipmentNodeEquationSupport.EquationBuildMode.CANOniQ)
+                    if (equations.BuildMode == EquipmentNodeEquationSupport.EquationBuildMode.Plant)
                     {
                         // set up the tear equality
                         equations.AddTornEquality(this, 1.0, EquationVariables[i], 1.0, comp[i], EquationVariables[i].Name, 1.0, equations.RecyclePenaltyEquation);
@@ -95,7 +95,7 @@ namespace BelneLia.Ethylene.Downstream
                     {
                         // set up an equality constraint
 
-                        equations.CreateEquation(this, EquationCompositionVariableName(i))
+                        equations.CreateEquation(this, EquationCompositionVariableName(i), NlpEquationType.Equal, 0)
                             .AddTerm(-1.0, EquationVariables[i])
                             .AddTerm(1.0, comp[i]);
                     }
@@ -173,7 +173,7 @@ namespace BelneLia.Ethylene.Downstream
             // if simulating from the estimated composition, just use that
             _recycleEstimatedCompositionFlow.CopyTo(CalculatedCurrentFullMassComposition);
 
-            return MessageType.OK;
+            return MessageType.None;
         }
     }
 }

@@ -75,7 +75,7 @@ namespace BelneLia.Ethylene.Downstream
                     pims ? 0.0 : efficiency, pims ? 1.0 : efficiency, efficiency);
                 equations.LinkAdd(eff, _efficiency, 0.0);
                 equations.CreateCollection(this, Names.Combine(EquationPrefix, "OP"),
-                    NlpDictionary.TransferDirection.IN).Add(eff);
+                    NlpDictionary.TransferDirection.Input).Add(eff);
             }
 
             for (int i = 0; i < Downstream.Count; i++)
@@ -106,7 +106,7 @@ namespace BelneLia.Ethylene.Downstream
                         {
                             NlpEquation srcsum = equations.CreateEquation(this,
                                 EquationCompositionVariableName(j) + "_" + (i + 1).ToString(CultureInfo.InvariantCulture),
-                                NlpEquationType.EQ);
+                                NlpEquationType.Equal, 0);
                             // The lower bound of -1 lets the solver pass slightly below zero. The
                             // start value is clamped to zero or more.
                             NlpVariable var = equations.CreateVariable(this,
@@ -376,26 +376,26 @@ namespace BelneLia.Ethylene.Downstream
                         // index and a one-based component number.
                         if (_streams[i][j] < 0.0 || _streams[i][j] > 1.0)
                         {
-                            error(MessageType.Severe,
+                            error(MessageType.Error,
                                 string.Format(CultureInfo.CurrentCulture, Resources.InvalidSplit1, i, j + 1, Name), this);
-                            precheckState = CombineErrors(precheckState, MessageType.Severe);
+                            precheckState = CombineErrors(precheckState, MessageType.Error);
                         }
                     }
                     // For every component the fractions across all outlets must add to 1 within
                     // tolerance, or mass would not balance.
                     if (IsSignificantly.Different(sum, 1.0))
                     {
-                        error(MessageType.Severe,
+                        error(MessageType.Error,
                             string.Format(CultureInfo.CurrentCulture, Resources.InvalidSplit2, j + 1, Name), this);
-                        precheckState = CombineErrors(precheckState, MessageType.Severe);
+                        precheckState = CombineErrors(precheckState, MessageType.Error);
                     }
                 }
             }
             else
             {
-                error(MessageType.Severe,
+                error(MessageType.Error,
                    string.Format(CultureInfo.CurrentCulture, Resources.NoSplitStreams, Name), this);
-                precheckState = CombineErrors(precheckState, MessageType.Severe);
+                precheckState = CombineErrors(precheckState, MessageType.Error);
             }
             return precheckState;
         }

@@ -196,7 +196,7 @@ namespace BelneLia.Ethylene.Downstream
                     _achievedSplitMassFlowDatum.CurrentValue / _node.CalculatedCurrentFeedFlowRate;
             }
 
-            return MessageType.NoError;
+            return MessageType.None;
         }
 
         public void DatumValueChangedCallback(Datum datum, DatumChangedEventArgs e)
@@ -394,7 +394,7 @@ namespace BelneLia.Ethylene.Downstream
 
         internal MessageType PreCheck(EquipmentNodeErrorDelegate error)
         {
-            MessageType result = MessageType.NoError;
+            MessageType result = MessageType.None;
 
             // Reading SplitMassFlow here also brings the derived values up to date before the
             // negative-flow check.

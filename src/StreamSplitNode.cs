@@ -141,9 +141,9 @@ namespace BelneLia.Ethylene.Downstream
                     equations.LinkAdd(minFlowIn, MinimumFlow, 0.0);
                     transferIn.Add(minFlowIn);
                     _massFlowVariable.AddMinimum(minFlowIn, (1.0 / rangeScaleFactor), 
-                                                 PenaltyDeviation.Both, 
+                                                 PenaltyDeviation.Subtract, 
                                                  equations.OperationalPenaltyEquation,
-                                                 FlowsheetModel.PlantSettings.SolverLPSettings.UsePenaltySquared ? PenaltyMode.Quartic : PenaltyMode.Quadratic);
+                                                 FlowsheetModel.PlantSettings.SolverLPSettings.UsePenaltySquared ? PenaltyMode.Squared : PenaltyMode.Linear);
                 
                     // An unset maximum is treated as 500, the same as the upper bound given to the
                     // flow variable, so in that case the maximum penalty adds no tighter limit
@@ -154,9 +154,9 @@ namespace BelneLia.Ethylene.Downstream
                     equations.LinkAdd(maxFlowIn, MaximumFlow, 0.0);
                     transferIn.Add(maxFlowIn);
                     _massFlowVariable.AddMaximum(maxFlowIn, (1.0 / rangeScaleFactor), 
-                                                 PenaltyDeviation.Both, 
+                                                 PenaltyDeviation.Subtract, 
                                                  equations.OperationalPenaltyEquation,
-                                                 FlowsheetModel.PlantSettings.SolverLPSettings.UsePenaltySquared ? PenaltyMode.Quartic : PenaltyMode.Quadratic);
+                                                 FlowsheetModel.PlantSettings.SolverLPSettings.UsePenaltySquared ? PenaltyMode.Squared : PenaltyMode.Linear);
                 }
                 else
                 {
@@ -217,7 +217,7 @@ namespace BelneLia.Ethylene.Downstream
                         // split1 + split2 = 1, so the two outputs always add up to the feed for
                         // every component.
                         equations.CreateEquation(this, Names.Combine(new string[] {EquationPrefix, "BALANCE"}),
-                                                 NlpEquationType.EQ, 1)
+                                                 NlpEquationType.Equal, 1)
                                  .AddTerm(1, split1)
                                  .AddTerm(1, split2);
 
@@ -231,7 +231,7 @@ namespace BelneLia.Ethylene.Downstream
                             equations.BuildMassFlowSumVariable(this);
                             equations.CreateEquation(this,
                                                      Names.Combine(new string[] {EquationPrefix, "SPLIT"}),
-                                                     NlpEquationType.EQ, 0.0)
+                                                     NlpEquationType.Equal, 0.0)
                                      .AddTerm(-1, _massFlowVariable)
                                      .AddTerm(1, split1, EquationVariables.TotalFlow);
                         }
@@ -243,7 +243,7 @@ namespace BelneLia.Ethylene.Downstream
                         {
                             equation = equations.CreateEquation(this,
                                                                 EquationCompositionVariableName(i) + "_1",
-                                                                NlpEquationType.EQ, 0.0);
+                                                                NlpEquationType.Equal, 0.0);
                             equation.AddTerm(-1, Downstream[0].EquationVariables[i]);
                             // These terms are bilinear (split1 × component flow) unless the
                             // fraction is fixed, in which case the equation stays linear.
@@ -258,7 +258,7 @@ namespace BelneLia.Ethylene.Downstream
 
                             equation = equations.CreateEquation(this,
                                                                 EquationCompositionVariableName(i) + "_2",
-                                                                NlpEquationType.EQ, 0.0);
+                                                                NlpEquationType.Equal, 0.0);
                             equation.AddTerm(-1, Downstream[1].EquationVariables[i]);
                             if (SchedulableSplitValue != SplitFlowValueType.Fixed)
                             {
@@ -294,12 +294,12 @@ namespace BelneLia.Ethylene.Downstream
                         // exists.
                         equations.BuildMassFlowSumVariable(this);
                         equations.CreateEquation(this, Names.Combine(new string[] {EquationPrefix, "SPLIT"}),
-                                                 NlpEquationType.EQ, 0.0)
+                                                 NlpEquationType.Equal, 0.0)
                                  .AddTerm(-1, _massFlowVariable)
                                  .AddTerm(1, split1, EquationVariables.TotalFlow);
 
                         equations.CreateEquation(this, Names.Combine(new string[] {EquationPrefix, "BALANCE"}),
-                                                 NlpEquationType.EQ, 1)
+                                                 NlpEquationType.Equal, 1)
                                  .AddTerm(1, split1)
                                  .AddTerm(1, split2);
                     }
@@ -315,11 +315,11 @@ namespace BelneLia.Ethylene.Downstream
                         // split1 × total feed = SplitMassFlow, e.g. 20 out of 80 gives split1 =
                         // 0.25.
                         equations.CreateEquation(this, Names.Combine(new string[] {EquationPrefix, "SPLIT"}),
-                                                 NlpEquationType.EQ, SplitMassFlow)
+                                                 NlpEquationType.Equal, SplitMassFlow)
                                  .AddTerm(1, split1, EquationVariables.TotalFlow);
 
                         equations.CreateEquation(this, Names.Combine(new string[] {EquationPrefix, "BALANCE"}),
-                                                 NlpEquationType.EQ, 1)
+                                                 NlpEquationType.Equal, 1)
                                  .AddTerm(1, split1)
                                  .AddTerm(1, split2);
                     }
@@ -329,12 +329,12 @@ namespace BelneLia.Ethylene.Downstream
                         if (EquationVariables[i] != null)
                         {
                             equation = equations.CreateEquation(this, Names.Combine(new string[] {EquationCompositionVariableName(i), "1"}),
-                                                     NlpEquationType.EQ, 0.0);
+                                                     NlpEquationType.Equal, 0.0);
                             equation.AddTerm(-1, Downstream[0].EquationVariables[i]);
                             equation.AddTerm(1, split1, EquationVariables[i]);
 
                             equation = equations.CreateEquation(this, Names.Combine(new string[] {EquationCompositionVariableName(i), "2"}),
-                                                     NlpEquationType.EQ, 0.0);
+                                                     NlpEquationType.Equal, 0.0);
                             equation.AddTerm(-1, Downstream[1].EquationVariables[i]);
                             equation.AddTerm(1, split2, EquationVariables[i]);
                         }
@@ -725,7 +725,7 @@ namespace BelneLia.Ethylene.Downstream
                     // are applied here.
                     _achievedSplitMassFlowDatum.CurrentValue = _splitMassFlowDatum.CurrentValue;
 
-                    return MessageType.OK;
+                    return MessageType.None;
                 }
                 finally
                 {

@@ -41,7 +41,7 @@ namespace BelneLia.Ethylene.Downstream
 
         internal override MessageType Simulate(EquipmentNodeErrorDelegate error)
         {
-            return MessageType.Ok;
+            return MessageType.None;
         }
     }
 }

@@ -25,7 +25,7 @@ namespace BelneLia.Ethylene.Downstream
         }
 
         public UnitSetDatum(string id, string name, string description, DatumBehaviour behaviour, EquipmentNodeBase node)
-            : base(id, name, description, DatumType.Double | DatumType.Enum | DatumType.Scalar, behaviour, node, null, false, true, Units.Unity)
+            : base(id, name, description, DatumType.Double | DatumType.Enum | DatumType.Scalar, behaviour, node, null, false, true, BelneLia.Ethylene.Common.Units.Unity)
         { }
 
         public override double MaxErrorValue
@@ -93,7 +93,7 @@ namespace BelneLia.Ethylene.Downstream
                 {
                     // The lookup result is stored unchecked for each key, including when the
                     // attribute is missing.
-                    SetKeyValue(key, Units.GetUnitSetById(parentReader.GetAttribute(key.ReadWriteKey, "")), true);
+                    SetKeyValue(key, BelneLia.Ethylene.Common.Units.GetUnitSetById(parentReader.GetAttribute(key.ReadWriteKey, "")), true);
                 }
             }
         }

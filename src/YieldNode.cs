@@ -170,7 +170,7 @@ namespace BelneLia.Ethylene.Downstream {
             }
           }
 
-          return MessageType.Normal;
+          return MessageType.None;
         } finally {
           // EndUpdate always pairs with the BeginUpdate above, even when a calculation throws.
           outMass.EndUpdate();

@@ -1,7 +1,4 @@
 using BelneLia.Common.Library;
-using BelneLia.Common.Library.Design;
-using BelneLia.Common.Library.Design.PropertyGrid;
-using BelneLia.Common.Library.Units;
 using BelneLia.Ethylene.Common;
 using BelneLia.Ethylene.Database;
 using BelneLia.Ethylene.Downstream.Optimisation;
@@ -314,10 +311,9 @@ namespace BelneLia.Ethylene.Downstream.Bias
           updateValueProgressBox.Increment();
           this.Refresh();
           Application.DoEvents();
-          // Any status whose integer value is at or above the combined Converged and InMassBalance
-          // flags is treated as a failed solve. The form is re-enabled and the method stops with
-          // _needToPrepare still true, so the wizard cannot move on.
-          if ((int)CloseRecycleDlg.CloseRecycles(_model, _errorList.EquipmentNodeErrorDelegate) >= (int)(FlowsheetSolveStatus.Converged | FlowsheetSolveStatus.InMassBalance))
+          // Any result at or above Error is treated as a failed solve. The form is re-enabled and
+          // the method stops with _needToPrepare still true, so the wizard cannot move on.
+          if ((int)CloseRecycleDlg.CloseRecycles(_model, _errorList.EquipmentNodeErrorDelegate) >= (int)Furnace.MessageType.Error)
           {
             Enabled = true;
             int maxCount = 10;
@@ -326,7 +322,7 @@ namespace BelneLia.Ethylene.Downstream.Bias
             sb.AppendLine(string.Empty);
             foreach (ErrorItem item in _errorList)
             {
-              if (item.Type >= LogErrorType.Error)
+              if (item.Type >= Furnace.MessageType.Error)
               {
                 sb.AppendLine("\r\n" + item.ToString());
                 // Up to 11 error lines are listed: the count check runs after each append, going

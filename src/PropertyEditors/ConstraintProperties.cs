@@ -167,7 +167,7 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
 			cbSchedulableMinimum.Enabled = ((EditMode == EditorMode.FullDesign) &&
 				(_node.Constraint.MinValueBehaviour != DatumBehaviour.DesignTime));
 			// Setting Checked here raises CheckedChanged, which writes a behaviour back. A
-			// disabled box writes DesignTime, so leaving FullDesign mode turns a Limited or
+			// disabled box writes DesignTime, so leaving FullDesign mode turns a Configurable or
 			// Schedulable minimum into DesignTime.
 			cbSchedulableMinimum.Checked = (_node.Constraint.MinValueBehaviour == DatumBehaviour.Schedulable);
 
@@ -179,16 +179,16 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
 		private void cbSchedulableMinimum_CheckedChanged(object sender, EventArgs e)
 		{
 			// Enabled decides first: disabled maps to DesignTime, enabled maps to Schedulable or
-			// Limited by the check state.
+			// Configurable by the check state.
 			_node.Constraint.MinValueBehaviour = cbSchedulableMinimum.Enabled ? 
-				(cbSchedulableMinimum.Checked ? DatumBehaviour.Schedulable : DatumBehaviour.Limited) : DatumBehaviour.DesignTime;
+				(cbSchedulableMinimum.Checked ? DatumBehaviour.Schedulable : DatumBehaviour.Configurable) : DatumBehaviour.DesignTime;
 			CheckForProblems();
 		}
 
 		private void cbSchedulableMaximum_CheckedChanged(object sender, EventArgs e)
 		{
 			_node.Constraint.MaxValueBehaviour = cbSchedulableMaximum.Enabled ? 
-				(cbSchedulableMaximum.Checked ? DatumBehaviour.Schedulable : DatumBehaviour.Limited) : DatumBehaviour.DesignTime;
+				(cbSchedulableMaximum.Checked ? DatumBehaviour.Schedulable : DatumBehaviour.Configurable) : DatumBehaviour.DesignTime;
 			CheckForProblems();
 		}
 

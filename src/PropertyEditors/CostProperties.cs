@@ -25,8 +25,8 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
             // Units make every term a rate: linear is rate per mass flow and quadratic is rate per
             // mass flow squared.
             constantControl.Units = Units.Rate.Display;
-            linearControl.Units = UnitConverter.FromExistingInverse(Units.Rate.Display, Units.MassFlowrate.Display);
-            quadraticControl.Units = UnitConverter.FromExistingInverseSquare(Units.Rate.Display, Units.MassFlowrate.Display);
+            linearControl.Units = UnitSet.FromExistingInverse(Units.Rate, Units.MassFlowrate).Display;
+            quadraticControl.Units = UnitSet.FromExistingInverseSquare(Units.Rate, Units.MassFlowrate).Display;
             flowUnitControl.Units = Units.MassFlowrate.Display;
             contributionUnitControl.Units = Units.Rate.Display;
             if (_node != null)

@@ -5,7 +5,6 @@ using System.Globalization;
 using BelneLia.Common.Library;
 using BelneLia.Ethylene.Common;
 using BelneLia.Ethylene.Downstream.Properties;
-using BelneLia.Ethylene.Downstream.Support;
 using Bitmap = System.Drawing.Bitmap;
 using Color = System.Drawing.Color;
 using DataGridView = System.Windows.Forms.DataGridView;
@@ -653,7 +652,7 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
                 {
                     return null;
                 }
-                if (!(datum as BaseParameterDatum).IsLumped && FlowsheetModel.CompositionMode != CompositionMode.Detailed)
+                if (!(datum as BaseParameterDatum).IsLumped && FlowsheetModel.CompositionMode != CompositionMode.Full)
                 {
                     return null;
                 }

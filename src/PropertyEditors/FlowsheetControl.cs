@@ -234,7 +234,7 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
         /// Gets or sets the way furnace charge streams are drawn.
         /// </summary>
         /// <value>Mimic graphical or text drawing.</value>
-        public DrawMode DrawMode
+        public Downstream.DrawMode DrawMode
         {
             get
             {

@@ -236,13 +236,13 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
                 bReconfigure.Visible = true;
             }
 
-            // The error icon is cleared once the bank is valid. It is set only in Normal mode, so
+            // The error icon is cleared once the bank is valid. It is set only in FullDesign mode, so
             // other modes keep whatever icon was there before.
             if (_node.IsValidSubFlowsheet)
             {
                 errorProvider1.SetError(bReconfigure, string.Empty);
             }
-            else if (EditMode == EditorMode.Normal)
+            else if (EditMode == EditorMode.FullDesign)
             {
                 errorProvider1.SetError(bReconfigure, Downstream.Properties.Resources.NoFurnaceBankHasBeenConfigured);
             }

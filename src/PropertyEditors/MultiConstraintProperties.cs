@@ -113,9 +113,9 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
     {
       // A flag can only be edited in Design mode and when its behaviour is not DesignTime. It is
       // ticked only for Schedulable.
-      this.cbSchedulableMinimum.Enabled = this.EditMode == EditMode.Design && this._node.Constraint.MinValueBehaviour != DatumBehaviour.DesignTime;
+      this.cbSchedulableMinimum.Enabled = this.EditMode == EditorMode.FullDesign && this._node.Constraint.MinValueBehaviour != DatumBehaviour.DesignTime;
       this.cbSchedulableMinimum.Checked = this._node.Constraint.MinValueBehaviour == DatumBehaviour.Schedulable ;
-      this.cbSchedulableMaximum.Enabled = this.EditMode == EditMode.Design && this._node.Constraint.MaxValueBehaviour != DatumBehaviour.DesignTime;
+      this.cbSchedulableMaximum.Enabled = this.EditMode == EditorMode.FullDesign && this._node.Constraint.MaxValueBehaviour != DatumBehaviour.DesignTime;
       this.cbSchedulableMaximum.Checked = this._node.Constraint.MaxValueBehaviour == DatumBehaviour.Schedulable ;
     }
 
@@ -129,9 +129,9 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
       this.addButton.Enabled = (this.nodeSelectCtrl.Equipment != null && double.TryParse(this.weightTextBox.Text, out testValue));
       this.removeButton.Enabled = (this._item != null);
       this.updateButton.Enabled = (addButton.Enabled && removeButton.Enabled);
-      this.cbSchedulableMinimum.Enabled = (this.EditMode == EditMode.Design && this._node.Constraint.MinValueBehaviour != DatumBehaviour.DesignTime);
+      this.cbSchedulableMinimum.Enabled = (this.EditMode == EditorMode.FullDesign && this._node.Constraint.MinValueBehaviour != DatumBehaviour.DesignTime);
       this.cbSchedulableMinimum.Checked = (this._node.Constraint.MinValueBehaviour == DatumBehaviour.Schedulable);
-      this.cbSchedulableMaximum.Enabled = (this.EditMode == EditMode.Design && this._node.Constraint.MaxValueBehaviour != DatumBehaviour.DesignTime);
+      this.cbSchedulableMaximum.Enabled = (this.EditMode == EditorMode.FullDesign && this._node.Constraint.MaxValueBehaviour != DatumBehaviour.DesignTime);
       this.cbSchedulableMaximum.Checked = (this._node.Constraint.MaxValueBehaviour == DatumBehaviour.Schedulable);
     }
 
@@ -288,10 +288,10 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
     private void cbSchedulableMinimum_CheckedChanged(object sender, System.EventArgs e)
     {
       // A disabled box maps to DesignTime, a checked enabled box to Schedulable, and an unchecked
-      // enabled box to Sensitive. Setting Checked in code from UpdateControls or UpdateButtons
+      // enabled box to Configurable. Setting Checked in code from UpdateControls or UpdateButtons
       // also runs this handler when the state changes.
       this._node.Constraint.MinValueBehaviour = this.cbSchedulableMinimum.Enabled ?
-        this.cbSchedulableMinimum.Checked ? DatumBehaviour.Schedulable : DatumBehaviour.Sensitive : DatumBehaviour.DesignTime;
+        this.cbSchedulableMinimum.Checked ? DatumBehaviour.Schedulable : DatumBehaviour.Configurable : DatumBehaviour.DesignTime;
       this._node.FlowsheetModel.IsDesignChanged = true;
       CheckForProblems();
     }
@@ -299,7 +299,7 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
     private void cbSchedulableMaximum_CheckedChanged(object sender, System.EventArgs e)
     {
       this._node.Constraint.MaxValueBehaviour = this.cbSchedulableMaximum.Enabled ?
-        this.cbSchedulableMaximum.Checked ? DatumBehaviour.Schedulable : DatumBehaviour.Sensitive : DatumBehaviour.DesignTime ;
+        this.cbSchedulableMaximum.Checked ? DatumBehaviour.Schedulable : DatumBehaviour.Configurable : DatumBehaviour.DesignTime ;
       this._node.FlowsheetModel.IsDesignChanged = true;
       CheckForProblems();
     }

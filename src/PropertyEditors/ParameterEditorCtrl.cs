@@ -297,9 +297,9 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
 
                             try
                             {
-                                // Any result up to and including ResultComplete counts as success;
-                                // any higher value shows the error image.
-                                if (this.FlowsheetModel.SimulateOrSolve(_errorList) <= SimulateResult.ResultComplete)
+                                // Any result up to and including Warning counts as success; any
+                                // higher value shows the error image.
+                                if (this.FlowsheetModel.SimulateOrSolve(_errorList) <= MessageType.Warning)
                                     SetRunButtonImage(_runOnImage);
                                 else
                                     SetRunButtonImage(_runErrorImage);
