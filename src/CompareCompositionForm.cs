@@ -337,26 +337,26 @@ namespace BelneLia.Ethylene.Downstream
 
         string key = MatchList.Items[i].SubItems[1].Text;
 
-        PlotterGraph graph = _plot.NewGraph( i - 1, number, PlotStyle.TitleOnly, key, TitlePos.Above, AnnotatePos.Uninitialized, true );
-        graph.Axis( PlotAxis.XBottom, 0, 0, AxisType.DiscreteNumber, false, true, Color.Black, null, null, null );
-        graph.Axis( PlotAxis.YLeft, 0, 0, AxisType.DiscreteNumber, false, true, Color.Black, null, null, null );
+        PlotterGraph graph = _plot.NewGraph( i - 1, number, PlotStyle.TitleOnly, key, TitlePos.Centre, AnnotatePos.None, true );
+        graph.Axis( PlotAxis.EP_XAXISID1, 0, 0, AxisType.Linear, false, true, Color.Black, null, null, null );
+        graph.Axis( PlotAxis.EP_YAXISID1, 0, 0, AxisType.Linear, false, true, Color.Black, null, null, null );
 
         IList<double> data = _data[key];
 
         PlotterLine line = graph.NewLine();
-        line.LineColourOptions( LineStyle.LineNoSymbol, Color.Red, Color.Empty, SymbolType.NoSymbol, Color.Empty );
+        line.LineColourOptions( LineStyle.SolidLine, Color.Red, Color.Empty, SymbolType.NoSymbols, Color.Empty );
         for (int j = 0; j < _sort.Count; j++)
           line.Point( j + 1, reference[_sort[j]] );
 
         line = graph.NewLine();
-        line.LineColourOptions( LineStyle.LineNoSymbol, Color.Blue, Color.Empty, SymbolType.NoSymbol, Color.Empty );
+        line.LineColourOptions( LineStyle.SolidLine, Color.Blue, Color.Empty, SymbolType.NoSymbols, Color.Empty );
         for (int j = 0; j < _sort.Count; j++)
           line.Point( j + 1, data[_sort[j]] );
 
         // This invisible line per graph is the selection marker. It is drawn when a component is
         // picked.
         line = graph.NewLine();
-        line.LineColourOptions( LineStyle.NoLine, Color.DarkGreen, Color.Empty, SymbolType.NoSymbol, Color.Empty );
+        line.LineColourOptions( LineStyle.NoLine, Color.DarkGreen, Color.Empty, SymbolType.NoSymbols, Color.Empty );
         _selectionLines.Add( line );
       }
 
@@ -412,7 +412,7 @@ namespace BelneLia.Ethylene.Downstream
           else
           {
             line.Clear();
-            line.LineStyle = LineStyle.DashedLine;
+            line.LineStyle = LineStyle.DashLine;
             // A vertical dashed line at the component's x position spans the overall range.
             line.Point( selection, _globalMin );
             line.Point( selection, _globalMax );

@@ -167,7 +167,7 @@ namespace BelneLia.Ethylene.Downstream
 
                 // On top plot we need to turn off Y axes and add in Z axes
                 graph.Axis(PlotAxis.tyaxs, 0.0, 0.0, AxisType.Linear, false, true, Color.Black, "", null, null);
-                graph.AxisFlags(EPAxisID.eXBottomAxis, false, false, true, true, false);
+                graph.AxisFlags(EPAxisID.EP_XAXISID1, false, false, true, true, false);
                 graph.AxisFlags(EPAxisID.eY1RightAxis, false, false, true, true, false);
                 graph.AxisFlags(EPAxisID.eY2LeftAxis, false, false, true, true, false);
                 graph.AxisFlags(EPAxisID.eZBackAxis, false, false, true, true, false);
@@ -178,14 +178,14 @@ namespace BelneLia.Ethylene.Downstream
             }
 
             //Normal plot still uses Y axis
-            graph.Axis(PlotAxis.tyaxl, 0.0, 0.0, AxisType.Linear, false, true, Color.Black, "Value", null, null);
+            graph.Axis(PlotAxis.EP_YAXISID1, 0.0, 0.0, AxisType.Linear, false, true, Color.Black, "Value", null, null);
             return graph;
         }
 
         private void SetXAxis(PlotterGraph graph, string title)
         {
-            graph.Axis(PlotAxis.txaxt, 0.0, 0.0, AxisType.Linear, false, true, Color.Black, title, null, null);
-            graph.AxisFlags(PlotAxis.txaxt, false, false, true, true, false);
+            graph.Axis(PlotAxis.EP_XAXISID1, 0.0, 0.0, AxisType.Linear, false, true, Color.Black, title, null, null);
+            graph.AxisFlags(PlotAxis.EP_XAXISID1, false, false, true, true, false);
             if (cb3DPlot.Checked)
             {
                 graph.AxisFlags(EPAxisID.eX2TopAxis, false, false, true, true, false);
@@ -547,7 +547,7 @@ namespace BelneLia.Ethylene.Downstream
                         // Redraw X axis: X-axis goes at bottom of co-axial bar
                         SetXAxis(graph, string.Format(CultureInfo.CurrentCulture, "Components sorted by {0}",
                             cscComponents.SortColumnText));
-                        graph.AxisTitle(PlotAxis.tyaxl, newTitle);
+                        graph.AxisTitle(PlotAxis.EP_YAXISID1, newTitle);
 
                         // refresh selected component line
                         RefreshSelectedComponentLine();

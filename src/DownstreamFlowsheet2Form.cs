@@ -517,7 +517,7 @@ namespace BelneLia.Ethylene.Downstream
                   // below.
                   switch (this._flowsheetModel.OrionSolveOptions)
                      {
-                     case EthylenePlantSolveOption.LPThenNonLP:
+                     case EthylenePlantSolveOption.LPOptimiserSimulation:
                         // First attempt at LP
                         if (this._flowsheetModel.SimulateOrSolve(this._errorList.EquipmentNodeErrorDelegate, SolverSetting.LPOptimiser) == MessageType.Error)
                            {
@@ -540,7 +540,7 @@ namespace BelneLia.Ethylene.Downstream
                         this._flowsheetModel.SimulateOrSolve(this._errorList.EquipmentNodeErrorDelegate, SolverSetting.Sequential);
                         break;
 
-                     case EthylenePlantSolveOption.SequentialRecycle:
+                     case EthylenePlantSolveOption.IterativeSequentialSimulation:
                         this._flowsheetModel.SimulateOrSolve(this._errorList.EquipmentNodeErrorDelegate, SolverSetting.SequentialRecycle);
                         break;
                      }

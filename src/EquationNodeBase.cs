@@ -883,8 +883,8 @@ namespace BelneLia.Ethylene.Downstream
                                 {
                                     foreach (var cf in  correlation.Factor)
                                     {
-                                        if ((cf.Term1.Type == CorrelationTermType.OuputIndex && cf.Term1.Index == i) ||
-                                            (cf.Term2.Type == CorrelationTermType.OuputIndex && cf.Term2.Index == i))
+                                        if ((cf.Term1.Type == CorrelationTermType.ControlledOutput && cf.Term1.Index == i) ||
+                                            (cf.Term2.Type == CorrelationTermType.ControlledOutput && cf.Term2.Index == i))
                                         {
                                             throw new InvalidOperationException(String.Format(CultureInfo.CurrentCulture, "Can't combine correlation for {0} as it is used in the correlation for {1}",correlations.Outputs[i], correlations.Outputs[j]));
                                         }

@@ -1,7 +1,6 @@
 using System;
 using BelneLia.Ethylene.Common;
 using BelneLia.Ethylene.Furnace;
-using BelneLia.Ethylene.Furnace.Common;
 using BelneLia.Ethylene.Downstream.Properties;
 using System.Diagnostics.CodeAnalysis;
 using System.Xml;

@@ -1,7 +1,6 @@
 using System;
 using BelneLia.Ethylene.Downstream.Properties;
 using BelneLia.Ethylene.Furnace;
-using BelneLia.Ethylene.Furnace.Common;
 using BelneLia.Ethylene.Common;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;

@@ -208,10 +208,10 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
             {
                 // NewLine adds to _graph, so this graph's lines must be added within this
                 // iteration.
-                _graph = _plot.NewGraph(i, numPlots, PlotStyle.EP_2DCARTESIAN, "", TitlePos.EP_TITLE_TOPLEFT, AnnotatePos.EP_ANNO_TOPRIGHT, true);
+                _graph = _plot.NewGraph(i, numPlots, PlotStyle.Normal, "", TitlePos.EP_TITLE_TOPLEFT, AnnotatePos.EP_ANNO_TOPRIGHT, true);
 
-                _graph.Axis(PlotAxis.EP_XAXISID1, 0.0, 0.0, AxisType.EP_ALINEAR, false, true, Color.Black, "Key", null, null);
-                _graph.Axis(PlotAxis.EP_YAXISID1, 0, 0, AxisType.EP_ALINEAR, false, true, Color.Black, "Value", null, null);
+                _graph.Axis(PlotAxis.EP_XAXISID1, 0.0, 0.0, AxisType.Linear, false, true, Color.Black, "Key", null, null);
+                _graph.Axis(PlotAxis.EP_YAXISID1, 0, 0, AxisType.Linear, false, true, Color.Black, "Value", null, null);
 
                 // Datums without solve keys use the key collection to indicate position along X axis (keys are
                 // removed from collection when user deselects them in the UI).
@@ -557,9 +557,9 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
 
             // New line property is added to the latest (current) graph
             PlotterLine line = _graph.NewLine();
-            line.SetLineOptions(LineType.EP_XYPOINTLINE, FillStyle.EP_FILL_NONE, parameter.Node.Name + " " + parameter.Name);
-            line.LineStyle = LineStyle.EP_SOLID;
-            line.SymbolType = SymbolType.EP_SYMBOL_NONE;
+            line.SetLineOptions(LineType.Points, FillStyle.None, parameter.Node.Name + " " + parameter.Name);
+            line.LineStyle = LineStyle.SolidLine;
+            line.SymbolType = SymbolType.NoSymbols;
 
             return line;
         }

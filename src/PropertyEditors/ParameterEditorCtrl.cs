@@ -13,7 +13,6 @@ using BelneLia.Ethylene.Configuration;
 using BelneLia.Plotter;
 using BelneLia.Ethylene.Common;
 using BelneLia.Ethylene.Common.Configuration;
-using BelneLia.Ethylene.Common.Plotter;
 using BelneLia.Ethylene.Downstream.Bias;
 using System.IO;
 

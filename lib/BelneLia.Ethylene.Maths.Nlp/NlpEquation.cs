@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace BelneLia.Ethylene.Maths.Nlp
+{
+	/// <summary>
+	/// An equation: the sum of its terms compared (see <see cref="NlpEquationType"/>) with a constant.
+	/// The AddTerm methods return the equation so that calls chain.
+	/// </summary>
+	public class NlpEquation : NlpBase
+	{
+		private readonly List<NlpEquationTerm> _terms = new List<NlpEquationTerm>();
+
+		internal NlpEquation(NlpEquationSet equationSet, string name, NlpEquationType type, double rhs)
+			: base(equationSet, name)
+		{
+			this.Type = type;
+			this.Rhs = rhs;
+		}
+
+		public IEnumerable<NlpEquationTerm> Terms
+		{
+			get { return this._terms; }
+		}
+
+		internal NlpEquationType Type { get; private set; }
+
+		/// <summary>The constant the sum of terms is compared with.</summary>
+		internal double Rhs { get; private set; }
+
+		/// <summary>Soft limits or a torn equality add their weighted deviations here.</summary>
+		internal bool IsPenalty { get; set; }
+
+		/// <summary>Adds coefficient * the product of the variables.</summary>
+		public NlpEquation AddTerm(double coefficient, params NlpVariable[] variables)
+		{
+			if (variables == null || variables.Any(v => v == null))
+			{
+				throw new ArgumentNullException("variables", this.Name);
+			}
+
+			this._terms.Add(new NlpEquationTerm(coefficient, (NlpVariable[])variables.Clone(), false));
+
+			return this;
+		}
+
+		public NlpEquation AddTerm(double coefficient, IEnumerable<NlpVariable> variables)
+		{
+			return this.AddTerm(coefficient, variables.ToArray());
+		}
+
+		/// <summary>Adds coefficient * exp(variable).</summary>
+		public NlpEquation AddExpTerm(double coefficient, NlpVariable variable)
+		{
+			if (variable == null)
+			{
+				throw new ArgumentNullException("variable", this.Name);
+			}
+
+			this._terms.Add(new NlpEquationTerm(coefficient, new[] { variable }, true));
+
+			return this;
+		}
+
+		/// <summary>Adds a constant term.</summary>
+		public NlpEquation AddTermConstant(double value)
+		{
+			this._terms.Add(new NlpEquationTerm(value, new NlpVariable[0], false));
+
+			return this;
+		}
+	}
+}

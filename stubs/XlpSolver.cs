@@ -1,0 +1,803 @@
+// Stand-in for the XSLP/XPress successive linear programming engine and its .NET adaptor
+// (BelneLia.Ethylene.Maths.Xlp.XlpSolver), which cannot be had here. It really solves the equation
+// set it is built from: residuals and an exact Jacobian from the terms, a projected Newton
+// (Levenberg-Marquardt) iteration for the equations, and, when the set has an objective, an
+// augmented Lagrangian with MathNet's bounded quasi-Newton (BFGS-B) inner solve that maximises the
+// objective (value less penalties) within the variables' bounds. It writes its own logs
+// (XSLP_Control.log, xpress.log) in the temporary folder, its own .xlp text model and a free MPS
+// file of the linear rows, and renders the equations as algebra.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using BelneLia.Ethylene.Furnace;
+using BelneLia.Ethylene.Maths.Nlp;
+using MathNet.Numerics.LinearAlgebra;
+using MathNet.Numerics.Optimization;
+
+namespace BelneLia.Ethylene.Maths.Xlp
+{
+	/// <summary>
+	/// Solver of an <see cref="NlpEquationSet"/>. Solve and ReSolve return a status that
+	/// <see cref="ErrorMessage"/> turns into text (empty on success).
+	/// </summary>
+	public class XlpSolver : IDisposable
+	{
+		private const int Converged = 0, Infeasible = 1, NotBuilt = 2, NumericalFailure = 3;
+		private const double Infinity = 1E20;
+
+		private readonly string _name;
+		private readonly Dictionary<string, string> _settings = new Dictionary<string, string>();
+		private NlpEquationSet _equationSet;
+		private IMessage _log;
+		private NlpVariable[] _variables;
+		private Row[] _rows;
+		private Row _objective;
+		private double[] _lower, _upper, _scale, _x;
+
+		private sealed class Row
+		{
+			internal NlpEquation Equation;
+			internal NlpEquationType Type;
+			internal double Rhs, Scale;
+			internal double[] Coefficient;
+			internal int[][] Columns;
+			internal bool[] IsExp;
+		}
+
+		/// <summary>Constructor</summary>
+		/// <param name="name">Problem name, used in the files and logs</param>
+		public XlpSolver(string name)
+		{
+			this._name = name;
+		}
+
+		/// <summary>
+		/// Control settings: XSLP_MAXITER (iteration limit, default 50) and XSLP_CTOL (tolerance on
+		/// the scaled residuals, default 1E-6); others are recorded in the control log.
+		/// </summary>
+		public IDictionary<string, string> Settings
+		{
+			get { return this._settings; }
+		}
+
+		/// <summary>True while the solver holds a built model.</summary>
+		public bool IsSolverReferenced
+		{
+			get { return this._rows != null; }
+		}
+
+		/// <summary>
+		/// Takes the model: variables, rows and objective of the equation set.
+		/// </summary>
+		/// <param name="equationSet">The model</param>
+		/// <param name="log">Where warnings go; may be null</param>
+		public void Build(NlpEquationSet equationSet, IMessage log)
+		{
+			this._equationSet = equationSet;
+			this._log = log;
+			this._variables = equationSet.Variables.Values.ToArray();
+			Dictionary<NlpVariable, int> index = new Dictionary<NlpVariable, int>();
+			for (int i = 0; i < this._variables.Length; ++i)
+			{
+				index[this._variables[i]] = i;
+			}
+			List<Row> rows = new List<Row>();
+			this._objective = null;
+			foreach (NlpEquation equation in equationSet.Equations.Values)
+			{
+				NlpEquationTerm[] terms = equation.Terms.ToArray();
+				Row row = new Row
+				{
+					Equation = equation, Type = equation.Type, Rhs = equation.Rhs,
+					Scale = equation.Scale > 0 && !double.IsInfinity(equation.Scale) ? equation.Scale : 1,
+					Coefficient = terms.Select(t => t.Coefficient).ToArray(),
+					Columns = terms.Select(t => Enumerable.Range(0, t.Count).Select(i => index[t[i]]).ToArray()).ToArray(),
+					IsExp = terms.Select(t => t.IsExp).ToArray()
+				};
+				if (row.Type == NlpEquationType.Objective)
+				{
+					this._objective = row;
+				}
+				else
+				{
+					rows.Add(row);
+				}
+			}
+			this._rows = rows.ToArray();
+			this._x = this._variables.Select(v => v.Default).ToArray();
+			this._scale = this._variables.Select(v => v.Scale > 0 && !double.IsInfinity(v.Scale) ? v.Scale : 1).ToArray();
+			this._lower = new double[this._variables.Length];
+			this._upper = new double[this._variables.Length];
+			for (int i = 0; i < this._variables.Length; ++i)
+			{
+				this.UpdateVariableBounds(this._variables[i]);
+			}
+			XlpConnector.Debug("Built {0}: {1} variables, {2} rows{3}", this._name, this._variables.Length, this._rows.Length, this._objective == null ? "" : " and an objective");
+		}
+
+		/// <summary>Takes a variable's changed bounds (and default, when it is fixed) into the model.</summary>
+		public void UpdateVariableBounds(NlpVariable variable)
+		{
+			int i = Array.IndexOf(this._variables, variable);
+			if (i >= 0)
+			{
+				this._lower[i] = Math.Max(-Infinity, Math.Min(variable.Minimum, variable.Maximum));
+				this._upper[i] = Math.Min(Infinity, Math.Max(variable.Minimum, variable.Maximum));
+				this._x[i] = Math.Max(this._lower[i], Math.Min(this._upper[i], this._x[i]));
+			}
+		}
+
+		/// <summary>Solves from the variables' defaults.</summary>
+		public int Solve()
+		{
+			if (this._rows == null)
+			{
+				return NotBuilt;
+			}
+			for (int i = 0; i < this._variables.Length; ++i)
+			{
+				this._x[i] = this._variables[i].Default;
+				this.UpdateVariableBounds(this._variables[i]);
+			}
+			return this.Run();
+		}
+
+		/// <summary>Solves again from the last solution, with the bounds as they are now.</summary>
+		public int ReSolve()
+		{
+			if (this._rows == null)
+			{
+				return NotBuilt;
+			}
+			for (int i = 0; i < this._variables.Length; ++i)
+			{
+				this.UpdateVariableBounds(this._variables[i]);
+			}
+			return this.Run();
+		}
+
+		/// <summary>The text for a status of Solve or ReSolve; empty on success.</summary>
+		public static string ErrorMessage(int status)
+		{
+			switch (status)
+			{
+				case Converged:
+					return string.Empty;
+				case Infeasible:
+					return "XSLP: the equations could not be satisfied within tolerance (see XSLP_Control.log).";
+				case NotBuilt:
+					return "XSLP: the solver has no model.";
+				case NumericalFailure:
+					return "XSLP: the equations could not be evaluated (a value is not a number).";
+				default:
+					return string.Format(CultureInfo.InvariantCulture, "XSLP: unknown status {0}.", status);
+			}
+		}
+
+		/// <summary>Releases the model.</summary>
+		public void Dispose()
+		{
+			this._rows = null;
+			this._objective = null;
+			this._equationSet = null;
+		}
+
+		#region Solution
+
+		private int Setting(string key, int value)
+		{
+			string text;
+			int result;
+			return this._settings.TryGetValue(key, out text) && int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out result) ? result : value;
+		}
+
+		private double Setting(string key, double value)
+		{
+			string text;
+			double result;
+			return this._settings.TryGetValue(key, out text) && double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out result) ? result : value;
+		}
+
+		private int Run()
+		{
+			int iterations = this.Setting("XSLP_MAXITER", 50);
+			double tolerance = this.Setting("XSLP_CTOL", 1E-6);
+			DateTime start = DateTime.Now;
+			using (StreamWriter control = XlpConnector.OpenLog("XSLP_Control.log"))
+			{
+				control.WriteLine("XSLP {0} {1}: {2} columns, {3} rows, {4}", this._name, start, this._x.Length, this._rows.Length, this._objective == null ? "no objective" : "maximising " + this._objective.Equation.Name);
+				foreach (KeyValuePair<string, string> setting in this._settings)
+				{
+					control.WriteLine("  setting {0} = {1}", setting.Key, setting.Value);
+				}
+				int status;
+				double residual = this.Newton(control, iterations, tolerance);
+				if (this._objective != null && !double.IsNaN(residual))
+				{
+					this.Optimise(control, iterations, tolerance);
+					residual = this.Newton(control, iterations, tolerance);
+				}
+				int worst = this.WorstRow();
+				status = double.IsNaN(residual) ? NumericalFailure : residual <= tolerance ? Converged : Infeasible;
+				for (int i = 0; i < this._variables.Length; ++i)
+				{
+					this._variables[i].Solution = this._x[i];
+				}
+				string summary = string.Format(CultureInfo.InvariantCulture, "XSLP {0}: status {1} ({2}), largest scaled residual {3:G4}{4}{5}, {6:F2} s",
+					this._name, status, status == Converged ? "converged" : ErrorMessage(status), residual,
+					worst < 0 ? "" : " in " + this._rows[worst].Equation.Name,
+					this._objective == null ? "" : string.Format(CultureInfo.InvariantCulture, ", objective {0:G8}", this.Value(this._objective, this._x, null)),
+					(DateTime.Now - start).TotalSeconds);
+				control.WriteLine(summary);
+				using (StreamWriter solution = XlpConnector.OpenLog("xpress.log"))
+				{
+					solution.WriteLine(summary);
+					if (status != Converged)
+					{
+						foreach (int i in Enumerable.Range(0, this._rows.Length).OrderByDescending(i => Math.Abs(this.Violation(this._rows[i], this._x))).Take(10))
+						{
+							solution.WriteLine("  {0}: scaled residual {1:G4}", this._rows[i].Equation.Name, this.Violation(this._rows[i], this._x));
+						}
+					}
+				}
+				if (status != Converged && this._log != null)
+				{
+					this._log.Log(MessageType.Warning, summary);
+				}
+				return status;
+			}
+		}
+
+		/// <summary>Sum of the row's terms at x; adds the row's derivatives to gradient when given.</summary>
+		private double Value(Row row, double[] x, IDictionary<int, double> gradient)
+		{
+			double sum = 0;
+			for (int t = 0; t < row.Coefficient.Length; ++t)
+			{
+				int[] columns = row.Columns[t];
+				if (row.IsExp[t])
+				{
+					double value = row.Coefficient[t] * Math.Exp(x[columns[0]]);
+					sum += value;
+					Add(gradient, columns[0], value);
+					continue;
+				}
+				double product = row.Coefficient[t];
+				foreach (int c in columns)
+				{
+					product *= x[c];
+				}
+				sum += product;
+				if (gradient != null)
+				{
+					for (int p = 0; p < columns.Length; ++p)
+					{
+						double derivative = row.Coefficient[t];
+						for (int q = 0; q < columns.Length; ++q)
+						{
+							derivative *= q == p ? 1 : x[columns[q]];
+						}
+						Add(gradient, columns[p], derivative);
+					}
+				}
+			}
+			return sum;
+		}
+
+		private static void Add(IDictionary<int, double> gradient, int column, double value)
+		{
+			if (gradient != null)
+			{
+				double old;
+				gradient.TryGetValue(column, out old);
+				gradient[column] = old + value;
+			}
+		}
+
+		/// <summary>Scaled amount by which the row is not met (0 for a satisfied inequality).</summary>
+		private double Violation(Row row, double[] x)
+		{
+			double r = (this.Value(row, x, null) - row.Rhs) / row.Scale;
+			return row.Type == NlpEquationType.LessOrEqual ? Math.Max(0, r) : row.Type == NlpEquationType.GreaterOrEqual ? Math.Min(0, r) : r;
+		}
+
+		private int WorstRow()
+		{
+			int worst = -1;
+			double largest = 0;
+			for (int i = 0; i < this._rows.Length; ++i)
+			{
+				double v = Math.Abs(this.Violation(this._rows[i], this._x));
+				if (v > largest || double.IsNaN(v))
+				{
+					largest = v;
+					worst = i;
+				}
+			}
+			return worst;
+		}
+
+		private double Merit(double[] x)
+		{
+			double sum = 0;
+			foreach (Row row in this._rows)
+			{
+				double r = this.Violation(row, x);
+				sum += r * r;
+			}
+			return 0.5 * sum;
+		}
+
+		private double Clamp(int i, double value)
+		{
+			return Math.Max(this._lower[i], Math.Min(this._upper[i], value));
+		}
+
+		/// <summary>
+		/// Projected Newton iteration on the equations and violated inequalities, in scaled rows and
+		/// columns: the least-norm (Levenberg-Marquardt damped) step, cut back until the sum of
+		/// squared residuals falls. Returns the largest scaled residual (NaN if it cannot be evaluated).
+		/// </summary>
+		private double Newton(TextWriter control, int iterations, double tolerance)
+		{
+			int n = this._x.Length;
+			double damping = 1E-10;
+			for (int i = 0; i < n; ++i)
+			{
+				this._x[i] = this.Clamp(i, this._x[i]);
+			}
+			for (int iteration = 0; ; ++iteration)
+			{
+				List<int> active = new List<int>();
+				List<double> residuals = new List<double>();
+				for (int i = 0; i < this._rows.Length; ++i)
+				{
+					double r = this.Violation(this._rows[i], this._x);
+					if (r != 0 || this._rows[i].Type == NlpEquationType.Equal)
+					{
+						active.Add(i);
+						residuals.Add(r);
+					}
+				}
+				double largest = residuals.Count == 0 ? 0 : residuals.Max(r => double.IsNaN(r) ? double.PositiveInfinity : Math.Abs(r));
+				if (double.IsInfinity(largest))
+				{
+					control.WriteLine("  Newton {0}: a residual is not a number", iteration);
+					return double.NaN;
+				}
+				control.WriteLine("  Newton {0}: {1} active rows, largest scaled residual {2:G4}", iteration, active.Count, largest);
+				if (largest <= tolerance || iteration >= iterations)
+				{
+					return largest;
+				}
+				// Jacobian of the active rows in scaled columns (fixed columns left out)
+				List<Dictionary<int, double>> jacobian = new List<Dictionary<int, double>>();
+				foreach (int i in active)
+				{
+					Dictionary<int, double> gradient = new Dictionary<int, double>();
+					this.Value(this._rows[i], this._x, gradient);
+					Dictionary<int, double> scaled = new Dictionary<int, double>();
+					foreach (KeyValuePair<int, double> g in gradient)
+					{
+						if (this._lower[g.Key] < this._upper[g.Key] && g.Value != 0)
+						{
+							scaled[g.Key] = g.Value * this._scale[g.Key] / this._rows[i].Scale;
+						}
+					}
+					jacobian.Add(scaled);
+				}
+				double merit = this.Merit(this._x);
+				bool improved = false;
+				HashSet<int> blocked = new HashSet<int>();
+				for (int attempt = 0; attempt < 12 && !improved; ++attempt)
+				{
+					double[] step = this.LeastNormStep(jacobian, residuals, blocked, damping);
+					if (step == null)
+					{
+						damping *= 100;
+						continue;
+					}
+					// columns at a bound that the step pushes outwards are held for this iteration
+					int held = blocked.Count;
+					for (int j = 0; j < n; ++j)
+					{
+						if ((step[j] < 0 && this._x[j] <= this._lower[j]) || (step[j] > 0 && this._x[j] >= this._upper[j]))
+						{
+							blocked.Add(j);
+						}
+					}
+					if (blocked.Count > held && attempt < 6)
+					{
+						continue;
+					}
+					for (double alpha = 1; alpha > 1E-4 && !improved; alpha *= 0.5)
+					{
+						double[] trial = new double[n];
+						for (int j = 0; j < n; ++j)
+						{
+							trial[j] = this.Clamp(j, this._x[j] + alpha * step[j] * this._scale[j]);
+						}
+						double trialMerit = this.Merit(trial);
+						if (trialMerit < merit * (1 - 1E-4 * alpha))
+						{
+							this._x = trial;
+							improved = true;
+						}
+					}
+					damping = improved ? Math.Max(1E-12, damping * 0.1) : damping * 100;
+				}
+				if (!improved)
+				{
+					control.WriteLine("  Newton {0}: no step reduces the residuals", iteration);
+					return largest;
+				}
+			}
+		}
+
+		/// <summary>
+		/// The step dx (scaled columns) solving J dx = -r in the least-squares, least-norm sense with
+		/// damping: dx = -J'(JJ' + dI)^-1 r, or -(J'J + dI)^-1 J'r when there are more rows than
+		/// columns. Blocked columns do not move. Null when the factorisation fails.
+		/// </summary>
+		private double[] LeastNormStep(List<Dictionary<int, double>> jacobian, List<double> residuals, HashSet<int> blocked, double damping)
+		{
+			int m = jacobian.Count;
+			List<int> columns = Enumerable.Range(0, this._x.Length).Where(j => this._lower[j] < this._upper[j] && !blocked.Contains(j)).ToList();
+			Dictionary<int, int> position = new Dictionary<int, int>();
+			for (int k = 0; k < columns.Count; ++k)
+			{
+				position[columns[k]] = k;
+			}
+			// rows as sparse lists over the movable columns
+			List<KeyValuePair<int, double>>[] rows = jacobian.Select(g => g.Where(e => position.ContainsKey(e.Key)).Select(e => new KeyValuePair<int, double>(position[e.Key], e.Value)).ToList()).ToArray();
+			double[] step = new double[this._x.Length];
+			try
+			{
+				if (m <= columns.Count)
+				{
+					// JJ' by the columns each row touches
+					Matrix<double> a = Matrix<double>.Build.Dense(m, m);
+					List<KeyValuePair<int, double>>[] byColumn = new List<KeyValuePair<int, double>>[columns.Count];
+					for (int i = 0; i < m; ++i)
+					{
+						foreach (KeyValuePair<int, double> e in rows[i])
+						{
+							(byColumn[e.Key] = byColumn[e.Key] ?? new List<KeyValuePair<int, double>>()).Add(new KeyValuePair<int, double>(i, e.Value));
+						}
+					}
+					foreach (List<KeyValuePair<int, double>> column in byColumn.Where(c => c != null))
+					{
+						foreach (KeyValuePair<int, double> p in column)
+						{
+							foreach (KeyValuePair<int, double> q in column)
+							{
+								a[p.Key, q.Key] += p.Value * q.Value;
+							}
+						}
+					}
+					double scale = Math.Max(1, Enumerable.Range(0, m).Max(i => a[i, i]));
+					for (int i = 0; i < m; ++i)
+					{
+						a[i, i] += damping * scale;
+					}
+					Vector<double> y = a.Cholesky().Solve(Vector<double>.Build.DenseOfEnumerable(residuals));
+					for (int i = 0; i < m; ++i)
+					{
+						foreach (KeyValuePair<int, double> e in rows[i])
+						{
+							step[columns[e.Key]] -= e.Value * y[i];
+						}
+					}
+				}
+				else
+				{
+					int n = columns.Count;
+					Matrix<double> a = Matrix<double>.Build.Dense(n, n);
+					Vector<double> b = Vector<double>.Build.Dense(n);
+					for (int i = 0; i < m; ++i)
+					{
+						foreach (KeyValuePair<int, double> p in rows[i])
+						{
+							b[p.Key] -= p.Value * residuals[i];
+							foreach (KeyValuePair<int, double> q in rows[i])
+							{
+								a[p.Key, q.Key] += p.Value * q.Value;
+							}
+						}
+					}
+					double scale = n == 0 ? 1 : Math.Max(1, Enumerable.Range(0, n).Max(i => a[i, i]));
+					for (int i = 0; i < n; ++i)
+					{
+						a[i, i] += damping * scale;
+					}
+					Vector<double> dx = n == 0 ? b : a.Cholesky().Solve(b);
+					for (int k = 0; k < n; ++k)
+					{
+						step[columns[k]] = dx[k];
+					}
+				}
+			}
+			catch (ArgumentException)
+			{
+				return null;
+			}
+			return step.Any(double.IsNaN) ? null : step;
+		}
+
+		/// <summary>
+		/// Maximises the objective within the bounds by an augmented Lagrangian on the rows, each
+		/// subproblem solved by BFGS-B in scaled columns.
+		/// </summary>
+		private void Optimise(TextWriter control, int iterations, double tolerance)
+		{
+			int[] columns = Enumerable.Range(0, this._x.Length).Where(j => this._lower[j] < this._upper[j]).ToArray();
+			if (columns.Length == 0)
+			{
+				return;
+			}
+			double objectiveScale = Math.Max(1, Math.Abs(this.Value(this._objective, this._x, null)));
+			double[] multipliers = new double[this._rows.Length];
+			double penalty = 10, previous = double.PositiveInfinity;
+			Vector<double> lower = Vector<double>.Build.DenseOfEnumerable(columns.Select(j => this._lower[j] / this._scale[j]));
+			Vector<double> upper = Vector<double>.Build.DenseOfEnumerable(columns.Select(j => this._upper[j] / this._scale[j]));
+			for (int outer = 0; outer < iterations; ++outer)
+			{
+				double[] best = (double[])this._x.Clone();
+				double bestValue = double.PositiveInfinity;
+				Func<Vector<double>, (double, Vector<double>)> lagrangian = u =>
+				{
+					double[] x = (double[])this._x.Clone();
+					for (int k = 0; k < columns.Length; ++k)
+					{
+						x[columns[k]] = this.Clamp(columns[k], u[k] * this._scale[columns[k]]);
+					}
+					Dictionary<int, double> gradient = new Dictionary<int, double>();
+					double value = -this.Value(this._objective, x, gradient) / objectiveScale;
+					foreach (int key in gradient.Keys.ToArray())
+					{
+						gradient[key] = -gradient[key] / objectiveScale;
+					}
+					for (int i = 0; i < this._rows.Length; ++i)
+					{
+						Row row = this._rows[i];
+						Dictionary<int, double> g = new Dictionary<int, double>();
+						double c = (this.Value(row, x, g) - row.Rhs) / row.Scale;
+						double weight;
+						if (row.Type == NlpEquationType.Equal)
+						{
+							value += multipliers[i] * c + 0.5 * penalty * c * c;
+							weight = multipliers[i] + penalty * c;
+						}
+						else
+						{
+							// as g <= 0
+							double s = row.Type == NlpEquationType.LessOrEqual ? c : -c;
+							double shifted = Math.Max(0, multipliers[i] + penalty * s);
+							value += (shifted * shifted - multipliers[i] * multipliers[i]) / (2 * penalty);
+							weight = row.Type == NlpEquationType.LessOrEqual ? shifted : -shifted;
+						}
+						if (weight != 0)
+						{
+							foreach (KeyValuePair<int, double> e in g)
+							{
+								Add(gradient, e.Key, weight * e.Value / row.Scale);
+							}
+						}
+					}
+					Vector<double> result = Vector<double>.Build.Dense(columns.Length);
+					for (int k = 0; k < columns.Length; ++k)
+					{
+						double d;
+						result[k] = gradient.TryGetValue(columns[k], out d) ? d * this._scale[columns[k]] : 0;
+					}
+					if (value < bestValue)
+					{
+						bestValue = value;
+						best = x;
+					}
+					return (value, result);
+				};
+				Vector<double> start = Vector<double>.Build.DenseOfEnumerable(columns.Select(j => this._x[j] / this._scale[j]));
+				try
+				{
+					new BfgsBMinimizer(1E-8, 1E-12, 1E-12, 200).FindMinimum(ObjectiveFunction.Gradient(lagrangian), lower, upper, start);
+				}
+				catch (Exception e) when (e is OptimizationException || e is ArgumentException)
+				{
+					// the best point evaluated stands
+				}
+				if (double.IsNaN(bestValue) || double.IsInfinity(bestValue))
+				{
+					control.WriteLine("  Optimise {0}: the objective cannot be evaluated", outer);
+					return;
+				}
+				this._x = best;
+				double largest = 0;
+				for (int i = 0; i < this._rows.Length; ++i)
+				{
+					Row row = this._rows[i];
+					double c = (this.Value(row, this._x, null) - row.Rhs) / row.Scale;
+					if (row.Type == NlpEquationType.Equal)
+					{
+						multipliers[i] += penalty * c;
+						largest = Math.Max(largest, Math.Abs(c));
+					}
+					else
+					{
+						double s = row.Type == NlpEquationType.LessOrEqual ? c : -c;
+						multipliers[i] = Math.Max(0, multipliers[i] + penalty * s);
+						largest = Math.Max(largest, Math.Max(0, s));
+					}
+				}
+				control.WriteLine("  Optimise {0}: objective {1:G8}, largest scaled residual {2:G4}, penalty {3:G3}", outer, this.Value(this._objective, this._x, null), largest, penalty);
+				if (largest <= tolerance && previous <= tolerance)
+				{
+					return;
+				}
+				if (largest > 0.25 * previous)
+				{
+					penalty = Math.Min(1E8, penalty * 10);
+				}
+				previous = largest;
+			}
+		}
+
+		#endregion
+
+		#region Files
+
+		private string Term(Row row, int t)
+		{
+			string names = row.IsExp[t] ? "exp(" + this._variables[row.Columns[t][0]].Name + ")" : string.Join(" * ", row.Columns[t].Select(c => this._variables[c].Name));
+			double coefficient = row.Coefficient[t];
+			string sign = coefficient < 0 ? "- " : "+ ";
+			string size = Math.Abs(coefficient).ToString("G10", CultureInfo.InvariantCulture);
+			return sign + (names.Length == 0 ? size : Math.Abs(coefficient) == 1 ? names : size + " * " + names);
+		}
+
+		private IEnumerable<Row> AllRows()
+		{
+			return this._objective == null ? this._rows : this._rows.Concat(new[] { this._objective });
+		}
+
+		/// <summary>Writes the equations as algebra, then the variables with their bounds and values.</summary>
+		public void RenderAlgebraic(string fileName)
+		{
+			using (StreamWriter writer = new StreamWriter(fileName))
+			{
+				writer.WriteLine("Problem {0}: {1} variables, {2} equations", this._name, this._variables.Length, this._rows.Length);
+				writer.WriteLine();
+				foreach (Row row in this.AllRows())
+				{
+					string terms = row.Coefficient.Length == 0 ? "0" : string.Join(" ", Enumerable.Range(0, row.Coefficient.Length).Select(t => this.Term(row, t))).TrimStart('+', ' ');
+					string relation = row.Type == NlpEquationType.Objective ? "maximise " : row.Type == NlpEquationType.LessOrEqual ? "<= " : row.Type == NlpEquationType.GreaterOrEqual ? ">= " : "= ";
+					writer.WriteLine(row.Type == NlpEquationType.Objective ? "{0}: maximise {1}" : "{0}: {1} {2}{3}", row.Equation.Name, terms, relation, row.Rhs.ToString("G10", CultureInfo.InvariantCulture));
+				}
+				writer.WriteLine();
+				for (int i = 0; i < this._variables.Length; ++i)
+				{
+					writer.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0:G10} <= {1} <= {2:G10}   value {3:G10}", this._lower[i], this._variables[i].Name, this._upper[i], this._variables[i].Solution));
+				}
+			}
+		}
+
+		/// <summary>
+		/// Writes the model as text: V name lower upper value kind (FREE, FIXED, or INPUT for the
+		/// variables of input collections and those the planning model supplies or chooses), then
+		/// E name type rhs (type E, L, G or N for the objective) each followed by its terms,
+		/// T coefficient var[*var..] or T coefficient exp(var).
+		/// </summary>
+		public void SaveXslpFile(string fileName)
+		{
+			HashSet<NlpVariable> inputs = new HashSet<NlpVariable>(this._equationSet.Collections.Values.Where(c => c.Direction == NlpDictionary.TransferDirection.Input).SelectMany(c => c.Values));
+			using (StreamWriter writer = new StreamWriter(fileName))
+			{
+				writer.WriteLine("* XSLP model {0}", this._name);
+				for (int i = 0; i < this._variables.Length; ++i)
+				{
+					NlpVariable v = this._variables[i];
+					string kind = inputs.Contains(v) || v.Type == NlpVariableType.Input || v.Type == NlpVariableType.CLP ? "INPUT" : this._lower[i] == this._upper[i] ? "FIXED" : "FREE";
+					writer.WriteLine(string.Format(CultureInfo.InvariantCulture, "V {0} {1:R} {2:R} {3:R} {4}", v.Name, this._lower[i], this._upper[i], this._x[i], kind));
+				}
+				foreach (Row row in this.AllRows())
+				{
+					string type = row.Type == NlpEquationType.Objective ? "N" : row.Type == NlpEquationType.LessOrEqual ? "L" : row.Type == NlpEquationType.GreaterOrEqual ? "G" : "E";
+					writer.WriteLine(string.Format(CultureInfo.InvariantCulture, "E {0} {1} {2:R}", row.Equation.Name, type, row.Rhs));
+					for (int t = 0; t < row.Coefficient.Length; ++t)
+					{
+						string names = string.Join("*", row.Columns[t].Select(c => this._variables[c].Name));
+						writer.WriteLine(string.Format(CultureInfo.InvariantCulture, "T {0:R} {1}", row.Coefficient[t], row.IsExp[t] ? "exp(" + names + ")" : names));
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Writes the linear rows (and a linear objective) as a free-format MPS file; constant terms
+		/// go to the right-hand side. Rows with a product or exponential term are left out.
+		/// </summary>
+		public void SaveMpsFile(string fileName)
+		{
+			Func<Row, bool> linear = r => Enumerable.Range(0, r.Coefficient.Length).All(t => !r.IsExp[t] && r.Columns[t].Length <= 1);
+			Row[] rows = this.AllRows().Where(linear).ToArray();
+			Func<double, string> text = d => d.ToString("G15", CultureInfo.InvariantCulture);
+			using (StreamWriter writer = new StreamWriter(fileName))
+			{
+				writer.WriteLine("NAME {0}", this._name.Replace(' ', '_'));
+				writer.WriteLine("ROWS");
+				foreach (Row row in rows)
+				{
+					writer.WriteLine(" {0} {1}", row.Type == NlpEquationType.Objective ? "N" : row.Type == NlpEquationType.LessOrEqual ? "L" : row.Type == NlpEquationType.GreaterOrEqual ? "G" : "E", row.Equation.Name);
+				}
+				writer.WriteLine("COLUMNS");
+				SortedDictionary<int, Dictionary<Row, double>> columns = new SortedDictionary<int, Dictionary<Row, double>>();
+				foreach (Row row in rows)
+				{
+					for (int t = 0; t < row.Coefficient.Length; ++t)
+					{
+						if (row.Columns[t].Length == 1)
+						{
+							Dictionary<Row, double> column;
+							double sum;
+							if (!columns.TryGetValue(row.Columns[t][0], out column))
+							{
+								columns.Add(row.Columns[t][0], column = new Dictionary<Row, double>());
+							}
+							column.TryGetValue(row, out sum);
+							column[row] = sum + row.Coefficient[t];
+						}
+					}
+				}
+				foreach (KeyValuePair<int, Dictionary<Row, double>> column in columns)
+				{
+					foreach (KeyValuePair<Row, double> entry in column.Value.Where(e => e.Value != 0))
+					{
+						writer.WriteLine(" {0} {1} {2}", this._variables[column.Key].Name, entry.Key.Equation.Name, text(entry.Value));
+					}
+				}
+				writer.WriteLine("RHS");
+				foreach (Row row in rows.Where(r => r.Type != NlpEquationType.Objective))
+				{
+					double rhs = row.Rhs - Enumerable.Range(0, row.Coefficient.Length).Where(t => row.Columns[t].Length == 0).Sum(t => row.Coefficient[t]);
+					if (rhs != 0)
+					{
+						writer.WriteLine(" RHS {0} {1}", row.Equation.Name, text(rhs));
+					}
+				}
+				writer.WriteLine("BOUNDS");
+				for (int j = 0; j < this._variables.Length; ++j)
+				{
+					string name = this._variables[j].Name;
+					if (this._lower[j] == this._upper[j])
+					{
+						writer.WriteLine(" FX BND {0} {1}", name, text(this._lower[j]));
+						continue;
+					}
+					if (this._lower[j] <= -Infinity && this._upper[j] >= Infinity)
+					{
+						writer.WriteLine(" FR BND {0}", name);
+						continue;
+					}
+					if (this._lower[j] <= -Infinity)
+					{
+						writer.WriteLine(" MI BND {0}", name);
+					}
+					else if (this._lower[j] != 0)
+					{
+						writer.WriteLine(" LO BND {0} {1}", name, text(this._lower[j]));
+					}
+					if (this._upper[j] < Infinity)
+					{
+						writer.WriteLine(" UP BND {0} {1}", name, text(this._upper[j]));
+					}
+				}
+				writer.WriteLine("ENDATA");
+			}
+		}
+
+		#endregion
+	}
+}
