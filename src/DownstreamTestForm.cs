@@ -183,8 +183,10 @@ namespace BelneLia.Ethylene.Downstream {
 
         private void DownstreamTestForm_Shown(object sender, EventArgs e) {
             // The model is only created here, so the field stays null until the form has been
-            // shown. It is constructed with the current log.
-            _flowsheetModel = new FlowsheetModel(_log);
+            // shown. It is constructed with the current log, and without one the form takes the
+            // model's message sink.
+            _flowsheetModel = new FlowsheetModel(_log, null);
+            _log = _flowsheetModel.Log;
             // An empty or null FurnaceBank keeps the root's default name.
             if (!string.IsNullOrEmpty(_furnaceBank)) {
                 _flowsheetModel.Root.Name = _furnaceBank;

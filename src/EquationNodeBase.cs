@@ -7,12 +7,8 @@ using System.Xml.XPath;
 using BelneLia.Common;
 using BelneLia.Common.Library;
 using BelneLia.Ethylene.Common;
-using BelneLia.Ethylene.Drawing;
-using BelneLia.Ethylene.Energy;
 using BelneLia.Ethylene.Furnace;
 using BelneLia.Ethylene.Maths.Nlp;
-using BelneLia.Ethylene.Properties;
-using Interop.Aspen_Plotter;
 
 namespace BelneLia.Ethylene.Downstream
 {
@@ -870,7 +866,7 @@ namespace BelneLia.Ethylene.Downstream
                         // corresponds to Spyro component i + 1 - 12. For example, output 12 is
                         // component 1. Components with a carbon count at or above the setting are
                         // summed into one formula.
-                        if (correlation.IsComposition && ComponentList.GetSpyroComponent(i + 1 - 12).CarbonContent >= hwIndex)
+                        if (correlation != null && correlation.IsComposition && ComponentList.GetSpyroComponent(i + 1 - 12).CarbonContent >= hwIndex)
                         {
                             summed.Combine(correlation);
                             correlations.ClearCorrelation(i);

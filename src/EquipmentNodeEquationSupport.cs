@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 
 using BelneLia.Common.Library;
-using BelneLia.ConstrainedApplications.FlowsheetModel;
 using BelneLia.Ethylene.Common;
 using BelneLia.Ethylene.Config;
 using BelneLia.Ethylene.Database;

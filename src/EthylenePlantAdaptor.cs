@@ -10,7 +10,6 @@ using System.Windows.Forms;
 using BelneLia.Common.Library;
 using BelneLia.Ethylene.Common;
 using BelneLia.Ethylene.Config;
-using BelneLia.Ethylene.ConstraintErrors;
 using BelneLia.Ethylene.Database;
 using BelneLia.Ethylene.Database.DTO;
 using BelneLia.Ethylene.Downstream.PropertyEditors;

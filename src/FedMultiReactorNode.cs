@@ -8,7 +8,6 @@ using BelneLia.Ethylene.Downstream.Properties;
 using BelneLia.Ethylene.Furnace;
 using BelneLia.Ethylene.Maths;
 using BelneLia.Ethylene.Maths.Nlp;
-using BelneLia.Ethylene.Tubes;
 
 namespace BelneLia.Ethylene.Downstream
 {

@@ -11,7 +11,6 @@ using BelneLia.Ethylene.Furnace;
 using BelneLia.Ethylene.Maths;
 using BelneLia.Ethylene.Maths.Nlp;
 using BelneLia.Ethylene.Downstream.Bias;
-using BelneLia.Ethylene.Composition;
 #endregion
 namespace BelneLia.Ethylene.Downstream
 {

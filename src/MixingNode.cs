@@ -114,7 +114,7 @@ namespace BelneLia.Ethylene.Downstream
 				}
 
 				localSupport.DrawArrow(canvas, origin.X - 10, origin.X - 10, origin.X,
-					yPosition = origin.Y + arrowDirection * 0.75f * Icon.Height, origin.Y + arrowDirection * Icon.Height / 4);
+					yPosition = origin.Y + arrowDirection * 0.75f * Icon.Height, origin.Y + arrowDirection * Icon.Height / 4, null, null);
 			}
 
 			if (support.DrawMode == DrawMode.Orion)

@@ -15,7 +15,6 @@ using System.Text;
 using BelneLia.Ethylene.Furnace;
 using BelneLia.Ethylene.Maths.Nlp;
 using MathNet.Numerics.LinearAlgebra;
-using MathNet.Numerics.Optimization;
 
 namespace BelneLia.Ethylene.Maths.Xlp
 {
@@ -454,6 +453,15 @@ namespace BelneLia.Ethylene.Maths.Xlp
 			// rows as sparse lists over the movable columns
 			List<KeyValuePair<int, double>>[] rows = jacobian.Select(g => g.Where(e => position.ContainsKey(e.Key)).Select(e => new KeyValuePair<int, double>(position[e.Key], e.Value)).ToList()).ToArray();
 			double[] step = new double[this._x.Length];
+			Vector<double> direct = damping <= 1E-10 ? Direct(rows, columns.Count, residuals) : null;
+			if (direct != null)
+			{
+				for (int k = 0; k < columns.Count; ++k)
+				{
+					step[columns[k]] = direct[k];
+				}
+				return step;
+			}
 			try
 			{
 				if (m <= columns.Count)
@@ -527,121 +535,208 @@ namespace BelneLia.Ethylene.Maths.Xlp
 			return step.Any(double.IsNaN) ? null : step;
 		}
 
+		private static Matrix<double> Dense(List<KeyValuePair<int, double>>[] rows, int columns)
+		{
+			Matrix<double> j = Matrix<double>.Build.Dense(rows.Length, columns);
+			for (int i = 0; i < rows.Length; ++i)
+			{
+				foreach (KeyValuePair<int, double> e in rows[i])
+				{
+					j[i, e.Key] += e.Value;
+				}
+			}
+			return j;
+		}
+
 		/// <summary>
-		/// Maximises the objective within the bounds by an augmented Lagrangian on the rows, each
-		/// subproblem solved by BFGS-B in scaled columns.
+		/// Undamped step: LU for a square Jacobian, least norm through the QR factors of J' when
+		/// there are fewer rows, least squares through QR when more. Null if J is (nearly) singular.
+		/// </summary>
+		private static Vector<double> Direct(List<KeyValuePair<int, double>>[] rows, int columns, List<double> residuals)
+		{
+			if (rows.Length == 0 || columns == 0)
+			{
+				return null;
+			}
+			Matrix<double> j = Dense(rows, columns);
+			Vector<double> r = -Vector<double>.Build.DenseOfEnumerable(residuals);
+			Vector<double> result;
+			if (rows.Length == columns)
+			{
+				result = j.LU().Solve(r);
+			}
+			else if (rows.Length > columns)
+			{
+				result = j.QR(MathNet.Numerics.LinearAlgebra.Factorization.QRMethod.Thin).Solve(r);
+			}
+			else
+			{
+				var qr = j.Transpose().QR(MathNet.Numerics.LinearAlgebra.Factorization.QRMethod.Thin);
+				if (!FullRank(qr.R))
+				{
+					return null;
+				}
+				result = qr.Q * ForwardSubstitute(qr.R, r);
+			}
+			double size = result.Count == 0 ? 0 : result.AbsoluteMaximum();
+			return double.IsNaN(size) || double.IsInfinity(size) || size > 1E12 ? null : result;
+		}
+
+		private static bool FullRank(Matrix<double> r)
+		{
+			double largest = 0;
+			for (int i = 0; i < r.ColumnCount; ++i)
+			{
+				largest = Math.Max(largest, Math.Abs(r[i, i]));
+			}
+			for (int i = 0; i < r.ColumnCount; ++i)
+			{
+				if (!(Math.Abs(r[i, i]) > 1E-12 * largest))
+				{
+					return false;
+				}
+			}
+			return true;
+		}
+
+		/// <summary>Solves R'z = b for an upper triangular R.</summary>
+		private static Vector<double> ForwardSubstitute(Matrix<double> r, Vector<double> b)
+		{
+			Vector<double> z = Vector<double>.Build.Dense(b.Count);
+			for (int i = 0; i < b.Count; ++i)
+			{
+				double sum = b[i];
+				for (int k = 0; k < i; ++k)
+				{
+					sum -= r[k, i] * z[k];
+				}
+				z[i] = sum / r[i, i];
+			}
+			return z;
+		}
+
+		/// <summary>
+		/// Maximises the objective within the bounds by gradient projection with restoration: the
+		/// objective's gradient is projected (through the QR factors of J') onto the null space of
+		/// the active rows (equations, and inequalities held by their multipliers), with columns held
+		/// at the bounds they would cross; a step along it is followed by the Newton iteration that
+		/// restores the rows, and kept when the objective rises.
 		/// </summary>
 		private void Optimise(TextWriter control, int iterations, double tolerance)
 		{
-			int[] columns = Enumerable.Range(0, this._x.Length).Where(j => this._lower[j] < this._upper[j]).ToArray();
-			if (columns.Length == 0)
-			{
-				return;
-			}
+			int n = this._x.Length;
 			double objectiveScale = Math.Max(1, Math.Abs(this.Value(this._objective, this._x, null)));
-			double[] multipliers = new double[this._rows.Length];
-			double penalty = 10, previous = double.PositiveInfinity;
-			Vector<double> lower = Vector<double>.Build.DenseOfEnumerable(columns.Select(j => this._lower[j] / this._scale[j]));
-			Vector<double> upper = Vector<double>.Build.DenseOfEnumerable(columns.Select(j => this._upper[j] / this._scale[j]));
-			for (int outer = 0; outer < iterations; ++outer)
+			double length = 1;
+			for (int iteration = 0; iteration < iterations; ++iteration)
 			{
-				double[] best = (double[])this._x.Clone();
-				double bestValue = double.PositiveInfinity;
-				Func<Vector<double>, (double, Vector<double>)> lagrangian = u =>
+				Dictionary<int, double> gradient = new Dictionary<int, double>();
+				double objective = this.Value(this._objective, this._x, gradient);
+				double[] g = new double[n];
+				foreach (KeyValuePair<int, double> e in gradient)
 				{
-					double[] x = (double[])this._x.Clone();
-					for (int k = 0; k < columns.Length; ++k)
-					{
-						x[columns[k]] = this.Clamp(columns[k], u[k] * this._scale[columns[k]]);
-					}
-					Dictionary<int, double> gradient = new Dictionary<int, double>();
-					double value = -this.Value(this._objective, x, gradient) / objectiveScale;
-					foreach (int key in gradient.Keys.ToArray())
-					{
-						gradient[key] = -gradient[key] / objectiveScale;
-					}
-					for (int i = 0; i < this._rows.Length; ++i)
-					{
-						Row row = this._rows[i];
-						Dictionary<int, double> g = new Dictionary<int, double>();
-						double c = (this.Value(row, x, g) - row.Rhs) / row.Scale;
-						double weight;
-						if (row.Type == NlpEquationType.Equal)
-						{
-							value += multipliers[i] * c + 0.5 * penalty * c * c;
-							weight = multipliers[i] + penalty * c;
-						}
-						else
-						{
-							// as g <= 0
-							double s = row.Type == NlpEquationType.LessOrEqual ? c : -c;
-							double shifted = Math.Max(0, multipliers[i] + penalty * s);
-							value += (shifted * shifted - multipliers[i] * multipliers[i]) / (2 * penalty);
-							weight = row.Type == NlpEquationType.LessOrEqual ? shifted : -shifted;
-						}
-						if (weight != 0)
-						{
-							foreach (KeyValuePair<int, double> e in g)
-							{
-								Add(gradient, e.Key, weight * e.Value / row.Scale);
-							}
-						}
-					}
-					Vector<double> result = Vector<double>.Build.Dense(columns.Length);
-					for (int k = 0; k < columns.Length; ++k)
-					{
-						double d;
-						result[k] = gradient.TryGetValue(columns[k], out d) ? d * this._scale[columns[k]] : 0;
-					}
-					if (value < bestValue)
-					{
-						bestValue = value;
-						best = x;
-					}
-					return (value, result);
-				};
-				Vector<double> start = Vector<double>.Build.DenseOfEnumerable(columns.Select(j => this._x[j] / this._scale[j]));
-				try
-				{
-					new BfgsBMinimizer(1E-8, 1E-12, 1E-12, 200).FindMinimum(ObjectiveFunction.Gradient(lagrangian), lower, upper, start);
+					g[e.Key] = e.Value * this._scale[e.Key] / objectiveScale;
 				}
-				catch (Exception e) when (e is OptimizationException || e is ArgumentException)
-				{
-					// the best point evaluated stands
-				}
-				if (double.IsNaN(bestValue) || double.IsInfinity(bestValue))
-				{
-					control.WriteLine("  Optimise {0}: the objective cannot be evaluated", outer);
-					return;
-				}
-				this._x = best;
-				double largest = 0;
+				List<int> active = new List<int>();
 				for (int i = 0; i < this._rows.Length; ++i)
 				{
 					Row row = this._rows[i];
 					double c = (this.Value(row, this._x, null) - row.Rhs) / row.Scale;
-					if (row.Type == NlpEquationType.Equal)
+					if (row.Type == NlpEquationType.Equal || (row.Type == NlpEquationType.LessOrEqual ? c > -tolerance : c < tolerance))
 					{
-						multipliers[i] += penalty * c;
-						largest = Math.Max(largest, Math.Abs(c));
-					}
-					else
-					{
-						double s = row.Type == NlpEquationType.LessOrEqual ? c : -c;
-						multipliers[i] = Math.Max(0, multipliers[i] + penalty * s);
-						largest = Math.Max(largest, Math.Max(0, s));
+						active.Add(i);
 					}
 				}
-				control.WriteLine("  Optimise {0}: objective {1:G8}, largest scaled residual {2:G4}, penalty {3:G3}", outer, this.Value(this._objective, this._x, null), largest, penalty);
-				if (largest <= tolerance && previous <= tolerance)
+				HashSet<int> held = new HashSet<int>(Enumerable.Range(0, n).Where(j => this._lower[j] >= this._upper[j]
+					|| (this._x[j] <= this._lower[j] && g[j] < 0) || (this._x[j] >= this._upper[j] && g[j] > 0)));
+				double[] direction = null;
+				for (int pass = 0; pass < 20; ++pass)
+				{
+					int[] columns = Enumerable.Range(0, n).Where(j => !held.Contains(j)).ToArray();
+					Dictionary<int, int> position = new Dictionary<int, int>();
+					for (int k = 0; k < columns.Length; ++k)
+					{
+						position[columns[k]] = k;
+					}
+					List<KeyValuePair<int, double>>[] rows = active.Select(i =>
+					{
+						Dictionary<int, double> rowGradient = new Dictionary<int, double>();
+						this.Value(this._rows[i], this._x, rowGradient);
+						return rowGradient.Where(e => position.ContainsKey(e.Key) && e.Value != 0)
+							.Select(e => new KeyValuePair<int, double>(position[e.Key], e.Value * this._scale[e.Key] / this._rows[i].Scale)).ToList();
+					}).ToArray();
+					Vector<double> gk = Vector<double>.Build.DenseOfEnumerable(columns.Select(j => g[j]));
+					Vector<double> d = gk, multipliers = null;
+					if (rows.Length > 0 && columns.Length > 0)
+					{
+						var qr = Dense(rows, columns.Length).Transpose().QR(MathNet.Numerics.LinearAlgebra.Factorization.QRMethod.Thin);
+						Vector<double> qg = qr.Q.TransposeThisAndMultiply(gk);
+						d = gk - qr.Q * qg;
+						if (FullRank(qr.R))
+						{
+							multipliers = qr.R.Solve(qg);
+						}
+					}
+					bool changed = false;
+					// an inequality whose multiplier would have the objective leave it is released
+					for (int a = active.Count - 1; multipliers != null && a >= 0; --a)
+					{
+						Row row = this._rows[active[a]];
+						if ((row.Type == NlpEquationType.LessOrEqual && multipliers[a] < 0 && this.Violation(row, this._x) <= tolerance)
+							|| (row.Type == NlpEquationType.GreaterOrEqual && multipliers[a] > 0 && this.Violation(row, this._x) >= -tolerance))
+						{
+							active.RemoveAt(a);
+							changed = true;
+							break;
+						}
+					}
+					for (int k = 0; k < columns.Length && !changed; ++k)
+					{
+						int j = columns[k];
+						if ((this._x[j] <= this._lower[j] && d[k] < 0) || (this._x[j] >= this._upper[j] && d[k] > 0))
+						{
+							held.Add(j);
+							changed = true;
+						}
+					}
+					if (!changed)
+					{
+						direction = new double[n];
+						for (int k = 0; k < columns.Length; ++k)
+						{
+							direction[columns[k]] = d[k];
+						}
+						break;
+					}
+				}
+				double size = direction == null ? 0 : direction.Max(v => Math.Abs(v));
+				control.WriteLine("  Optimise {0}: objective {1:G10}, {2} active rows, {3} columns held, projected gradient {4:G4}", iteration, objective, active.Count, held.Count, size);
+				if (!(size > tolerance))
 				{
 					return;
 				}
-				if (largest > 0.25 * previous)
+				bool improved = false;
+				double[] saved = this._x;
+				for (int attempt = 0; attempt < 16 && !improved; ++attempt)
 				{
-					penalty = Math.Min(1E8, penalty * 10);
+					double t = length / size;
+					this._x = Enumerable.Range(0, n).Select(j => this.Clamp(j, saved[j] + t * direction[j] * this._scale[j])).ToArray();
+					double residual = this.Newton(TextWriter.Null, 20, tolerance);
+					double value = this.Value(this._objective, this._x, null);
+					if (residual <= tolerance && value > objective + 1E-10 * Math.Abs(objective))
+					{
+						improved = true;
+						length *= 2;
+					}
+					else
+					{
+						this._x = saved;
+						length *= 0.25;
+					}
 				}
-				previous = largest;
+				if (!improved)
+				{
+					return;
+				}
 			}
 		}
 

@@ -150,9 +150,9 @@ namespace BelneLia.Ethylene.Downstream.Bias
 		}
 		internal override double GetValue (OptimiserKey key)
 		{
-			// The keyed value is cast to an array and the element is written in place, so the
-			// change reaches the scenario only through that stored array.
-			return ((double[])_mfcd.GetKeyValue (key))[_index];
+			// The element of the keyed list is written in place, so the change reaches the
+			// scenario only through that stored list.
+			return _mfcd.GetKeyValue (key)[_index];
 		}
 
 		public override void SetValue (double  value)
@@ -161,7 +161,7 @@ namespace BelneLia.Ethylene.Downstream.Bias
 		}
 		internal override void SetValue (OptimiserKey key, double  value)
 		{
-			((double[])_mfcd.GetKeyValue (key))[_index] = value;
+			_mfcd.GetKeyValue (key)[_index] = value;
 		}
 
 		public override UnitSet GetUnits ()

@@ -1546,7 +1546,7 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
                     }
                     finally
                     {
-                        datum.EndUpdate(key);
+                        datum.EndUpdate(key, null);
                     }
                 }
             }

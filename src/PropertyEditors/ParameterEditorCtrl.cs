@@ -5,14 +5,10 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.ComponentModel;
 using System.Globalization;
-using BelneLia.Common.Interfaces;
-using BelneLia.Common.UnitConversion;
 using BelneLia.Common.Library;
 using BelneLia.Ethylene.Furnace;
-using BelneLia.Ethylene.Configuration;
 using BelneLia.Plotter;
 using BelneLia.Ethylene.Common;
-using BelneLia.Ethylene.Common.Configuration;
 using BelneLia.Ethylene.Downstream.Bias;
 using System.IO;
 

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using BelneLia.Ethylene.Downstream.Properties;
-using BelneLia.Ethylene.Downstream.Utilities;
 
 namespace BelneLia.Ethylene.Downstream.PropertyEditors
 {

@@ -173,7 +173,7 @@ namespace BelneLia.Plotter
 				{
 					PointF tip = Spoke(centre, radius, n, 1.0);
 					graphics.DrawLine(Pens.Gray, centre, tip);
-					PointF label = Spoke(centre, radius + 1.5f * fontHeight, n, 1.0);
+					PointF label = Spoke(centre, radius + 2 * fontHeight, n, 1.0);
 					StarPlotAxis axis = _axes[n];
 					string range = axis.Maximum >= axis.Minimum ? string.Format(CultureInfo.CurrentCulture, "\n{0:G4} to {1:G4}", axis.Minimum, axis.Maximum) : "";
 					graphics.DrawString(axis.Name + range, Font, Brushes.Black, label, centred);
