@@ -1,6 +1,7 @@
 using BelneLia.Common.Library;
 using BelneLia.Ethylene.Common;
-using BelneLia.Ethylene.Database.DBSupport;
+using BelneLia.Ethylene.Database;
+using BelneLia.Ethylene.Furnace;
 using BelneLia.ProcessTools.Maths;
 using BelneLia.ProcessTools.Plotter;
 using System;
