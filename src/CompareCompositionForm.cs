@@ -1,7 +1,6 @@
 using BelneLia.Common.Library;
 using BelneLia.Ethylene.Common;
 using BelneLia.Ethylene.Database;
-using BelneLia.Ethylene.Furnace;
 using BelneLia.ProcessTools.Maths;
 using BelneLia.ProcessTools.Plotter;
 using System;

@@ -20,14 +20,14 @@ namespace BelneLia.Ethylene.Database
 		private static readonly IMessage _log = new FileLog();
 
 		/// <summary>
-		/// The database: the full path of its folder.
+		/// The database: the full path of its folder (relative paths are taken from the exe's folder).
 		/// </summary>
 		public static string OrionDB
 		{
 			get
 			{
-				string folder = ConfigurationManager.AppSettings["databaseFolder"];
-				return Support.RelativeFile(Assembly.GetExecutingAssembly(), String.IsNullOrEmpty(folder) ? "Database" : folder);
+				KeyValueConfigurationElement folder = ConfigurationManager.OpenExeConfiguration(Support.Location(Assembly.GetExecutingAssembly())).AppSettings.Settings["databaseFolder"];
+				return Support.RelativeFile(Assembly.GetExecutingAssembly(), folder == null || folder.Value.Length == 0 ? "Database" : folder.Value);
 			}
 		}
 

@@ -1,7 +1,6 @@
 // Stand-in for an entry of the feedstock library that the plant database serves
 // (BelneLia.Ethylene.Common): a feedstock type and its feedstocks, read from Feedstocks.xml.
 using System.Collections.Generic;
-using BelneLia.Ethylene.Furnace;
 
 namespace BelneLia.Ethylene.Common
 {

@@ -212,7 +212,7 @@ namespace BelneLia.ProcessTools.Plotter
 			List<KeyValuePair<double, string>> xLabels = Labels(xAxis, _x0, _x1, xStep), yLabels = Labels(yAxis, _y0, _y1, yStep);
 
 			float titleHeight = DrawTitle(graphics, frame, font);
-			float labelWidth = 0, labelHeight = 0, rightMargin = small ? 2 : font.Height;
+			float labelWidth = 0, labelHeight = 0, xLabelMargin = small ? 2 : font.Height;
 			if (!small)
 			{
 				foreach (KeyValuePair<double, string> label in yLabels)
@@ -221,12 +221,12 @@ namespace BelneLia.ProcessTools.Plotter
 				{
 					SizeF size = graphics.MeasureString(label.Value, xAxis.Font ?? font);
 					labelHeight = Math.Max(labelHeight, size.Height);
-					rightMargin = Math.Max(rightMargin, size.Width / 2 + 2);
+					xLabelMargin = Math.Max(xLabelMargin, size.Width / 2 + 2);
 				}
 			}
-			float left = frame.Left + 2 + (small ? 0 : labelWidth + 6 + (string.IsNullOrEmpty(yAxis.Title) ? 0 : font.Height));
+			float left = Math.Max(frame.Left + xLabelMargin, frame.Left + 2 + (small ? 0 : labelWidth + 6 + (string.IsNullOrEmpty(yAxis.Title) ? 0 : font.Height)));
 			float bottom = frame.Bottom - 2 - (small ? 0 : labelHeight + 6 + (string.IsNullOrEmpty(xAxis.Title) ? 0 : font.Height));
-			_area = RectangleF.FromLTRB(left, frame.Top + titleHeight + font.Height / 2, frame.Right - rightMargin, bottom);
+			_area = RectangleF.FromLTRB(left, frame.Top + titleHeight + font.Height / 2, frame.Right - xLabelMargin, bottom);
 			if (_area.Width < 8 || _area.Height < 8)
 				return;
 

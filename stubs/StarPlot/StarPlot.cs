@@ -66,8 +66,7 @@ namespace BelneLia.Plotter
 
 	/// <summary>
 	/// A star plot. Each entry of PlotList holds the values of its Groups (names) first and then
-	/// one value per axis; entries are drawn in panels across and down by the values of their
-	/// first GroupSpatial1 and next GroupSpatial2 groups, all in one panel when both are 0.
+	/// one value per axis.
 	/// </summary>
 	public class StarPlot : Control
 	{
@@ -96,6 +95,10 @@ namespace BelneLia.Plotter
 			get { return _plotList; }
 		}
 
+		/// <summary>
+		/// How many groups split the entries into panels across (1) and down (2); the stand-in
+		/// draws every entry in one panel, as 0 asks.
+		/// </summary>
 		public int GroupSpatial1 { get; set; }
 
 		public int GroupSpatial2 { get; set; }
@@ -118,10 +121,11 @@ namespace BelneLia.Plotter
 			return index < entry.Length && entry[index] != null ? Convert.ToDouble(entry[index], CultureInfo.InvariantCulture) : double.NaN;
 		}
 
-		private static string Key(object[] entry, int first, int count)
+		/// <summary>The entry's group values (its name), as the legend shows them.</summary>
+		private string Name(object[] entry)
 		{
 			List<string> parts = new List<string>();
-			for (int n = first; n < first + count && n < entry.Length; n++)
+			for (int n = 0; n < Math.Max(1, _groups.Count) && n < entry.Length; n++)
 				parts.Add(Convert.ToString(entry[n], CultureInfo.CurrentCulture));
 			return string.Join(", ", parts.ToArray());
 		}
@@ -131,92 +135,54 @@ namespace BelneLia.Plotter
 			base.OnPaint(e);
 			Graphics graphics = e.Graphics;
 			graphics.SmoothingMode = SmoothingMode.AntiAlias;
-			if (_axes.Count == 0)
-				return;
-			List<string> across = new List<string>(), down = new List<string>();
-			foreach (object[] entry in _plotList)
-			{
-				string a = Key(entry, 0, GroupSpatial1), d = Key(entry, GroupSpatial1, GroupSpatial2);
-				if (!across.Contains(a))
-					across.Add(a);
-				if (!down.Contains(d))
-					down.Add(d);
-			}
-			int columns = Math.Max(1, across.Count), rows = Math.Max(1, down.Count);
-			Size cell = new Size(ClientSize.Width / columns, ClientSize.Height / rows);
-			for (int column = 0; column < columns; column++)
-				for (int row = 0; row < rows; row++)
-				{
-					List<int> entries = new List<int>();
-					for (int n = 0; n < _plotList.Count; n++)
-						if ((across.Count == 0 || Key(_plotList[n], 0, GroupSpatial1) == across[column]) && (down.Count == 0 || Key(_plotList[n], GroupSpatial1, GroupSpatial2) == down[row]))
-							entries.Add(n);
-					string title = (across.Count > 0 ? across[column] : "") + (down.Count > 0 && down[row].Length > 0 ? " " + down[row] : "");
-					DrawPanel(graphics, new Rectangle(column * cell.Width, row * cell.Height, cell.Width, cell.Height), title.Trim(), entries);
-				}
-		}
-
-		private void DrawPanel(Graphics graphics, Rectangle panel, string title, List<int> entries)
-		{
 			int fontHeight = Font.Height;
-			graphics.DrawString(title, Font, Brushes.Black, panel.Left + 4, panel.Top + 2);
-			float radius = Math.Min(panel.Width, panel.Height - 2 * fontHeight) / 2f - 3 * fontHeight;
-			if (radius < 10)
+			float radius = Math.Min(ClientSize.Width, ClientSize.Height) / 2f - 3 * fontHeight;
+			if (_axes.Count == 0 || radius < 10)
 				return;
-			PointF centre = new PointF(panel.Left + panel.Width / 2f, panel.Top + fontHeight + panel.Height / 2f);
+			PointF centre = new PointF(ClientSize.Width / 2f, ClientSize.Height / 2f);
 			using (StringFormat centred = new StringFormat())
 			{
 				centred.Alignment = StringAlignment.Center;
 				centred.LineAlignment = StringAlignment.Center;
-				// Axes with rings at a quarter of each range, and the name and range at each tip.
+				// Axes with rings at each quarter of their ranges, and the name and range at each tip.
 				for (int n = 0; n < _axes.Count; n++)
 				{
-					PointF tip = Spoke(centre, radius, n, 1.0);
-					graphics.DrawLine(Pens.Gray, centre, tip);
-					PointF label = Spoke(centre, radius + 2 * fontHeight, n, 1.0);
 					StarPlotAxis axis = _axes[n];
+					graphics.DrawLine(Pens.Gray, centre, Spoke(centre, radius, n, 1.0));
 					string range = axis.Maximum >= axis.Minimum ? string.Format(CultureInfo.CurrentCulture, "\n{0:G4} to {1:G4}", axis.Minimum, axis.Maximum) : "";
-					graphics.DrawString(axis.Name + range, Font, Brushes.Black, label, centred);
+					graphics.DrawString(axis.Name + range, Font, Brushes.Black, Spoke(centre, radius + 2 * fontHeight, n, 1.0), centred);
 				}
-				for (int ring = 1; ring <= 4; ring++)
+				for (int ring = 1; ring <= 4 && _axes.Count > 2; ring++)
 				{
 					PointF[] points = new PointF[_axes.Count];
 					for (int n = 0; n < _axes.Count; n++)
 						points[n] = Spoke(centre, radius, n, ring / 4.0);
-					if (points.Length > 2)
-						graphics.DrawPolygon(Pens.Gainsboro, points);
-				}
-				// One polygon per entry, its values written at its corners.
-				foreach (int index in entries)
-				{
-					object[] entry = _plotList[index];
-					Color colour = Palette[index % Palette.Length];
-					PointF[] points = new PointF[_axes.Count];
-					using (Pen pen = new Pen(colour, 2))
-					using (Brush brush = new SolidBrush(colour))
-					{
-						for (int n = 0; n < _axes.Count; n++)
-						{
-							double value = Value(entry, n);
-							points[n] = Spoke(centre, radius, n, double.IsNaN(value) ? 0.0 : _axes[n].Fraction(value));
-							graphics.DrawString(value.ToString("G4", CultureInfo.CurrentCulture), Font, brush, points[n]);
-						}
-						if (points.Length > 1)
-							graphics.DrawPolygon(pen, points);
-					}
+					graphics.DrawPolygon(Pens.Gainsboro, points);
 				}
 			}
-			if (!OverlayLegend)
-				return;
-			float y = panel.Top + fontHeight + 4;
-			foreach (int index in entries)
+			// One polygon per entry with its values at the corners, and the legend.
+			for (int index = 0; index < _plotList.Count; index++)
 			{
-				using (Brush brush = new SolidBrush(Palette[index % Palette.Length]))
+				object[] entry = _plotList[index];
+				Color colour = Palette[index % Palette.Length];
+				PointF[] points = new PointF[_axes.Count];
+				using (Pen pen = new Pen(colour, 2))
+				using (Brush brush = new SolidBrush(colour))
 				{
-					graphics.FillRectangle(brush, panel.Left + 4, y + 3, 10, fontHeight - 6);
-					graphics.DrawString(Key(_plotList[index], 0, Math.Max(1, _groups.Count)), Font, Brushes.Black, panel.Left + 16, y);
+					for (int n = 0; n < _axes.Count; n++)
+					{
+						double value = Value(entry, n);
+						points[n] = Spoke(centre, radius, n, double.IsNaN(value) ? 0.0 : _axes[n].Fraction(value));
+						graphics.DrawString(value.ToString("G4", CultureInfo.CurrentCulture), Font, brush, points[n]);
+					}
+					if (points.Length > 1)
+						graphics.DrawPolygon(pen, points);
+					if (OverlayLegend)
+					{
+						graphics.FillRectangle(brush, 4, 4 + index * fontHeight + 3, 10, fontHeight - 6);
+						graphics.DrawString(Name(entry), Font, Brushes.Black, 16, 4 + index * fontHeight);
+					}
 				}
-				y += fontHeight;
 			}
 		}
 
