@@ -1,4 +1,5 @@
 using System.Windows.Forms;
+using BelneLia.Ethylene.Downstream.PropertyEditors;
 
 namespace BelneLia.Ethylene.Downstream
 {

@@ -8,6 +8,7 @@ using System.Xml;
 
 using BelneLia.Common.Library;
 using BelneLia.Ethylene.Common;
+using BelneLia.Ethylene.Config;
 using BelneLia.Ethylene.Database;
 using BelneLia.Ethylene.Downstream.Bias;
 using BelneLia.Ethylene.Downstream.PropertyEditors;

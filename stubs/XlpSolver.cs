@@ -26,6 +26,8 @@ namespace BelneLia.Ethylene.Maths.Xlp
 	{
 		private const int Converged = 0, Infeasible = 1, NotBuilt = 2, NumericalFailure = 3;
 		private const double Infinity = 1E20;
+		/// <summary>Largest Jacobian (rows times columns) factorised densely; larger ones go to LSQR.</summary>
+		private const long DenseLimit = 1000000;
 
 		private readonly string _name;
 		private readonly Dictionary<string, string> _settings = new Dictionary<string, string>();
@@ -453,6 +455,15 @@ namespace BelneLia.Ethylene.Maths.Xlp
 			// rows as sparse lists over the movable columns
 			List<KeyValuePair<int, double>>[] rows = jacobian.Select(g => g.Where(e => position.ContainsKey(e.Key)).Select(e => new KeyValuePair<int, double>(position[e.Key], e.Value)).ToList()).ToArray();
 			double[] step = new double[this._x.Length];
+			if ((long)m * columns.Count > DenseLimit)
+			{
+				double[] solution = Lsqr(rows, columns.Count, residuals.Select(r => -r).ToArray());
+				for (int k = 0; k < columns.Count; ++k)
+				{
+					step[columns[k]] = solution[k];
+				}
+				return step.Any(double.IsNaN) ? null : step;
+			}
 			Vector<double> direct = damping <= 1E-10 ? Direct(rows, columns.Count, residuals) : null;
 			if (direct != null)
 			{
@@ -533,6 +544,99 @@ namespace BelneLia.Ethylene.Maths.Xlp
 				return null;
 			}
 			return step.Any(double.IsNaN) ? null : step;
+		}
+
+		private static List<KeyValuePair<int, double>>[] Transpose(List<KeyValuePair<int, double>>[] rows, int columns)
+		{
+			List<KeyValuePair<int, double>>[] result = Enumerable.Range(0, columns).Select(j => new List<KeyValuePair<int, double>>()).ToArray();
+			for (int i = 0; i < rows.Length; ++i)
+			{
+				foreach (KeyValuePair<int, double> e in rows[i])
+				{
+					result[e.Key].Add(new KeyValuePair<int, double>(i, e.Value));
+				}
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// LSQR (Paige and Saunders) for a sparse A given by rows: the least-squares solution of
+		/// A x = b of least norm, for systems too large to factorise densely.
+		/// </summary>
+		private static double[] Lsqr(List<KeyValuePair<int, double>>[] rows, int columns, double[] b)
+		{
+			int m = rows.Length;
+			double[] x = new double[columns], u = (double[])b.Clone(), v = new double[columns], w;
+			Func<double[], double> norm = a => Math.Sqrt(a.Sum(e => e * e));
+			double beta = norm(u), bnorm = beta, anorm = 0;
+			if (beta == 0)
+			{
+				return x;
+			}
+			for (int i = 0; i < m; ++i)
+			{
+				u[i] /= beta;
+				foreach (KeyValuePair<int, double> e in rows[i])
+				{
+					v[e.Key] += e.Value * u[i];
+				}
+			}
+			double alpha = norm(v);
+			if (alpha == 0)
+			{
+				return x;
+			}
+			for (int j = 0; j < columns; ++j)
+			{
+				v[j] /= alpha;
+			}
+			w = (double[])v.Clone();
+			double phibar = beta, rhobar = alpha;
+			for (int iteration = 0; iteration < 20 * (m + columns) && iteration < 20000; ++iteration)
+			{
+				for (int i = 0; i < m; ++i)
+				{
+					double sum = -alpha * u[i];
+					foreach (KeyValuePair<int, double> e in rows[i])
+					{
+						sum += e.Value * v[e.Key];
+					}
+					u[i] = sum;
+				}
+				beta = norm(u);
+				for (int j = 0; j < columns; ++j)
+				{
+					v[j] *= -beta;
+				}
+				for (int i = 0; i < m && beta > 0; ++i)
+				{
+					u[i] /= beta;
+					foreach (KeyValuePair<int, double> e in rows[i])
+					{
+						v[e.Key] += e.Value * u[i];
+					}
+				}
+				anorm = Math.Sqrt(anorm * anorm + alpha * alpha + beta * beta);
+				alpha = norm(v);
+				for (int j = 0; j < columns && alpha > 0; ++j)
+				{
+					v[j] /= alpha;
+				}
+				double rho = Math.Sqrt(rhobar * rhobar + beta * beta), c = rhobar / rho, s = beta / rho, theta = s * alpha, phi = c * phibar;
+				rhobar = -c * alpha;
+				phibar = s * phibar;
+				for (int j = 0; j < columns; ++j)
+				{
+					x[j] += phi / rho * w[j];
+					w[j] = v[j] - theta / rho * w[j];
+				}
+				// stop when the residual, or the gradient of the least-squares residual, is negligible
+				if (phibar <= 1E-12 * bnorm || phibar * alpha * Math.Abs(c) <= 1E-12 * anorm * phibar || alpha == 0)
+				{
+					break;
+				}
+			}
+			return x;
 		}
 
 		private static Matrix<double> Dense(List<KeyValuePair<int, double>>[] rows, int columns)
@@ -666,14 +770,25 @@ namespace BelneLia.Ethylene.Maths.Xlp
 					}).ToArray();
 					Vector<double> gk = Vector<double>.Build.DenseOfEnumerable(columns.Select(j => g[j]));
 					Vector<double> d = gk, multipliers = null;
-					if (rows.Length > 0 && columns.Length > 0)
+					var qr = rows.Length > 0 && columns.Length > 0 && (long)rows.Length * columns.Length <= DenseLimit
+						? Dense(rows, columns.Length).Transpose().QR(MathNet.Numerics.LinearAlgebra.Factorization.QRMethod.Thin) : null;
+					if (qr != null && FullRank(qr.R))
 					{
-						var qr = Dense(rows, columns.Length).Transpose().QR(MathNet.Numerics.LinearAlgebra.Factorization.QRMethod.Thin);
 						Vector<double> qg = qr.Q.TransposeThisAndMultiply(gk);
 						d = gk - qr.Q * qg;
-						if (FullRank(qr.R))
+						multipliers = qr.R.Solve(qg);
+					}
+					else if (rows.Length > 0 && columns.Length > 0)
+					{
+						// large or rank deficient: multipliers y = argmin |J'y - g| by LSQR on J', d = g - J'y
+						multipliers = Vector<double>.Build.DenseOfArray(Lsqr(Transpose(rows, columns.Length), rows.Length, gk.ToArray()));
+						d = gk.Clone();
+						for (int i = 0; i < rows.Length; ++i)
 						{
-							multipliers = qr.R.Solve(qg);
+							foreach (KeyValuePair<int, double> e in rows[i])
+							{
+								d[e.Key] -= e.Value * multipliers[i];
+							}
 						}
 					}
 					bool changed = false;
