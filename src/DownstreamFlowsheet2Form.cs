@@ -2228,14 +2228,14 @@ namespace BelneLia.Ethylene.Downstream
                   // When no extension was typed, the dialog's filter choice decides the format and
                   // the matching extension is added to the file name.
                   case "":
-                     if (this.saveModelDialog.FilterIndex == 0)
+                     if (this.saveModelDialog.FilterIndex == 1)
                         {
                         using (new WaitCursor(this))
                            {
                            eqs.SaveXslpFile(this.saveModelDialog.FileName + ".xlp");
                            }
                         }
-                     else if (this.saveModelDialog.FilterIndex == 0)
+                     else if (this.saveModelDialog.FilterIndex == 2)
                         {
                         using (new WaitCursor(this))
                            {

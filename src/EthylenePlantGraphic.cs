@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 
@@ -26,9 +25,9 @@ namespace BelneLia.Ethylene.Downstream
             {
                 drawingSupport.LabelStreams = true;
                 UnitSizeInfo sheetSizew;
-                // A desktop window graphics context is used only to measure the sheet before any
+                // A screen graphics context is used only to measure the sheet before any
                 // bitmap exists to draw into.
-                using (Graphics testGraphics = Graphics.FromHwnd(UnsafeNativeMethods.GetDesktopWindow())) 
+                using (Graphics testGraphics = Graphics.FromHwnd(IntPtr.Zero)) 
                 {
                     sheetSizew = drawingSupport.Size(testGraphics, this._adaptor.Model.Root, 0, 0);
                 }
@@ -82,12 +81,6 @@ namespace BelneLia.Ethylene.Downstream
                 return Rectangle.Empty;
             }
             return Rectangle.Round(location);
-        }
-
-        private class UnsafeNativeMethods
-        {
-            [DllImport("User32.dll")]
-            public static extern IntPtr GetDesktopWindow();
         }
     }
 }

@@ -1194,6 +1194,7 @@ namespace BelneLia.Ethylene.Downstream
 		/// <param name="name"></param>
 		public void LoadFromDB(string name)
 			{
+			_name = name;
 			OrionUIDatabase db = new OrionUIDatabase();
 			db.Connect(DBSupport.OrionDB);
 			XPathNavigator document;

@@ -1239,10 +1239,10 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
                                 support.SaveXslpFile(saveModelDialog.FileName);
                             break;
                         case "":
-                            if (saveModelDialog.FilterIndex == 0)
+                            if (saveModelDialog.FilterIndex == 1)
                                 using (new WaitCursor(this))
                                     support.SaveXslpFile(saveModelDialog.FileName + ".xlp");
-                            else if (saveModelDialog.FilterIndex == 0)
+                            else if (saveModelDialog.FilterIndex == 2)
                                 using (new WaitCursor(this))
                                     support.SaveMpsFile(saveModelDialog.FileName + ".mps");
                             else
