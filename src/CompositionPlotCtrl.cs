@@ -549,15 +549,15 @@ namespace BelneLia.Ethylene.Downstream
                             cscComponents.SortColumnText));
                         graph.AxisTitle(PlotAxis.EP_YAXISID1, newTitle);
 
-                        // refresh selected component line
-                        RefreshSelectedComponentLine();
-
                         // Add new limits to plot dictionary
                         plotLimit.maxY = limitY;
                         // maxY and maxZ are read by RefreshSelectedComponentLine to size the
                         // marker line, so they must be stored before that call.
                         plotLimit.maxZ = iXIndex;
                         _plotLimits[graph] = plotLimit;
+
+                        // refresh selected component line
+                        RefreshSelectedComponentLine();
                     }
                 }
             }

@@ -16,6 +16,7 @@ namespace BelneLia.Ethylene.Downstream
         public CompositionPlotDlg()
         {
             InitializeComponent();
+            compositionPlotCtrl1.ComponentList.InitialiseList();
         }
 
         /// <summary>

@@ -293,7 +293,7 @@ namespace BelneLia.Ethylene.Downstream
 			try
 			{
 				List<string> models = new List<string>();
-				string[] files = Directory.GetFiles(Support.RelativeFile(Assembly.GetExecutingAssembly(), "*.flowsheet.xml"));
+				string[] files = Directory.GetFiles(Support.RelativeFile(Assembly.GetExecutingAssembly(), ""), "*.flowsheet.xml");
 				foreach (string item in files)
 					models.Add(Path.GetFileNameWithoutExtension(Path.GetFileNameWithoutExtension(item)));
 				return String.Join(",", models.ToArray());

@@ -245,7 +245,7 @@ namespace BelneLia.Ethylene.Downstream {
             try {
                 this.RunTests(null);
                 // The index opens only when the run returns normally.
-                Process.Start(Path.Combine(this._location, "Index.html"));
+                Report.Open(Path.Combine(this._location, "Index.html"));
             } finally {
                 this.stopButton.Enabled = false;
                 Button button4 = this.closeButton;

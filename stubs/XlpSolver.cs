@@ -1,11 +1,11 @@
 // Stand-in for the XSLP/XPress successive linear programming engine and its .NET adaptor
 // (BelneLia.Ethylene.Maths.Xlp.XlpSolver), which cannot be had here. It really solves the equation
-// set it is built from: residuals and an exact Jacobian from the terms, a projected Newton
-// (Levenberg-Marquardt) iteration for the equations, and, when the set has an objective, an
-// augmented Lagrangian with MathNet's bounded quasi-Newton (BFGS-B) inner solve that maximises the
-// objective (value less penalties) within the variables' bounds. It writes its own logs
-// (XSLP_Control.log, xpress.log) in the temporary folder, its own .xlp text model and a free MPS
-// file of the linear rows, and renders the equations as algebra.
+// set it is built from: residuals and an exact Jacobian from the terms; a projected Newton iteration
+// for the equations (dense LU/QR through MathNet for small Jacobians, sparse elimination for large
+// ones); and, when the set has an objective, a reduced-gradient ascent with restoration that
+// maximises the objective (value less penalties) within the variables' bounds. It writes its own
+// logs (XSLP_Control.log, xpress.log) in the temporary folder, its own .xlp text model and a free
+// MPS file of the linear rows, and renders the equations as algebra.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -27,7 +27,7 @@ namespace BelneLia.Ethylene.Maths.Xlp
 		private const int Converged = 0, Infeasible = 1, NotBuilt = 2, NumericalFailure = 3;
 		private const double Infinity = 1E20;
 		/// <summary>Largest Jacobian (rows times columns) factorised densely; larger ones go to LSQR.</summary>
-		private const long DenseLimit = 1000000;
+		private const long DenseLimit = 40000;
 
 		private readonly string _name;
 		private readonly Dictionary<string, string> _settings = new Dictionary<string, string>();
@@ -98,6 +98,13 @@ namespace BelneLia.Ethylene.Maths.Xlp
 					Columns = terms.Select(t => Enumerable.Range(0, t.Count).Select(i => index[t[i]]).ToArray()).ToArray(),
 					IsExp = terms.Select(t => t.IsExp).ToArray()
 				};
+				// a row is measured by its linear terms when it has any (a squared deviation's size
+				// at typical values would hide the rest of a penalty row)
+				double linear = terms.Where(t => t.Count == 1 && !t.IsExp).Select(t => Math.Abs(t.Coefficient) * (t[0].Scale > 0 ? t[0].Scale : 1)).DefaultIfEmpty(0).Max();
+				if (linear > 0 && !double.IsInfinity(linear))
+				{
+					row.Scale = Math.Min(row.Scale, linear);
+				}
 				if (row.Type == NlpEquationType.Objective)
 				{
 					this._objective = row;
@@ -114,7 +121,7 @@ namespace BelneLia.Ethylene.Maths.Xlp
 			this._upper = new double[this._variables.Length];
 			for (int i = 0; i < this._variables.Length; ++i)
 			{
-				this.UpdateVariableBounds(this._variables[i]);
+				this.UpdateBounds(i);
 			}
 			XlpConnector.Debug("Built {0}: {1} variables, {2} rows{3}", this._name, this._variables.Length, this._rows.Length, this._objective == null ? "" : " and an objective");
 		}
@@ -122,13 +129,19 @@ namespace BelneLia.Ethylene.Maths.Xlp
 		/// <summary>Takes a variable's changed bounds (and default, when it is fixed) into the model.</summary>
 		public void UpdateVariableBounds(NlpVariable variable)
 		{
-			int i = Array.IndexOf(this._variables, variable);
+			int i = this._variables == null ? -1 : Array.IndexOf(this._variables, variable);
 			if (i >= 0)
 			{
-				this._lower[i] = Math.Max(-Infinity, Math.Min(variable.Minimum, variable.Maximum));
-				this._upper[i] = Math.Min(Infinity, Math.Max(variable.Minimum, variable.Maximum));
-				this._x[i] = Math.Max(this._lower[i], Math.Min(this._upper[i], this._x[i]));
+				this.UpdateBounds(i);
 			}
+		}
+
+		private void UpdateBounds(int i)
+		{
+			NlpVariable variable = this._variables[i];
+			this._lower[i] = Math.Max(-Infinity, Math.Min(variable.Minimum, variable.Maximum));
+			this._upper[i] = Math.Min(Infinity, Math.Max(variable.Minimum, variable.Maximum));
+			this._x[i] = Math.Max(this._lower[i], Math.Min(this._upper[i], this._x[i]));
 		}
 
 		/// <summary>Solves from the variables' defaults.</summary>
@@ -141,7 +154,7 @@ namespace BelneLia.Ethylene.Maths.Xlp
 			for (int i = 0; i < this._variables.Length; ++i)
 			{
 				this._x[i] = this._variables[i].Default;
-				this.UpdateVariableBounds(this._variables[i]);
+				this.UpdateBounds(i);
 			}
 			return this.Run();
 		}
@@ -155,7 +168,7 @@ namespace BelneLia.Ethylene.Maths.Xlp
 			}
 			for (int i = 0; i < this._variables.Length; ++i)
 			{
-				this.UpdateVariableBounds(this._variables[i]);
+				this.UpdateBounds(i);
 			}
 			return this.Run();
 		}
@@ -233,6 +246,7 @@ namespace BelneLia.Ethylene.Maths.Xlp
 					this._objective == null ? "" : string.Format(CultureInfo.InvariantCulture, ", objective {0:G8}", this.Value(this._objective, this._x, null)),
 					(DateTime.Now - start).TotalSeconds);
 				control.WriteLine(summary);
+				XlpConnector.Debug("{0}", summary);
 				using (StreamWriter solution = XlpConnector.OpenLog("xpress.log"))
 				{
 					solution.WriteLine(summary);
@@ -338,14 +352,15 @@ namespace BelneLia.Ethylene.Maths.Xlp
 		}
 
 		/// <summary>
-		/// Projected Newton iteration on the equations and violated inequalities, in scaled rows and
-		/// columns: the least-norm (Levenberg-Marquardt damped) step, cut back until the sum of
-		/// squared residuals falls. Returns the largest scaled residual (NaN if it cannot be evaluated).
+		/// Projected Newton iteration on the equations and violated inequalities (held at their limit
+		/// from then on), in scaled rows and columns: the Newton step (damped after a failure), cut
+		/// back until the sum of squared residuals falls. Returns the largest scaled residual (NaN if it cannot be evaluated).
 		/// </summary>
 		private double Newton(TextWriter control, int iterations, double tolerance)
 		{
 			int n = this._x.Length;
 			double damping = 1E-10;
+			HashSet<int> pinned = new HashSet<int>();
 			for (int i = 0; i < n; ++i)
 			{
 				this._x[i] = this.Clamp(i, this._x[i]);
@@ -356,11 +371,13 @@ namespace BelneLia.Ethylene.Maths.Xlp
 				List<double> residuals = new List<double>();
 				for (int i = 0; i < this._rows.Length; ++i)
 				{
+					// an inequality once violated is held at its limit for the rest of this iteration
 					double r = this.Violation(this._rows[i], this._x);
-					if (r != 0 || this._rows[i].Type == NlpEquationType.Equal)
+					if (r != 0 || this._rows[i].Type == NlpEquationType.Equal || pinned.Contains(i))
 					{
+						pinned.Add(i);
 						active.Add(i);
-						residuals.Add(r);
+						residuals.Add((this.Value(this._rows[i], this._x, null) - this._rows[i].Rhs) / this._rows[i].Scale);
 					}
 				}
 				double largest = residuals.Count == 0 ? 0 : residuals.Max(r => double.IsNaN(r) ? double.PositiveInfinity : Math.Abs(r));
@@ -439,9 +456,10 @@ namespace BelneLia.Ethylene.Maths.Xlp
 		}
 
 		/// <summary>
-		/// The step dx (scaled columns) solving J dx = -r in the least-squares, least-norm sense with
-		/// damping: dx = -J'(JJ' + dI)^-1 r, or -(J'J + dI)^-1 J'r when there are more rows than
-		/// columns. Blocked columns do not move. Null when the factorisation fails.
+		/// The step dx (scaled columns) solving J dx = -r. Undamped: by sparse elimination (a basic
+		/// solution) for a large J, else LU or least-norm QR. Damped, or when those fail: for a
+		/// large J by damped LSQR, else dx = -J'(JJ' + dI)^-1 r, or -(J'J + dI)^-1 J'r when there
+		/// are more rows than columns. Blocked columns do not move. Null when the factorisation fails.
 		/// </summary>
 		private double[] LeastNormStep(List<Dictionary<int, double>> jacobian, List<double> residuals, HashSet<int> blocked, double damping)
 		{
@@ -455,12 +473,29 @@ namespace BelneLia.Ethylene.Maths.Xlp
 			// rows as sparse lists over the movable columns
 			List<KeyValuePair<int, double>>[] rows = jacobian.Select(g => g.Where(e => position.ContainsKey(e.Key)).Select(e => new KeyValuePair<int, double>(position[e.Key], e.Value)).ToList()).ToArray();
 			double[] step = new double[this._x.Length];
-			if ((long)m * columns.Count > DenseLimit)
+			double[] basic = (long)m * columns.Count > DenseLimit && damping <= 1E-10 ? SparseSolve(rows, residuals) : null;
+			if (basic != null)
 			{
-				double[] solution = Lsqr(rows, columns.Count, residuals.Select(r => -r).ToArray());
 				for (int k = 0; k < columns.Count; ++k)
 				{
-					step[columns[k]] = solution[k];
+					step[columns[k]] = basic.Length > k ? basic[k] : 0;
+				}
+				return step;
+			}
+			if ((long)m * columns.Count > DenseLimit)
+			{
+				// columns equilibrated to unit norm for LSQR
+				double[] norm = new double[columns.Count];
+				foreach (KeyValuePair<int, double> e in rows.SelectMany(r => r))
+				{
+					norm[e.Key] += e.Value * e.Value;
+				}
+				norm = norm.Select(v => v > 0 ? Math.Sqrt(v) : 1).ToArray();
+				List<KeyValuePair<int, double>>[] equilibrated = rows.Select(r => r.Select(e => new KeyValuePair<int, double>(e.Key, e.Value / norm[e.Key])).ToList()).ToArray();
+				double[] solution = Lsqr(equilibrated, columns.Count, residuals.Select(r => -r).ToArray(), damping > 1E-10 ? Math.Sqrt(damping) : 0);
+				for (int k = 0; k < columns.Count; ++k)
+				{
+					step[columns[k]] = solution[k] / norm[k];
 				}
 				return step.Any(double.IsNaN) ? null : step;
 			}
@@ -546,24 +581,190 @@ namespace BelneLia.Ethylene.Maths.Xlp
 			return step.Any(double.IsNaN) ? null : step;
 		}
 
-		private static List<KeyValuePair<int, double>>[] Transpose(List<KeyValuePair<int, double>>[] rows, int columns)
+		/// <summary>
+		/// Sparse Gaussian elimination for J dx = -r, the pivot taken in the row with the fewest
+		/// entries, among its entries of at least a tenth of its largest, in the column with the
+		/// fewest entries; columns never chosen do not move (a basic solution) and rows that
+		/// vanish are dependent. Null when the dependent rows are inconsistent or the step is not
+		/// finite.
+		/// </summary>
+		private static double[] SparseSolve(List<KeyValuePair<int, double>>[] rows, List<double> residuals, List<KeyValuePair<int, int>> basis = null)
 		{
-			List<KeyValuePair<int, double>>[] result = Enumerable.Range(0, columns).Select(j => new List<KeyValuePair<int, double>>()).ToArray();
-			for (int i = 0; i < rows.Length; ++i)
+			int m = rows.Length;
+			Dictionary<int, double>[] a = rows.Select(r => r.GroupBy(e => e.Key).ToDictionary(g => g.Key, g => g.Sum(e => e.Value))).ToArray();
+			double[] b = residuals.Select(r => -r).ToArray();
+			double[] size = a.Select(r => r.Count == 0 ? 0 : r.Values.Max(v => Math.Abs(v))).ToArray();
+			Dictionary<int, HashSet<int>> columnRows = new Dictionary<int, HashSet<int>>();
+			for (int i = 0; i < m; ++i)
 			{
-				foreach (KeyValuePair<int, double> e in rows[i])
+				foreach (int c in a[i].Keys)
 				{
-					result[e.Key].Add(new KeyValuePair<int, double>(i, e.Value));
+					HashSet<int> set;
+					if (!columnRows.TryGetValue(c, out set))
+					{
+						columnRows.Add(c, set = new HashSet<int>());
+					}
+					set.Add(i);
 				}
 			}
-			return result;
+			HashSet<int> remaining = new HashSet<int>(Enumerable.Range(0, m));
+			List<KeyValuePair<int, int>> pivots = new List<KeyValuePair<int, int>>();
+			int columns = columnRows.Count == 0 ? 0 : columnRows.Keys.Max() + 1;
+			while (remaining.Count > 0)
+			{
+				int row = -1;
+				foreach (int i in remaining)
+				{
+					if (row < 0 || a[i].Count < a[row].Count)
+					{
+						row = i;
+					}
+				}
+				if (a[row].Count == 0 || a[row].Values.Max(v => Math.Abs(v)) <= 1E-9 * size[row])
+				{
+					// a dependent row: its right-hand side must have vanished with it
+					if (Math.Abs(b[row]) > 1E-8 * Math.Max(1, Math.Abs(residuals[row])))
+					{
+						return null;
+					}
+					remaining.Remove(row);
+					foreach (int c in a[row].Keys)
+					{
+						columnRows[c].Remove(row);
+					}
+					a[row].Clear();
+					continue;
+				}
+				double largest = a[row].Values.Max(v => Math.Abs(v));
+				int column = a[row].Where(e => Math.Abs(e.Value) >= 0.1 * largest).OrderBy(e => columnRows[e.Key].Count).First().Key;
+				double pivot = a[row][column];
+				remaining.Remove(row);
+				foreach (int c in a[row].Keys)
+				{
+					columnRows[c].Remove(row);
+				}
+				foreach (int other in columnRows[column].ToArray())
+				{
+					double factor = a[other][column] / pivot;
+					foreach (KeyValuePair<int, double> e in a[row])
+					{
+						double value;
+						a[other].TryGetValue(e.Key, out value);
+						value -= factor * e.Value;
+						if (e.Key == column || Math.Abs(value) <= 1E-13 * size[other])
+						{
+							a[other].Remove(e.Key);
+							columnRows[e.Key].Remove(other);
+						}
+						else
+						{
+							if (!a[other].ContainsKey(e.Key))
+							{
+								columnRows[e.Key].Add(other);
+							}
+							a[other][e.Key] = value;
+						}
+					}
+					b[other] -= factor * b[row];
+				}
+				pivots.Add(new KeyValuePair<int, int>(row, column));
+			}
+			if (basis != null)
+			{
+				basis.AddRange(pivots);
+			}
+			double[] x = new double[columns];
+			for (int p = pivots.Count - 1; p >= 0; --p)
+			{
+				int row = pivots[p].Key, column = pivots[p].Value;
+				double sum = b[row];
+				foreach (KeyValuePair<int, double> e in a[row])
+				{
+					if (e.Key != column)
+					{
+						sum -= e.Value * x[e.Key];
+					}
+				}
+				x[column] = sum / a[row][column];
+			}
+			return x.Any(v => double.IsNaN(v) || double.IsInfinity(v)) ? null : x;
+		}
+
+		/// <summary>
+		/// Reduced gradient: with a basis B of J (sparse elimination) and the other columns N, the
+		/// multipliers solve B'y = g_B, the free columns move by r = g_N - N'y and the basic ones by
+		/// -B^-1 N r, so that the direction keeps J d = 0 and rises with the objective. Null if a
+		/// solve fails.
+		/// </summary>
+		private static Vector<double> ReducedGradient(List<KeyValuePair<int, double>>[] rows, int columns, Vector<double> g, out Vector<double> multipliers)
+		{
+			multipliers = null;
+			List<KeyValuePair<int, int>> basis = new List<KeyValuePair<int, int>>();
+			if (SparseSolve(rows, rows.Select(r => 0.0).ToList(), basis) == null)
+			{
+				return null;
+			}
+			Dictionary<int, int> basic = new Dictionary<int, int>();
+			for (int k = 0; k < basis.Count; ++k)
+			{
+				basic[basis[k].Value] = k;
+			}
+			// B' y = g_B: one row for each basic column
+			List<KeyValuePair<int, double>>[] transposed = Enumerable.Range(0, basis.Count).Select(k => new List<KeyValuePair<int, double>>()).ToArray();
+			for (int k = 0; k < basis.Count; ++k)
+			{
+				foreach (KeyValuePair<int, double> e in rows[basis[k].Key])
+				{
+					int position;
+					if (basic.TryGetValue(e.Key, out position))
+					{
+						transposed[position].Add(new KeyValuePair<int, double>(k, e.Value));
+					}
+				}
+			}
+			double[] y = SparseSolve(transposed, basis.Select(b => -g[b.Value]).ToList());
+			if (y == null)
+			{
+				return null;
+			}
+			multipliers = Vector<double>.Build.Dense(rows.Length);
+			Vector<double> d = Vector<double>.Build.Dense(columns);
+			for (int j = 0; j < columns; ++j)
+			{
+				d[j] = basic.ContainsKey(j) ? 0 : g[j];
+			}
+			for (int k = 0; k < basis.Count && k < y.Length; ++k)
+			{
+				multipliers[basis[k].Key] = y[k];
+				foreach (KeyValuePair<int, double> e in rows[basis[k].Key])
+				{
+					if (!basic.ContainsKey(e.Key))
+					{
+						d[e.Key] -= e.Value * y[k];
+					}
+				}
+			}
+			// B d_B = -N d_N
+			List<KeyValuePair<int, double>>[] basicRows = basis.Select(b => rows[b.Key].Where(e => basic.ContainsKey(e.Key)).Select(e => new KeyValuePair<int, double>(basic[e.Key], e.Value)).ToList()).ToArray();
+			List<double> moved = basis.Select(b => rows[b.Key].Where(e => !basic.ContainsKey(e.Key)).Sum(e => e.Value * d[e.Key])).ToList();
+			double[] dB = SparseSolve(basicRows, moved);
+			if (dB == null)
+			{
+				return null;
+			}
+			for (int k = 0; k < basis.Count && k < dB.Length; ++k)
+			{
+				d[basis[k].Value] = dB[k];
+			}
+			return d;
 		}
 
 		/// <summary>
 		/// LSQR (Paige and Saunders) for a sparse A given by rows: the least-squares solution of
-		/// A x = b of least norm, for systems too large to factorise densely.
+		/// A x = b of least norm (with damping, of |Ax - b|^2 + damp^2 |x|^2), for systems too large
+		/// to factorise densely.
 		/// </summary>
-		private static double[] Lsqr(List<KeyValuePair<int, double>>[] rows, int columns, double[] b)
+		private static double[] Lsqr(List<KeyValuePair<int, double>>[] rows, int columns, double[] b, double damp)
 		{
 			int m = rows.Length;
 			double[] x = new double[columns], u = (double[])b.Clone(), v = new double[columns], w;
@@ -592,7 +793,7 @@ namespace BelneLia.Ethylene.Maths.Xlp
 			}
 			w = (double[])v.Clone();
 			double phibar = beta, rhobar = alpha;
-			for (int iteration = 0; iteration < 20 * (m + columns) && iteration < 20000; ++iteration)
+			for (int iteration = 0; iteration < 4 * (m + columns) && iteration < 10000; ++iteration)
 			{
 				for (int i = 0; i < m; ++i)
 				{
@@ -621,6 +822,12 @@ namespace BelneLia.Ethylene.Maths.Xlp
 				for (int j = 0; j < columns && alpha > 0; ++j)
 				{
 					v[j] /= alpha;
+				}
+				if (damp > 0)
+				{
+					double rhobar1 = Math.Sqrt(rhobar * rhobar + damp * damp);
+					phibar *= rhobar / rhobar1;
+					rhobar = rhobar1;
 				}
 				double rho = Math.Sqrt(rhobar * rhobar + beta * beta), c = rhobar / rho, s = beta / rho, theta = s * alpha, phi = c * phibar;
 				rhobar = -c * alpha;
@@ -721,9 +928,10 @@ namespace BelneLia.Ethylene.Maths.Xlp
 
 		/// <summary>
 		/// Maximises the objective within the bounds by gradient projection with restoration: the
-		/// objective's gradient is projected (through the QR factors of J') onto the null space of
-		/// the active rows (equations, and inequalities held by their multipliers), with columns held
-		/// at the bounds they would cross; a step along it is followed by the Newton iteration that
+		/// objective's gradient is projected onto the null space of the active rows (equations, and
+		/// inequalities held by their multipliers) through the QR factors of J', or for large or
+		/// rank-deficient J as a reduced gradient on a basis; columns are held at the bounds they
+		/// would cross; a (conjugate) step along it is followed by the Newton iteration that
 		/// restores the rows, and kept when the objective rises.
 		/// </summary>
 		private void Optimise(TextWriter control, int iterations, double tolerance)
@@ -731,6 +939,8 @@ namespace BelneLia.Ethylene.Maths.Xlp
 			int n = this._x.Length;
 			double objectiveScale = Math.Max(1, Math.Abs(this.Value(this._objective, this._x, null)));
 			double length = 1;
+			double[] lastDirection = null, lastGradient = null;
+			string lastActiveSet = null;
 			for (int iteration = 0; iteration < iterations; ++iteration)
 			{
 				Dictionary<int, double> gradient = new Dictionary<int, double>();
@@ -770,7 +980,7 @@ namespace BelneLia.Ethylene.Maths.Xlp
 					}).ToArray();
 					Vector<double> gk = Vector<double>.Build.DenseOfEnumerable(columns.Select(j => g[j]));
 					Vector<double> d = gk, multipliers = null;
-					var qr = rows.Length > 0 && columns.Length > 0 && (long)rows.Length * columns.Length <= DenseLimit
+					var qr = rows.Length > 0 && columns.Length >= rows.Length && (long)rows.Length * columns.Length <= DenseLimit
 						? Dense(rows, columns.Length).Transpose().QR(MathNet.Numerics.LinearAlgebra.Factorization.QRMethod.Thin) : null;
 					if (qr != null && FullRank(qr.R))
 					{
@@ -780,16 +990,8 @@ namespace BelneLia.Ethylene.Maths.Xlp
 					}
 					else if (rows.Length > 0 && columns.Length > 0)
 					{
-						// large or rank deficient: multipliers y = argmin |J'y - g| by LSQR on J', d = g - J'y
-						multipliers = Vector<double>.Build.DenseOfArray(Lsqr(Transpose(rows, columns.Length), rows.Length, gk.ToArray()));
-						d = gk.Clone();
-						for (int i = 0; i < rows.Length; ++i)
-						{
-							foreach (KeyValuePair<int, double> e in rows[i])
-							{
-								d[e.Key] -= e.Value * multipliers[i];
-							}
-						}
+						// large or rank deficient: the reduced gradient on a basis of the rows
+						d = ReducedGradient(rows, columns.Length, gk, out multipliers) ?? Vector<double>.Build.Dense(columns.Length);
 					}
 					bool changed = false;
 					// an inequality whose multiplier would have the objective leave it is released
@@ -829,29 +1031,52 @@ namespace BelneLia.Ethylene.Maths.Xlp
 				{
 					return;
 				}
-				bool improved = false;
-				double[] saved = this._x;
-				for (int attempt = 0; attempt < 16 && !improved; ++attempt)
+				// conjugate (Polak-Ribiere) to the last direction while the active set stands
+				double[] search = (double[])direction;
+				string activeSet = string.Join(",", active) + "|" + string.Join(",", held.OrderBy(j => j));
+				if (lastDirection != null && activeSet == lastActiveSet)
 				{
-					double t = length / size;
-					this._x = Enumerable.Range(0, n).Select(j => this.Clamp(j, saved[j] + t * direction[j] * this._scale[j])).ToArray();
+					double beta = Math.Max(0, Enumerable.Range(0, n).Sum(j => direction[j] * (direction[j] - lastGradient[j])) / Math.Max(1E-300, lastGradient.Sum(v => v * v)));
+					search = Enumerable.Range(0, n).Select(j => held.Contains(j) ? 0 : direction[j] + beta * lastDirection[j]).ToArray();
+					if (Enumerable.Range(0, n).Sum(j => search[j] * direction[j]) <= 0)
+					{
+						search = direction;
+					}
+				}
+				double searchSize = search.Max(v => Math.Abs(v));
+				double[] saved = this._x, best = null;
+				double bestValue = objective + 1E-10 * Math.Abs(objective);
+				for (int attempt = 0; attempt < 24; ++attempt)
+				{
+					this._x = Enumerable.Range(0, n).Select(j => this.Clamp(j, saved[j] + length / searchSize * search[j] * this._scale[j])).ToArray();
 					double residual = this.Newton(TextWriter.Null, 20, tolerance);
 					double value = this.Value(this._objective, this._x, null);
-					if (residual <= tolerance && value > objective + 1E-10 * Math.Abs(objective))
+					if (residual <= tolerance && value > bestValue)
 					{
-						improved = true;
+						// a longer step while it keeps improving
+						best = this._x;
+						bestValue = value;
 						length *= 2;
+					}
+					else if (best != null)
+					{
+						length *= 0.5;
+						break;
 					}
 					else
 					{
-						this._x = saved;
 						length *= 0.25;
 					}
 				}
-				if (!improved)
+				if (best == null)
 				{
+					this._x = saved;
 					return;
 				}
+				this._x = best;
+				lastDirection = search;
+				lastGradient = direction;
+				lastActiveSet = activeSet;
 			}
 		}
 

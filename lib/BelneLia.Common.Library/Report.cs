@@ -279,7 +279,16 @@ namespace BelneLia.Common.Library
 			{
 				Save(Path.Combine(Path.GetTempPath(), "Report." + Guid.NewGuid().ToString("N") + ".html"));
 			}
-			Process.Start(new ProcessStartInfo(_fileName) { UseShellExecute = true });
+			Open(_fileName);
+		}
+
+		/// <summary>
+		/// Opens a page in the system's viewer. Mono on Unix cannot shell-open a document (it tries
+		/// to run it), so there the desktop's opener, xdg-open, is called.
+		/// </summary>
+		public static void Open(string fileName)
+		{
+			Process.Start(Environment.OSVersion.Platform == PlatformID.Unix ? new ProcessStartInfo("xdg-open", "\"" + fileName + "\"") { UseShellExecute = false } : new ProcessStartInfo(fileName) { UseShellExecute = true });
 		}
 	}
 }

@@ -544,6 +544,8 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
                 return;
             }
             var dataGridViewColumn = (DataGridViewTextBoxColumn)cValues.Clone();
+            // Each key column needs its own heading (Mono's Clone shares the template's).
+            dataGridViewColumn.HeaderCell = new System.Windows.Forms.DataGridViewColumnHeaderCell();
             dataGridViewColumn.HeaderText = key.ToString();
             dataGridViewColumn.Tag = key;
             dataGridViewColumn.HeaderCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;

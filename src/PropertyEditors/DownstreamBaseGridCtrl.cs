@@ -142,7 +142,7 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
             return _factors;
         }
 
-        /// <summary>The impurity splitter: the first stream's fraction is edited, the second takes the rest.</summary>
+        /// <summary>The impurity splitter: each stream's fraction of its own total; a blank (NaN) first stream takes the rest.</summary>
         public void SetImpurities(CompositionDataCollection stream1, CompositionDataCollection stream2)
         {
             _impurity1 = stream1;
@@ -222,7 +222,7 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
                 case GridType.ImpuritySplit:
                     AddColumn(Properties.Resources.Feed, true, _composition);
                     AddColumn("1 %", false, _impurity1);
-                    AddColumn("2 %", true, _impurity2);
+                    AddColumn("2 %", false, _impurity2);
                     break;
                 case GridType.StreamSplit:
                     AddColumn(Properties.Resources.Feed, true, _composition);
@@ -294,6 +294,8 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
             if (index >= values.Count)
                 return null;
             double value = values[index];
+            if (double.IsNaN(value))
+                return null;
             if (IsMassFlow(values))
                 return Units.MassFlowrate.Display.External(value);
             return IsFraction(values) && _displayType == CompositionType.Percent ? 100.0 * value : value;
@@ -306,7 +308,9 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
             DataGridViewCell cell = dgvGrid[e.ColumnIndex, e.RowIndex];
             CompositionDataCollection values = dgvGrid.Columns[e.ColumnIndex].Tag as CompositionDataCollection;
             double shown;
-            if (values == null || e.RowIndex >= values.Count || !TryGetNumber(cell.Value, out shown))
+            if (values != null && ReferenceEquals(values, _impurity1) && (cell.Value == null || cell.Value.ToString().Trim().Length == 0))
+                shown = double.NaN;
+            else if (values == null || e.RowIndex >= values.Count || !TryGetNumber(cell.Value, out shown))
             {
                 cell.Value = CellValue(e.ColumnIndex, e.RowIndex);
                 return;
@@ -314,8 +318,8 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
             double value = IsMassFlow(values) ? Units.MassFlowrate.Display.Internal(shown) :
                 IsFraction(values) && _displayType == CompositionType.Percent ? shown / 100.0 : shown;
             values[e.RowIndex] = value;
-            if (ReferenceEquals(values, _impurity1) && _impurity2 != null)
-                _impurity2[e.RowIndex] = 1.0 - value;
+            if (ReferenceEquals(values, _impurity2) && _impurity1 != null)
+                _impurity1[e.RowIndex] = double.NaN;
             _loading = true;
             for (int c = 1; c < dgvGrid.Columns.Count; c++)
                 dgvGrid[c, e.RowIndex].Value = CellValue(c, e.RowIndex);

@@ -1,22 +1,28 @@
 // Example host for the plant contract (IEthylenePlantInterface), standing in for the planning
-// program that loads EthylenePlantAdaptor. It does the host's part and no more: selects the plant
-// of a flowsheet file, reads its configuration, starts a run, sets the feed and furnace inputs,
-// calls Calculate and prints the plant, feed, furnace and stream results.
+// program that loads EthylenePlantAdaptor. It does the host's part and no more: selects a plant
+// (a flowsheet file, else a plant of the database), reads its configuration, starts a run, sets
+// the inputs, calls Calculate and prints the results.
 //
-// Usage: ExampleHost <flowsheet file> [<inputs file>]
+// Usage: ExampleHost <flowsheet file | plant name> [<inputs file>]
 // The inputs file holds the host's own data, one item a line (numbers in invariant culture, in the
 // host's units, # starts a comment):
 //   plant <furnace outlet pressure> <lineup name> <Sequential|IterativeSequentialSimulation|LPOptimiserSimulation>
-//   feed <feed name> <mass flow> <lumped composition: one fraction per valid lump>
-//   furnace <furnace name> <mass flow>
-// A furnace feed is set only when the file gives it (its composition is the host's); every
-// furnace gets its defaults back with the file's mass flow, if any.
+//   feed <feed name> <mass flow> <minimum> <maximum> <cost> <composition>
+//   furnace <furnace name> <mass flow> <inlet temperature> <tube metal temperature>
+//   downstream <downstream feed name> <mass flow> <cost> <composition>
+//   product <product name> <value>
+//   item <internal unit item name> <value>
+// A composition is lumped (one fraction per valid lump) or full (COMPONENT=fraction pairs, the
+// components left out being 0). Feeds and downstream feeds are set only when the file gives them
+// (their compositions are the host's); furnaces and products get their defaults back with the
+// file's values, if any; items are set as the file gives them.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using BelneLia.Ethylene;
+using BelneLia.Ethylene.Common;
 using BelneLia.Ethylene.Database.DTO;
 using BelneLia.Ethylene.Downstream;
 
@@ -29,21 +35,21 @@ namespace ExampleHost
 		{
 			if (args.Length < 1)
 			{
-				Console.Error.WriteLine("Usage: ExampleHost <flowsheet file> [<inputs file>]");
+				Console.Error.WriteLine("Usage: ExampleHost <flowsheet file | plant name> [<inputs file>]");
 				return 2;
 			}
 			try
 			{
+				// Keyed "plant" or "<kind> <name>".
 				Dictionary<string, string[]> inputs = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
 				if (args.Length > 1)
 					foreach (string line in File.ReadAllLines(args[1]))
 					{
 						string[] words = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-						// Keyed "plant", "feed <name>" or "furnace <name>".
 						if (words.Length > 1 && !words[0].StartsWith("#"))
 							inputs[words[0].Equals("plant", StringComparison.OrdinalIgnoreCase) ? words[0] : words[0] + " " + words[1]] = words;
 					}
-				Run(new EthylenePlantAdaptor(), Path.GetFullPath(args[0]), inputs);
+				Run(new EthylenePlantAdaptor(), File.Exists(args[0]) ? "file:" + Path.GetFullPath(args[0]) : args[0], inputs);
 				return 0;
 			}
 			catch (Exception exception)
@@ -53,10 +59,10 @@ namespace ExampleHost
 			}
 		}
 
-		private static void Run(IEthylenePlantInterface plant, string file, Dictionary<string, string[]> inputs)
+		private static void Run(IEthylenePlantInterface plant, string plantName, Dictionary<string, string[]> inputs)
 		{
 			// Select and read the configuration.
-			plant.SelectPlant("file:" + file);
+			plant.SelectPlant(plantName);
 			REthylenePlantConfiguration configuration = new REthylenePlantConfiguration();
 			plant.GetPlantConfiguration(ref configuration);
 			Console.WriteLine("Plant {0}", configuration.PlantName);
@@ -78,7 +84,37 @@ namespace ExampleHost
 			{
 				REthylenePlantFurnaceConfiguration furnace = new REthylenePlantFurnaceConfiguration { Name = name };
 				plant.GetFurnaceConfiguration(ref furnace);
-				Console.WriteLine("Furnace {0}: {1}, regressions {2}", name, furnace.Description, furnace.AvailableRegressionNames);
+				REthylenePlantFurnaceConnection connection = new REthylenePlantFurnaceConnection { FurnaceName = name };
+				plant.GetFurnaceHeaderConnection(ref connection);
+				Console.WriteLine("Furnace {0}: {1}, regressions {2}; headers {3} (allocations {4})", name, furnace.Description, furnace.AvailableRegressionNames,
+					connection.HeaderNames, Numbers(connection.FurnaceHeaderAllocations));
+			}
+			foreach (string name in Names(configuration.DownstreamFeedStreamNames))
+			{
+				REthylenePlantDownstreamFeedStreamConfiguration feed = new REthylenePlantDownstreamFeedStreamConfiguration { Name = name };
+				plant.GetDownstreamFeedStreamConfiguration(ref feed);
+				Console.WriteLine("Downstream feed {0}: {1}; needs composition {2}, mass flow {3}, ratio {4}", name, feed.Description, feed.NeedComposition, feed.NeedMassFlowRate, feed.NeedMassFlowRatio);
+			}
+			foreach (string name in Streams(configuration))
+			{
+				REthylenePlantStreamConfiguration stream = new REthylenePlantStreamConfiguration { Name = name };
+				plant.GetStreamConfiguration(ref stream);
+				Console.WriteLine("Stream {0}: {1}; from {2} to {3}", name, stream.Description, plant.GetUpstreamConnection(name), plant.GetDownstreamConnection(name));
+			}
+			List<string> results = new List<string>();
+			foreach (string name in Names(configuration.InternalUnitNames))
+			{
+				REthylenePlantInternalUnitConfiguration unit = new REthylenePlantInternalUnitConfiguration { Name = name };
+				plant.GetInternalUnitConfiguration(ref unit);
+				Console.WriteLine("Unit {0}: {1}", name, unit.Description);
+				foreach (string itemName in Names(unit.Items))
+				{
+					REthylenePlantInternalUnitItemConfiguration item = new REthylenePlantInternalUnitItemConfiguration { Name = itemName };
+					plant.GetInternalUnitItemConfiguration(ref item);
+					Console.WriteLine("  {0}: {1} ({2}, {3})", itemName, item.NodeUniqueType, item.ItemType, item.UnitsOfMeasure);
+					if (item.IsResult)
+						results.Add(itemName);
+				}
 			}
 
 			// A new calculation cycle: earlier runs go, and this run starts from the first configuration.
@@ -96,29 +132,64 @@ namespace ExampleHost
 				plant.SetPlantInfo(ref info);
 			}
 			foreach (string name in Names(configuration.FurnaceBankFeedStreamNames))
-				if (inputs.TryGetValue("feed " + name, out words) && words.Length > 3)
+			{
+				REthylenePlantFeedStreamInfo feed = new REthylenePlantFeedStreamInfo { Name = name };
+				plant.GetFeedStreamInfoDefault(ref feed);
+				if (inputs.TryGetValue("feed " + name, out words) && words.Length > 6)
 				{
-					REthylenePlantFeedStreamInfo feed = new REthylenePlantFeedStreamInfo { Name = name };
-					plant.GetFeedStreamInfoDefault(ref feed);
 					feed.OverrideMassFlow = Number(words[2]);
-					feed.IsCompositionLumped = true;
-					feed.Composition = words.Skip(3).Select(Number).ToArray();
+					feed.MinimumMassFlow = Number(words[3]);
+					feed.MaximumMassFlow = Number(words[4]);
+					feed.CostFactor = Number(words[5]);
+					feed.Composition = Composition(words.Skip(6), out feed.IsCompositionLumped);
 					plant.SetFeedStreamInfo(ref feed);
 				}
+			}
 			foreach (string name in Names(configuration.FurnaceNames))
 			{
 				REthylenePlantFurnaceInfo furnace = new REthylenePlantFurnaceInfo { Name = name };
 				plant.GetFurnaceInfoDefault(ref furnace);
-				if (inputs.TryGetValue("furnace " + name, out words) && words.Length > 2)
+				if (inputs.TryGetValue("furnace " + name, out words) && words.Length > 4)
+				{
 					furnace.MassFlowRateOverride = Number(words[2]);
+					furnace.InletTemperature = Number(words[3]);
+					furnace.TubeMetalTemperature = Number(words[4]);
+				}
 				plant.SetFurnaceInfo(ref furnace);
+			}
+			foreach (string name in Names(configuration.DownstreamFeedStreamNames))
+			{
+				REthylenePlantDownstreamFeedStreamInfo feed = new REthylenePlantDownstreamFeedStreamInfo { Name = name };
+				plant.GetDownstreamFeedStreamInfoDefault(ref feed);
+				if (inputs.TryGetValue("downstream " + name, out words) && words.Length > 4)
+				{
+					feed.MassFlowRate = Number(words[2]);
+					feed.CostFactor = Number(words[3]);
+					feed.Composition = Composition(words.Skip(4), out feed.IsCompositionLumped);
+					plant.SetDownstreamFeedStreamInfo(ref feed);
+				}
+			}
+			foreach (string name in Names(configuration.ProductStreamNames))
+			{
+				REthylenePlantProductStreamInfo product = new REthylenePlantProductStreamInfo { Name = name };
+				plant.GetProductStreamInfoDefault(ref product);
+				if (inputs.TryGetValue("product " + name, out words) && words.Length > 2)
+					product.ValueFactor = Number(words[2]);
+				plant.SetProductStreamInfo(ref product);
+			}
+			foreach (string[] item in inputs.Values.Where(item => item[0].Equals("item", StringComparison.OrdinalIgnoreCase) && item.Length > 2))
+			{
+				REthylenePlantInternalUnitItemInfo info = new REthylenePlantInternalUnitItemInfo { Name = item[1] };
+				plant.GetInternalUnitItemInfoDefault(ref info);
+				info.Value = Number(item[2]);
+				plant.SetInternalUnitItemInfo(ref info);
 			}
 
 			Console.WriteLine("Calculate: {0}", plant.Calculate());
 
-			REthylenePlantResults results = new REthylenePlantResults();
-			plant.GetPlantResults(ref results);
-			Console.WriteLine("Plant nett value {0:G6}", results.NettValue);
+			REthylenePlantResults plantResults = new REthylenePlantResults();
+			plant.GetPlantResults(ref plantResults);
+			Console.WriteLine("Plant nett value {0:G6}", plantResults.NettValue);
 			foreach (string name in Names(configuration.FurnaceBankFeedStreamNames))
 			{
 				REthylenePlantFeedStreamResults feed = new REthylenePlantFeedStreamResults { Name = name };
@@ -135,17 +206,45 @@ namespace ExampleHost
 					furnace.TotalDuty, furnace.MaximumTubeMetalTemperature, furnace.MaximumCokingRate, furnace.EstimatedTimeToNextDecokeRate);
 				Console.WriteLine("  lumped outlet flows: {0}", Numbers(furnace.LumpedComposition));
 			}
-			foreach (string name in Names(configuration.ProductStreamNames).Concat(Names(configuration.RecycleStreamNames)).Concat(Names(configuration.InternalStreamNames)))
+			foreach (string name in Names(configuration.DownstreamFeedStreamNames))
+			{
+				REthylenePlantDownstreamFeedStreamResults feed = new REthylenePlantDownstreamFeedStreamResults { Name = name };
+				plant.GetDownstreamFeedStreamResults(ref feed);
+				Console.WriteLine("Downstream feed {0}: mass flow {1:G6}", name, feed.MassFlowRate);
+			}
+			foreach (string name in Streams(configuration))
 			{
 				REthylenePlantStreamResults stream = new REthylenePlantStreamResults { Name = name };
 				plant.GetStreamResults(ref stream);
 				Console.WriteLine("Stream {0}: mass flow {1:G6}; lumped flows: {2}", name, stream.MassFlowRate, Numbers(stream.LumpedComposition));
 			}
+			foreach (string name in results)
+			{
+				REthylenePlantInternalUnitItemResults item = new REthylenePlantInternalUnitItemResults { Name = name };
+				plant.GetInternalUnitItemResults(ref item);
+				Console.WriteLine("Item {0}: {1:G6}", name, item.Value);
+			}
+		}
+
+		private static IEnumerable<string> Streams(REthylenePlantConfiguration configuration)
+		{
+			return Names(configuration.ProductStreamNames).Concat(Names(configuration.RecycleStreamNames)).Concat(Names(configuration.InternalStreamNames));
 		}
 
 		private static IEnumerable<string> Names(string list)
 		{
 			return string.IsNullOrEmpty(list) ? new string[0] : list.Split(',');
+		}
+
+		private static double[] Composition(IEnumerable<string> words, out bool lumped)
+		{
+			lumped = !words.Any(word => word.Contains('='));
+			if (lumped)
+				return words.Select(Number).ToArray();
+			double[] full = new double[ComponentList.SpyroList.Components.Count];
+			foreach (string[] pair in words.Select(word => word.Split('=')))
+				full[ComponentList.SpyroList.GetComponentByName(pair[0].ToUpperInvariant()).CompositionIndex - 1] = Number(pair[1]);
+			return full;
 		}
 
 		private static double Number(string text)
