@@ -1400,6 +1400,7 @@ namespace BelneLia.Ethylene.Downstream
          ComponentChartCtrl ctrl = new ComponentChartCtrl();
 
          ctrl.Caption = this.tsmiSingleComponent.Text;
+         ctrl.Normalisation.SelectedItem = this.flowsheetControl.OverlayNormalisation;
          ctrl.ComponentSelector.InitialiseList();
          ctrl.ComponentSelector.SelectedIndexChanged += this.ctrl_SelectedIndexChanged;
          ctrl.Normalisation.SelectedIndexChanged += this.ctrl_SelectedIndexChanged;
@@ -1462,6 +1463,7 @@ namespace BelneLia.Ethylene.Downstream
          ComponentChartCtrl ctrl = new ComponentChartCtrl();
 
          ctrl.Caption = this.tsmiAllComponents.Text;
+         ctrl.Normalisation.SelectedItem = this.flowsheetControl.OverlayNormalisation;
 
          ctrl.ComponentSelector.InitialiseList();
 

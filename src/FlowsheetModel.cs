@@ -928,6 +928,7 @@ namespace BelneLia.Ethylene.Downstream
 								{
 								_keys.Remove(key2);
 								_keys.Insert(i, key2);
+								key1 = key2;
 								}
 							}
 						}

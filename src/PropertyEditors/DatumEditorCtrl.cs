@@ -544,12 +544,14 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
                 return;
             }
             var dataGridViewColumn = (DataGridViewTextBoxColumn)cValues.Clone();
-            // Each key column needs its own heading (Mono's Clone shares the template's).
+            // Each key column needs its own heading and its place at the end (Mono's Clone shares
+            // the template's heading and copies its display index).
             dataGridViewColumn.HeaderCell = new System.Windows.Forms.DataGridViewColumnHeaderCell();
             dataGridViewColumn.HeaderText = key.ToString();
             dataGridViewColumn.Tag = key;
             dataGridViewColumn.HeaderCell.Style.Alignment = DataGridViewContentAlignment.MiddleCenter;
             dgvDatums.Columns.Add(dataGridViewColumn);
+            dataGridViewColumn.DisplayIndex = dataGridViewColumn.Index;
         }
 
         private int InsertDatumsInGrid(DatumRow datumRow)
@@ -1808,6 +1810,8 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
             dgvDatums.CellClick += dgvDatums_CellClick;
             dgvDatums.EditingControlShowing += dgvDatums_EditingControlShowing;
             dgvDatums.CurrentCellChanged += dgvDatums_CurrentCellChanged;
+            // Mono moves the selection only after CurrentCellChanged, so the selected datums are told again.
+            dgvDatums.SelectionChanged += (sender, e) => { if (!_inGridUpdate && dgvDatums.SelectedCells.Count > 0) OnSelectedDatumChanged(); };
             dgvDatums.KeyDown += dgvDatums_KeyDown;
             dgvDatums.ColumnWidthChanged += dgvDatums_ColumnWidthChanged;
             // 

@@ -54,6 +54,7 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
             this.dgvGrid.Dock = System.Windows.Forms.DockStyle.Fill;
             this.dgvGrid.Name = "dgvGrid";
             this.dgvGrid.CellEndEdit += new System.Windows.Forms.DataGridViewCellEventHandler(this.dgvGrid_CellEndEdit);
+            this.dgvGrid.DataError += new System.Windows.Forms.DataGridViewDataErrorEventHandler(this.dgvGrid_DataError);
             this.dgvGrid.KeyDown += new System.Windows.Forms.KeyEventHandler(this.dgvGrid_KeyDown);
             this.Controls.Add(this.dgvGrid);
             this.Name = "DownstreamBaseGridCtrl";
@@ -303,26 +304,39 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
 
         private void dgvGrid_CellEndEdit(object sender, DataGridViewCellEventArgs e)
         {
-            if (_loading || e.ColumnIndex < 1)
-                return;
-            DataGridViewCell cell = dgvGrid[e.ColumnIndex, e.RowIndex];
-            CompositionDataCollection values = dgvGrid.Columns[e.ColumnIndex].Tag as CompositionDataCollection;
+            if (!_loading && e.ColumnIndex >= 1)
+                TakeEntry(e.ColumnIndex, e.RowIndex, dgvGrid[e.ColumnIndex, e.RowIndex].Value);
+        }
+
+        /// <summary>A blank or unreadable entry that the cell cannot hold as a number is taken here instead.</summary>
+        private void dgvGrid_DataError(object sender, DataGridViewDataErrorEventArgs e)
+        {
+            object typed = dgvGrid.CurrentCell.EditedFormattedValue;
+            dgvGrid.CancelEdit();
+            if (!_loading && e.ColumnIndex >= 1)
+                TakeEntry(e.ColumnIndex, e.RowIndex, typed);
+        }
+
+        private void TakeEntry(int column, int row, object entry)
+        {
+            DataGridViewCell cell = dgvGrid[column, row];
+            CompositionDataCollection values = dgvGrid.Columns[column].Tag as CompositionDataCollection;
             double shown;
-            if (values != null && ReferenceEquals(values, _impurity1) && (cell.Value == null || cell.Value.ToString().Trim().Length == 0))
+            if (values != null && ReferenceEquals(values, _impurity1) && (entry == null || entry.ToString().Trim().Length == 0))
                 shown = double.NaN;
-            else if (values == null || e.RowIndex >= values.Count || !TryGetNumber(cell.Value, out shown))
+            else if (values == null || row >= values.Count || !TryGetNumber(entry, out shown))
             {
-                cell.Value = CellValue(e.ColumnIndex, e.RowIndex);
+                cell.Value = CellValue(column, row);
                 return;
             }
             double value = IsMassFlow(values) ? Units.MassFlowrate.Display.Internal(shown) :
                 IsFraction(values) && _displayType == CompositionType.Percent ? shown / 100.0 : shown;
-            values[e.RowIndex] = value;
+            values[row] = value;
             if (ReferenceEquals(values, _impurity2) && _impurity1 != null)
-                _impurity1[e.RowIndex] = double.NaN;
+                _impurity1[row] = double.NaN;
             _loading = true;
             for (int c = 1; c < dgvGrid.Columns.Count; c++)
-                dgvGrid[c, e.RowIndex].Value = CellValue(c, e.RowIndex);
+                dgvGrid[c, row].Value = CellValue(c, row);
             if (_gridType == GridType.Composition)
                 for (int r = 0; r < dgvGrid.Rows.Count; r++)
                     dgvGrid[dgvGrid.Columns.Count - 1, r].Value = CellValue(dgvGrid.Columns.Count - 1, r);

@@ -158,9 +158,9 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
       {
         NodeSelected(_selected, new System.EventArgs());
       }
-      // to close the form, ask Windows to post a close message that will be processed asynchronously.
+      // to close the form, post the close so that it is processed asynchronously.
       // This will reset the focus to the grid row. Else the focus will go to the dialog and stay there.
-      UnsafeNativeMethods.PostMessage(this.Handle, (uint)Common.WindowsConstants.WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
+      this.BeginInvoke(new MethodInvoker(this.Close));
     }
 
     /// <summary>
