@@ -4,8 +4,9 @@ using System.Windows.Forms;
 namespace BelneLia.Ethylene.Downstream.PropertyEditors
 {
     /// <summary>
-    /// Editor of the feed and recycle stream nodes of the furnace bank: their design datums
-    /// (estimated flow and composition, limits and costs) in a datum grid.
+    /// Editor of the feed and recycle stream nodes of the furnace bank and of the yield node: their
+    /// design datums (estimated flow and composition, limits and costs; yields and their scaling)
+    /// in a datum grid.
     /// </summary>
     public class StreamNodeProperties : BaseProperties
     {
@@ -25,8 +26,8 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
         /// <summary>
         /// Shows the node's name, description and design datums.
         /// </summary>
-        /// <param name="node">The feed or recycle stream node.</param>
-        public void SetEquipment(FeedNodeBase node)
+        /// <param name="node">The feed, recycle stream or yield node.</param>
+        public new void SetEquipment(EquipmentNodeBase node)
         {
             if (node == null)
                 throw new ArgumentNullException("node");
