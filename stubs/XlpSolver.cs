@@ -228,6 +228,7 @@ namespace BelneLia.Ethylene.Maths.Xlp
 					control.WriteLine("  setting {0} = {1}", setting.Key, setting.Value);
 				}
 				int status;
+				this.Define();
 				double residual = this.Newton(control, iterations, tolerance);
 				if (this._objective != null && !double.IsNaN(residual))
 				{
@@ -263,6 +264,33 @@ namespace BelneLia.Ethylene.Maths.Xlp
 					this._log.Log(MessageType.Warning, summary);
 				}
 				return status;
+			}
+		}
+
+		/// <summary>
+		/// Sets the variable each equation brings in (the first that no earlier equation holds, in
+		/// one term) to meet the equation, in build order, so that Newton starts from the
+		/// flowsheet's state rather than spreading the residuals of values, costs and ratios over
+		/// the flows.
+		/// </summary>
+		private void Define()
+		{
+			HashSet<int> seen = new HashSet<int>();
+			foreach (Row row in this._rows.Where(r => r.Type == NlpEquationType.Equal))
+			{
+				int[] columns = row.Columns.SelectMany(c => c).ToArray();
+				int j = columns.Where(k => !seen.Contains(k)).DefaultIfEmpty(-1).First();
+				seen.UnionWith(columns);
+				if (j < 0 || columns.Count(k => k == j) > 1 || this._lower[j] >= this._upper[j])
+				{
+					continue;
+				}
+				Dictionary<int, double> gradient = new Dictionary<int, double>();
+				double value = this._x[j] - (this.Value(row, this._x, gradient) - row.Rhs) / gradient[j];
+				if (!double.IsNaN(value) && !double.IsInfinity(value))
+				{
+					this._x[j] = this.Clamp(j, value);
+				}
 			}
 		}
 
@@ -591,6 +619,9 @@ namespace BelneLia.Ethylene.Maths.Xlp
 		private static double[] SparseSolve(List<KeyValuePair<int, double>>[] rows, List<double> residuals, List<KeyValuePair<int, int>> basis = null)
 		{
 			int m = rows.Length;
+			// a row's own column: the first that no earlier row holds (the variable the row brings in)
+			HashSet<int> seen = new HashSet<int>();
+			int[] own = rows.Select(r => { int c = r.Select(e => e.Key).Where(k => !seen.Contains(k)).DefaultIfEmpty(-1).First(); seen.UnionWith(r.Select(e => e.Key)); return c; }).ToArray();
 			Dictionary<int, double>[] a = rows.Select(r => r.GroupBy(e => e.Key).ToDictionary(g => g.Key, g => g.Sum(e => e.Value))).ToArray();
 			double[] b = residuals.Select(r => -r).ToArray();
 			double[] size = a.Select(r => r.Count == 0 ? 0 : r.Values.Max(v => Math.Abs(v))).ToArray();
@@ -636,7 +667,9 @@ namespace BelneLia.Ethylene.Maths.Xlp
 					continue;
 				}
 				double largest = a[row].Values.Max(v => Math.Abs(v));
-				int column = a[row].Where(e => Math.Abs(e.Value) >= 0.1 * largest).OrderBy(e => columnRows[e.Key].Count).First().Key;
+				double value0;
+				int column = a[row].TryGetValue(own[row], out value0) && Math.Abs(value0) >= 0.1 * largest ? own[row]
+					: a[row].Where(e => Math.Abs(e.Value) >= 0.1 * largest).OrderBy(e => columnRows[e.Key].Count).First().Key;
 				double pivot = a[row][column];
 				remaining.Remove(row);
 				foreach (int c in a[row].Keys)

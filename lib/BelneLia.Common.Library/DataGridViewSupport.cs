@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Windows.Forms;
 
 namespace BelneLia.Common.Library
@@ -14,11 +15,21 @@ namespace BelneLia.Common.Library
 		/// <param name="selectedOnly">Only the rows that hold a selected cell.</param>
 		public static void Report(DataGridView grid, string title, bool selectedOnly, params DataGridViewSupportBitmapName[] bitmapNames)
 		{
+			// The visible columns in display order (Mono's GetFirstColumn and GetNextColumn find none).
+			List<DataGridViewColumn> columns = new List<DataGridViewColumn>();
+			foreach (DataGridViewColumn column in grid.Columns)
+			{
+				if (column.Visible)
+				{
+					columns.Add(column);
+				}
+			}
+			columns.Sort((first, second) => first.DisplayIndex.CompareTo(second.DisplayIndex));
 			Report report = new Report();
 			report.DocumentBegin(title);
 			report.TableBegin();
 			report.RowBegin();
-			for (DataGridViewColumn column = grid.Columns.GetFirstColumn(DataGridViewElementStates.Visible); column != null; column = grid.Columns.GetNextColumn(column, DataGridViewElementStates.Visible, DataGridViewElementStates.None))
+			foreach (DataGridViewColumn column in columns)
 			{
 				report.Head(column.HeaderText);
 			}
@@ -30,7 +41,7 @@ namespace BelneLia.Common.Library
 					continue;
 				}
 				report.RowBegin();
-				for (DataGridViewColumn column = grid.Columns.GetFirstColumn(DataGridViewElementStates.Visible); column != null; column = grid.Columns.GetNextColumn(column, DataGridViewElementStates.Visible, DataGridViewElementStates.None))
+				foreach (DataGridViewColumn column in columns)
 				{
 					report.Cell(CellText(row.Cells[column.Index], bitmapNames));
 				}

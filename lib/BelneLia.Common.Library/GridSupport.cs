@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace BelneLia.Common.Library
@@ -61,7 +62,8 @@ namespace BelneLia.Common.Library
 						{
 						}
 					}
-					column = grid.Columns.GetNextColumn(column, DataGridViewElementStates.Visible, DataGridViewElementStates.None);
+					// The next visible column in display order (Mono's GetNextColumn finds none).
+					column = grid.Columns.Cast<DataGridViewColumn>().Where(next => next.Visible && next.DisplayIndex > column.DisplayIndex).OrderBy(next => next.DisplayIndex).FirstOrDefault();
 				}
 				rowIndex = grid.Rows.GetNextRow(rowIndex, DataGridViewElementStates.Visible);
 			}
