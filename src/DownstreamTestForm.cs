@@ -388,7 +388,7 @@ namespace BelneLia.Ethylene.Downstream {
 
                 // Only DoubleScalarDatum entries get columns, matching the filter used when the
                 // rows are written.
-                foreach (Datum datum in (_flowsheetModel.Root.Solver.Datums.FindParameterDatum("solverOutputs", true) as DatumCollection)) {
+                foreach (Datum datum in (_flowsheetModel.Root.Datums.FindParameterDatum("solverOutputs", true) as DatumCollection)) {
                     if (datum is DoubleScalarDatum) {
                         sw.Write(datum.Name);
                         sw.Write("\t");
@@ -445,7 +445,7 @@ namespace BelneLia.Ethylene.Downstream {
                             sw.Write(furnaceNode.CalculatedCurrentFeedFlowRate.ToString(CultureInfo.InvariantCulture));
                         }
 
-                        foreach (Datum datum in (_flowsheetModel.Root.Solver.Datums.FindParameterDatum("solverOutputs", true) as DatumCollection)) {
+                        foreach (Datum datum in (_flowsheetModel.Root.Datums.FindParameterDatum("solverOutputs", true) as DatumCollection)) {
                             if (datum is DoubleScalarDatum) {
                                 sw.Write("\t");
                                 sw.Write(((DoubleScalarDatum)datum).CurrentValue.ToString(CultureInfo.InvariantCulture));
