@@ -1,0 +1,262 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using BelneLia.Common.Library;
+using BelneLia.Ethylene.Common;
+using BelneLia.Ethylene.Database;
+using BelneLia.Ethylene.Furnace;
+using BelneLia.Ethylene.Maths.Xlp;
+using Xunit;
+
+namespace BelneLia.Ethylene.Downstream.Tests
+{
+	/// <summary>Jobs 7, 8, 13, 14, 15, 17 and 18: solving the flowsheet, its recycles and its equations.</summary>
+	public class SolveJobTests
+	{
+		/// <summary>
+		/// The sample bank Cracker-1 with a mixer (import IMPORT), a splitter taking 20 t/h to
+		/// FUELGAS and the rest to CRACKEDGAS, and the inputs a user sets in the editors: feed
+		/// limits, flows, costs and compositions, furnace inlet temperatures and flows, the outlet
+		/// pressure and the product values.
+		/// </summary>
+		private static FlowsheetModel SamplePlant()
+		{
+			FlowsheetModel model = new FlowsheetModel(DBSupport.Log, null);
+			model.SelectFurnaceBank("Cracker-1");
+			MixingNode mixer = Replace(model.Root.Downstream[0], new MixingNode(model));
+			StreamSplitNode splitter = Replace(mixer.Downstream[0], new StreamSplitNode(model));
+			splitter.SplitMassFlow = 20;
+			Replace(splitter.Downstream[0], new ProductNode(model, "FUELGAS")).ProductValue = 150;
+			Replace(splitter.Downstream[1], new ProductNode(model, "CRACKEDGAS")).ProductValue = 450;
+			mixer.MixStreamName = "IMPORT";
+			mixer.MixMassFlow = 5;
+			mixer.MixStreamCostDatum.CurrentValue = 400;
+			SetComposition(mixer.MixStreamCompositionDatum, "C2H6", 100.0);
+			model.Root.OutletPressure.CurrentValue = 1.8;
+			foreach (FeedStreamNode feed in model.Root.FeedNodes.OfType<FeedStreamNode>())
+			{
+				bool naphtha = feed.Name == "NAPHTHA";
+				feed.MinimumFlow.CurrentValue = naphtha ? 20 : 10;
+				feed.MaximumFlow.CurrentValue = naphtha ? 60 : 40;
+				feed.EstimatedMassFlowRateDatum.CurrentValue = naphtha ? 36 : 20;
+				feed.FeedCost.CurrentValue = naphtha ? 300 : 250;
+				SetComposition(feed.EstimatedFractionComposition, naphtha
+					? new object[] { "NC4H10", 2.0, "CPANE", 2.0, "IC5H12", 14.0, "NC5H12", 18.0, "BENZENE", 2.0, "MCPANE", 6.0, "CHEXANE", 4.0, "NC6H14", 17.0, "MPENTANE2", 12.0,
+						"MPENTANE3", 8.0, "DMBUTANE22", 1.0, "DMBUTANE23", 2.0, "MCHEXANE", 2.0, "NC7H16", 5.0, "MHEXANE2", 3.0, "MHEXANE3", 2.0 }
+					: new object[] { "C2H6", 98.0, "C3H8", 2.0 });
+			}
+			foreach (FurnaceNode furnace in model.Root.FurnaceNodes)
+			{
+				furnace.InletTemp.CurrentValue = Units.Temperature.Display.Internal(furnace.Name == "F1" ? 620 : 640);
+				furnace.RequestFlow.CurrentValue = furnace.Name == "F1" ? 36 : 20;
+			}
+			return model;
+		}
+
+		private static T Replace<T>(EquipmentNodeBase node, T newNode) where T : EquipmentNodeBase
+		{
+			newNode.EquipmentFeedStream = node.EquipmentFeedStream;
+			node.Upstream.Attach(node.MyStreamNumber, newNode);
+			newNode.EnsureValidNames();
+			node.DeleteNode(false);
+			return newNode;
+		}
+
+		/// <summary>Sets a composition from name, mass percent pairs, as the composition grid does.</summary>
+		private static void SetComposition(MassFractionCompositionDatum fractions, params object[] pairs)
+		{
+			CompositionFraction target = fractions.FullCompositionDatum.CurrentValue;
+			target.BeginUpdate();
+			for (int n = 0; n < target.Count; n++)
+				target[n] = 0;
+			for (int i = 0; i < pairs.Length; i += 2)
+				target[ComponentList.SpyroList.GetComponentByName((string)pairs[i]).CompositionIndex - 1] = (double)pairs[i + 1] / 100;
+			target.EndUpdate();
+		}
+
+		private static double Flow(FlowsheetModel model, string name)
+		{
+			return (model.Root.FeedNodes.FirstOrDefault(f => f.Name == name) ?? model.FindEquipmentName(name)).CalculatedCurrentFeedFlowRate;
+		}
+
+		private static void Invoke(object target, string method)
+		{
+			target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, new object[] { null, EventArgs.Empty });
+		}
+
+		private static void AssertBalanced(FlowsheetModel model)
+		{
+			FurnaceNode f1 = model.Root.FurnaceNodes.First(f => f.Name == "F1"), f2 = model.Root.FurnaceNodes.First(f => f.Name == "F2");
+			// feed + steam = furnace outlets, and the feeds reach the furnaces
+			Assert.Equal(Flow(model, "NAPHTHA") + Flow(model, "ETHANE"), f1.CalculatedCurrentFeedFlowRate + f2.CalculatedCurrentFeedFlowRate, 4);
+			Assert.Equal(f1.CalculatedCurrentFeedFlowRate * (1 + f1.ActualSH.CurrentValue), f1.OutputMassComposition.CurrentValue.Sum(), 4);
+			Assert.Equal(f2.CalculatedCurrentFeedFlowRate * (1 + f2.ActualSH.CurrentValue), f2.OutputMassComposition.CurrentValue.Sum(), 4);
+			// mixer in (outlets and the import) = splitter in = products out
+			double outlets = f1.OutputMassComposition.CurrentValue.Sum() + f2.OutputMassComposition.CurrentValue.Sum();
+			Assert.Equal(outlets + 5, Flow(model, "FUELGAS") + Flow(model, "CRACKEDGAS"), 4);
+			Assert.Equal(20, Flow(model, "FUELGAS"), 4);
+		}
+
+		[Fact]
+		public void SolverModesComputeTheFlowsheetAndLPOptimiserBalancesIt()
+		{
+			FlowsheetModel model = SamplePlant();
+			ErrorCollection errors = new ErrorCollection();
+			foreach (SolverSetting setting in new[] { SolverSetting.Sequential, SolverSetting.SequentialRecycle, SolverSetting.Manual })
+			{
+				model.SolverSetting = setting;
+				Assert.NotEqual(MessageType.Error, model.SimulateOrSolve(errors));
+				// the requested furnace flows at steam ratios 0.8 and 0.35
+				Assert.Equal(54, model.Root.FurnaceNodes.First(f => f.Name == "F1").OutputMassComposition.CurrentValue.Sum(), 6);
+				AssertBalanced(model);
+			}
+
+			model.PlantSettings.SolverSettings["XSLP_MAXITER"] = "8";
+			model.SolverSetting = SolverSetting.LPOptimiser;
+			Assert.Equal(MessageType.None, model.SimulateOrSolve(errors));
+			Assert.True(model.HasEquations);
+			AssertBalanced(model);
+			// The optimiser improves on the requested operation, within the furnaces' limits.
+			Assert.True(model.Root.Solver.ObjectiveValue.CurrentValue > 14900);
+			Assert.Contains("converged", File.ReadAllText(DBSupport.TemporaryFile("xpress.log")).Split('\n').Last(l => l.StartsWith("XSLP")));
+
+			// Estimates take the solved flows; clearing the LP equations makes the next solve rebuild.
+			FeedStreamNode naphtha = model.Root.FeedNodes.OfType<FeedStreamNode>().First();
+			model.UpdateEstimatesFromActuals();
+			Assert.Equal(naphtha.CalculatedCurrentFeedFlowRate, naphtha.EstimatedMassFlowRateDatum.CurrentValue, 9);
+			model.ClearEquations();
+			Assert.False(model.HasEquations);
+		}
+
+		[Fact]
+		public void ProblemsGoToTheErrorList()
+		{
+			FlowsheetModel model = new FlowsheetModel(DBSupport.Log, null);
+			model.SelectFurnaceBank("Cracker-1");
+			ErrorCollection errors = new ErrorCollection();
+			model.SolverSetting = SolverSetting.Sequential;
+			Assert.Equal(MessageType.Error, model.SimulateOrSolve(errors));
+			Assert.Contains(errors, e => e.ToString() == "F1: There is no feed flow to the furnace.");
+			Assert.Contains(errors, e => e.ToString() == "NAPHTHA: The minimum flow limit is not specified.");
+			// the placeholder unit has no equations for the LP optimiser
+			model.SolverSetting = SolverSetting.LPOptimiser;
+			Assert.Equal(MessageType.Error, model.SimulateOrSolve(errors));
+			Assert.Contains(errors, e => e.ToString() == "Unit TBR1 has no equations.");
+		}
+
+		[Fact]
+		public void CloseRecyclesLogsEachPassUntilConverged()
+		{
+			FlowsheetModel model = SamplePlant();
+			using (CloseRecycleDlg dialog = new CloseRecycleDlg())
+			{
+				dialog.SetModel(model);
+				Invoke(dialog, "bRun_Click");
+				ListBox log = (ListBox)typeof(CloseRecycleDlg).GetField("lbLog", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
+				TextBox result = (TextBox)typeof(CloseRecycleDlg).GetField("tbResult", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
+				Assert.Equal("Iteration 1", log.Items[0].ToString());
+				Assert.Equal("The recycles have converged.", result.Text);
+			}
+			AssertBalanced(model);
+		}
+
+		[Fact]
+		public void EquationReportsListTheEquationsAndANodesResults()
+		{
+			FlowsheetModel model = SamplePlant();
+			model.SimulateOrSolve(new ErrorCollection());
+			string folder = Path.Combine(Path.GetTempPath(), "Solve" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+
+			EquipmentNodeEquationSupport equations = new EquipmentNodeEquationSupport(model.Root);
+			equations.Build(null, false);
+			equations.ReportOnXslpVariablesEquations(Path.Combine(folder, "Orion.html"), null, true);
+			Assert.Contains("F1_FEED_C2H6", File.ReadAllText(Path.Combine(folder, "Orion.html")));
+
+			// the algebraic report, as the menu builds and solves it
+			equations = new EquipmentNodeEquationSupport(model.Root);
+			equations.Build(null);
+			Assert.Equal(MessageType.None, equations.Solve(null));
+			equations.ReportAlgebraicEquations(Path.Combine(folder, "Algebra.txt"));
+			Assert.Contains("F1_RESIDENCE * F1_TOTALTUBEFLOW", File.ReadAllText(Path.Combine(folder, "Algebra.txt")));
+
+			// a node's results, as FlowsheetModel.ReportOnNodeEquations asks for them
+			EquipmentNodeBase splitter = model.FindEquipmentName("SPL1");
+			equations.ReportOnSolution(Path.Combine(folder, "Node.html"), null, true, splitter);
+			string node = File.ReadAllText(Path.Combine(folder, "Node.html"));
+			Assert.Contains("SPL1_SPLIT1", node);
+			Assert.DoesNotContain("F1_RESIDENCE", node);
+		}
+
+		[Fact]
+		public void TestMenuSolvesEquationsLumpedSeparateAndPimsAndChecksPims()
+		{
+			using (DownstreamTestForm form = new DownstreamTestForm())
+			{
+				form.FlowsheetModel = SamplePlant();
+				form.FlowsheetModel.SimulateOrSolve(new ErrorCollection());
+				foreach (string menu in new[] { "equationSolveToolStripMenuItem_Click", "solvenoLumpsToolStripMenuItem_Click", "solvePIMSToolStripMenuItem_Click" })
+				{
+					Invoke(form, menu);
+					Assert.Contains("status 0 (converged)", File.ReadAllLines(DBSupport.TemporaryFile("xpress.log")).Last(l => l.StartsWith("XSLP")));
+				}
+			}
+
+			// the PIMS check: the lumped model as .xlp, counted by OOMF: square
+			FlowsheetModel model = SamplePlant();
+			model.SimulateOrSolve(new ErrorCollection());
+			EquipmentNodeEquationSupport equations = new EquipmentNodeEquationSupport(model.Root) { BuildMode = EquipmentNodeEquationSupport.EquationBuildMode.PIMS };
+			equations.Build(null);
+			string pimsFile = DBSupport.TemporaryFile("Pims.Test.xlp");
+			equations.SaveXslpFile(pimsFile);
+			string[] model2 = File.ReadAllLines(pimsFile);
+			List<string> messages = new List<string>();
+			string oomf = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(SolveJobTests).Assembly.Location), "../../../../bin/Debug/Refs/OOMFStandalone/OOMF.exe"));
+			EquationCheck.PimsCheckout(pimsFile, oomf, messages);
+			int variables = model2.Count(l => l.StartsWith("V ")), given = model2.Count(l => l.StartsWith("V ") && (l.EndsWith(" INPUT") || l.EndsWith(" FIXED")));
+			int equalities = model2.Count(l => l.StartsWith("E ") && l.Split(' ')[2] == "E");
+			Assert.Contains(string.Format("  {0} variables, {1} given, {2} equality and 0 inequality equations.", variables, given, equalities), messages);
+			Assert.Equal(0, variables - given - equalities);
+			Assert.Contains("Problem is square.", messages);
+			Assert.DoesNotContain("PIMS matrix not square.", messages);
+
+			// Export model: the free MPS form of the same equations
+			string mps = Path.Combine(Path.GetTempPath(), "Solve" + Guid.NewGuid().ToString("N") + ".mps");
+			equations.SaveMpsFile(mps);
+			Assert.Contains("ROWS", File.ReadAllLines(mps));
+		}
+
+		[Fact]
+		public void SolverSettingsAreExploredAndEveryScenarioResimulated()
+		{
+			// the settings exploration: each line's settings, the equations cleared, solved, the outputs read
+			FlowsheetModel model = SamplePlant();
+			model.SimulateOrSolve(new ErrorCollection());
+			DatumCollection outputs = model.Root.Datums.FindParameterDatum("solverOutputs", true) as DatumCollection;
+			model.PlantSettings.ResetSolverSettingsToDefault();
+			model.PlantSettings.SolverSettings["XSLP_MAXITER"] = "2";
+			ErrorCollection errors = new ErrorCollection();
+			model.ClearEquations();
+			Assert.Equal(MessageType.None, model.Solve(errors.EquipmentNodeErrorDelegate));
+			Assert.Contains("setting XSLP_MAXITER = 2", File.ReadAllText(DBSupport.TemporaryFile("XSLP_Control.log")));
+			Assert.True(outputs.OfType<DoubleScalarDatum>().First(d => d.Id == "solverOutputs.objectiveValue").CurrentValue > 14900);
+			// the second pass of a line re-solves the equations left by the first
+			MessageLogCollector log = new MessageLogCollector();
+			model.Log = log;
+			Assert.Equal(MessageType.None, model.Solve(errors.EquipmentNodeErrorDelegate));
+			Assert.Contains(log.Messages, m => m.Contains("Re-solving existing equations"));
+
+			using (DownstreamFlowsheet2Form form = new DownstreamFlowsheet2Form())
+			{
+				FlowsheetModel plant = SamplePlant();
+				form.FlowsheetModel = plant;
+				form.ResolveAll();
+				Assert.Equal(MessageType.None, plant.LastSolveStatus);
+				AssertBalanced(plant);
+			}
+		}
+	}
+}
