@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using System.Xml.XPath;
-using Ethylene = BelneLia.Ethylene.Furnace;
 using BelneLia.Common.Library;
 
 namespace BelneLia.Ethylene.Downstream

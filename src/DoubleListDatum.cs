@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Xml;
 using System.Xml.XPath;
 using BelneLia.Ethylene.Downstream.Properties;

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
 using System.Xml;
 using System.Xml.XPath;
-using BelneLia.Common;
 using BelneLia.Common.Library;
 using BelneLia.Ethylene.Common;
 using BelneLia.Ethylene.Furnace;

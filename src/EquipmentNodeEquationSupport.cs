@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 
 using BelneLia.Common.Library;
 using BelneLia.Ethylene.Common;
-using BelneLia.Ethylene.Config;
 using BelneLia.Ethylene.Database;
 using BelneLia.Ethylene.Furnace;
 using BelneLia.Ethylene.Maths.Nlp;

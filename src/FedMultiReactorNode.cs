@@ -6,7 +6,6 @@ using System.Xml.XPath;
 using BelneLia.Ethylene.Common;
 using BelneLia.Ethylene.Downstream.Properties;
 using BelneLia.Ethylene.Furnace;
-using BelneLia.Ethylene.Maths;
 using BelneLia.Ethylene.Maths.Nlp;
 
 namespace BelneLia.Ethylene.Downstream

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using BelneLia.Ethylene.Common;
-using BelneLia.Ethylene.Maths.Nlp;
 using BelneLia.Ethylene.Downstream.PropertyEditors;
 using System.Windows.Forms;
 using System.Xml;

@@ -8,7 +8,6 @@ using System.Xml.XPath;
 using BelneLia.Ethylene.Common;
 using BelneLia.Ethylene.Downstream.PropertyEditors;
 using BelneLia.Ethylene.Furnace;
-using BelneLia.Ethylene.Maths;
 using BelneLia.Ethylene.Maths.Nlp;
 using BelneLia.Ethylene.Downstream.Bias;
 #endregion

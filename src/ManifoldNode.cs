@@ -6,10 +6,8 @@ using System.Windows.Forms;
 using System.Globalization;
 
 
-using BelneLia.Ethylene.Common;
 
 using BelneLia.Ethylene.Furnace;
-using BelneLia.Ethylene.Maths;
 using BelneLia.Ethylene.Maths.Nlp;
 
 namespace BelneLia.Ethylene.Downstream

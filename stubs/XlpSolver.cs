@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text;
 using BelneLia.Ethylene.Furnace;
 using BelneLia.Ethylene.Maths.Nlp;
 using MathNet.Numerics.LinearAlgebra;

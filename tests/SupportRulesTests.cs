@@ -1,6 +1,5 @@
 using System.IO;
 using System.Xml.XPath;
-using BelneLia.Ethylene.Downstream;
 using Xunit;
 
 namespace BelneLia.Ethylene.Downstream.Tests

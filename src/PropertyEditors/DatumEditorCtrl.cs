@@ -26,7 +26,6 @@ using DataGridViewRow = System.Windows.Forms.DataGridViewRow;
 using DataGridViewSelectionMode = System.Windows.Forms.DataGridViewSelectionMode;
 using DataGridViewTextBoxColumn = System.Windows.Forms.DataGridViewTextBoxColumn;
 using EventArgs = System.EventArgs;
-using Exception = System.Exception;
 using Keys = System.Windows.Forms.Keys;
 using UserControl = System.Windows.Forms.UserControl;
 

@@ -9,7 +9,6 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
     using BelneLia.Common.Library;
     using BelneLia.Ethylene.Common;
 
-    using Properties = BelneLia.Ethylene.Downstream.Properties;
     using BelneLia.Ethylene.Config;
 
     #endregion
