@@ -4,4 +4,4 @@ set -eo pipefail
 cd "$(dirname "$0")/.."
 dotnet build tests/BelneLia.Ethylene.Downstream.Tests.csproj -v:q -nologo
 out=tests/bin/Debug/net48
-MONO_IOMAP=all xvfb-run -a mono "$out/xunit.console.exe" "$out/BelneLia.Ethylene.Downstream.Tests.dll" -noshadow -parallel none
+MONO_IOMAP=all xvfb-run -a mono "$out/xunit.console.exe" "$out/BelneLia.Ethylene.Downstream.Tests.dll" -noshadow -parallel none -verbose
