@@ -13,7 +13,7 @@ using Xunit;
 namespace BelneLia.Ethylene.Downstream.Tests
 {
 	/// <summary>
-	/// Jobs 1-5, 21, 22 and 24: the designer window (DownstreamTestForm hosting DownstreamFlowsheet2Form)
+	/// Jobs 1-5, 21, 22, 24 and 26: the designer window (DownstreamTestForm hosting DownstreamFlowsheet2Form)
 	/// driven through its own menu handlers, the way its menus and toolbar run them.
 	/// </summary>
 	public class DesignerJobTests
@@ -330,6 +330,29 @@ namespace BelneLia.Ethylene.Downstream.Tests
 				Assert.Equal("C2R", (string)definition.Attribute("name"));
 				Assert.Equal(ComponentList.SpyroList.Components.Count, definition.Elements("split").Count());
 				Assert.All(definition.Elements("split"), s => Assert.Equal(0.25, (double)s.Attribute("value"), 9));
+			}
+		}
+	
+		[Fact]
+		public void HelpButtonAsksForThePlantDesignTopic()
+		{
+			using (DownstreamTestForm form = Start(out DownstreamFlowsheet2Form flowsheet))
+			{
+				string caption = null;
+				Timer timer = new Timer { Interval = 300 };
+				timer.Tick += (s, e) =>
+				{
+					Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+					if (dialog != null)
+					{
+						caption = dialog.Text;
+						dialog.AcceptButton.PerformClick();
+						timer.Dispose();
+					}
+				};
+				timer.Start();
+				Click(flowsheet, "tsbHelp_Click");
+				Assert.Equal("Help", caption);
 			}
 		}
 	}
