@@ -19,7 +19,10 @@ namespace BelneLia.Ethylene.Downstream
 		protected StreamNodeBase(FlowsheetModel flowsheetModel, string name)
 			: base(flowsheetModel)
 		{
-			Name = name;
+			// Without a name the node is named when it joins the flowsheet, with the prefix of its
+			// own type.
+			if (!string.IsNullOrEmpty(name))
+				Name = name;
 			Description = name;
 			DefaultNamePrefix = Resources.PrefixProduct;
 			SetNumberStreams(0);

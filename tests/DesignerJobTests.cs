@@ -205,6 +205,9 @@ namespace BelneLia.Ethylene.Downstream.Tests
 					Assert.IsType(item.Node, node);
 					Assert.Same(node, flowsheet.SelectedEquipment);
 					Assert.Single(model.Root.Downstream);
+					// a new stream is named with its own type's prefix
+					if (node is InternalStreamNodeBase)
+						Assert.Equal(node.DefaultNamePrefix + "1", node.Name);
 				}
 			}
 		}
