@@ -498,7 +498,19 @@ namespace BelneLia.Ethylene.Maths.Xlp
 				position[columns[k]] = k;
 			}
 			// rows as sparse lists over the movable columns
-			List<KeyValuePair<int, double>>[] rows = jacobian.Select(g => g.Where(e => position.ContainsKey(e.Key)).Select(e => new KeyValuePair<int, double>(position[e.Key], e.Value)).ToList()).ToArray();
+			List<KeyValuePair<int, double>>[] rows = new List<KeyValuePair<int, double>>[m];
+			for (int i = 0; i < m; ++i)
+			{
+				rows[i] = new List<KeyValuePair<int, double>>(jacobian[i].Count);
+				foreach (KeyValuePair<int, double> e in jacobian[i])
+				{
+					int k;
+					if (position.TryGetValue(e.Key, out k))
+					{
+						rows[i].Add(new KeyValuePair<int, double>(k, e.Value));
+					}
+				}
+			}
 			double[] step = new double[this._x.Length];
 			double[] basic = (long)m * columns.Count > DenseLimit && damping <= 1E-10 ? SparseSolve(rows, residuals) : null;
 			if (basic != null)
@@ -620,36 +632,43 @@ namespace BelneLia.Ethylene.Maths.Xlp
 			int m = rows.Length;
 			// a row's own column: the first that no earlier row holds (the variable the row brings in)
 			HashSet<int> seen = new HashSet<int>();
-			int[] own = rows.Select(r => { int c = r.Select(e => e.Key).Where(k => !seen.Contains(k)).DefaultIfEmpty(-1).First(); seen.UnionWith(r.Select(e => e.Key)); return c; }).ToArray();
-			Dictionary<int, double>[] a = rows.Select(r => r.GroupBy(e => e.Key).ToDictionary(g => g.Key, g => g.Sum(e => e.Value))).ToArray();
+			int[] own = new int[m];
+			Dictionary<int, double>[] a = new Dictionary<int, double>[m];
 			double[] b = residuals.Select(r => -r).ToArray();
-			double[] size = a.Select(r => r.Count == 0 ? 0 : r.Values.Max(v => Math.Abs(v))).ToArray();
+			double[] size = new double[m];
 			Dictionary<int, HashSet<int>> columnRows = new Dictionary<int, HashSet<int>>();
 			for (int i = 0; i < m; ++i)
 			{
-				foreach (int c in a[i].Keys)
+				own[i] = -1;
+				a[i] = new Dictionary<int, double>();
+				foreach (KeyValuePair<int, double> e in rows[i])
+				{
+					double value;
+					own[i] = own[i] < 0 && !seen.Contains(e.Key) ? e.Key : own[i];
+					a[i].TryGetValue(e.Key, out value);
+					a[i][e.Key] = value + e.Value;
+				}
+				foreach (KeyValuePair<int, double> e in a[i])
 				{
 					HashSet<int> set;
-					if (!columnRows.TryGetValue(c, out set))
+					if (!columnRows.TryGetValue(e.Key, out set))
 					{
-						columnRows.Add(c, set = new HashSet<int>());
+						columnRows.Add(e.Key, set = new HashSet<int>());
 					}
 					set.Add(i);
+					seen.Add(e.Key);
+					size[i] = Math.Max(size[i], Math.Abs(e.Value));
 				}
 			}
-			HashSet<int> remaining = new HashSet<int>(Enumerable.Range(0, m));
+			// the rows left, ordered by their number of entries and then by index
+			Func<int, long> order = i => ((long)a[i].Count << 32) | (uint)i;
+			SortedSet<long> remaining = new SortedSet<long>(Enumerable.Range(0, m).Select(order));
 			List<KeyValuePair<int, int>> pivots = new List<KeyValuePair<int, int>>();
 			int columns = columnRows.Count == 0 ? 0 : columnRows.Keys.Max() + 1;
 			while (remaining.Count > 0)
 			{
-				int row = -1;
-				foreach (int i in remaining)
-				{
-					if (row < 0 || a[i].Count < a[row].Count)
-					{
-						row = i;
-					}
-				}
+				int row = (int)(remaining.Min & 0xFFFFFFFF);
+				remaining.Remove(remaining.Min);
 				if (a[row].Count == 0 || a[row].Values.Max(v => Math.Abs(v)) <= 1E-9 * size[row])
 				{
 					// a dependent row: its right-hand side must have vanished with it
@@ -657,7 +676,6 @@ namespace BelneLia.Ethylene.Maths.Xlp
 					{
 						return null;
 					}
-					remaining.Remove(row);
 					foreach (int c in a[row].Keys)
 					{
 						columnRows[c].Remove(row);
@@ -670,13 +688,13 @@ namespace BelneLia.Ethylene.Maths.Xlp
 				int column = a[row].TryGetValue(own[row], out value0) && Math.Abs(value0) >= 0.1 * largest ? own[row]
 					: a[row].Where(e => Math.Abs(e.Value) >= 0.1 * largest).OrderBy(e => columnRows[e.Key].Count).First().Key;
 				double pivot = a[row][column];
-				remaining.Remove(row);
 				foreach (int c in a[row].Keys)
 				{
 					columnRows[c].Remove(row);
 				}
 				foreach (int other in columnRows[column].ToArray())
 				{
+					remaining.Remove(order(other));
 					double factor = a[other][column] / pivot;
 					foreach (KeyValuePair<int, double> e in a[row])
 					{
@@ -698,6 +716,7 @@ namespace BelneLia.Ethylene.Maths.Xlp
 						}
 					}
 					b[other] -= factor * b[row];
+					remaining.Add(order(other));
 				}
 				pivots.Add(new KeyValuePair<int, int>(row, column));
 			}
