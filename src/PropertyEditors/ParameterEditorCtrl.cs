@@ -1711,6 +1711,8 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
             this.tstbCurrentKey.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
             this.tstbCurrentKey.Name = "tstbCurrentKey";
             resources.ApplyResources(this.tstbCurrentKey, "tstbCurrentKey");
+            // Mono lays a tool strip text box out at its text box's preferred width, which is 0.
+            this.tstbCurrentKey.TextBox.MinimumSize = this.tstbCurrentKey.Size;
             this.tstbCurrentKey.Leave += new System.EventHandler(this.tstbCurrentKey_Leave);
             this.tstbCurrentKey.TextChanged += new System.EventHandler(this.tstbCurrentKey_TextChanged);
             // 
