@@ -9,6 +9,7 @@ using BelneLia.Ethylene.Common;
 using BelneLia.Ethylene.Furnace;
 using BelneLia.Ethylene.Downstream.Properties;
 using Xunit;
+using static BelneLia.Ethylene.Downstream.Tests.TestSupport;
 
 namespace BelneLia.Ethylene.Downstream.Tests
 {
@@ -18,11 +19,6 @@ namespace BelneLia.Ethylene.Downstream.Tests
 	/// </summary>
 	public class DesignerJobTests
 	{
-		private static object Field(object owner, string name)
-		{
-			return owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
-		}
-
 		/// <summary>Runs a menu or button handler as its Click does.</summary>
 		private static void Click(object owner, string handler, object sender = null)
 		{

@@ -7,6 +7,7 @@ using BelneLia.Ethylene.Common;
 using BelneLia.Ethylene.Database;
 using BelneLia.Ethylene.Downstream.PropertyEditors;
 using Xunit;
+using static BelneLia.Ethylene.Downstream.Tests.TestSupport;
 
 namespace BelneLia.Ethylene.Downstream.Tests
 {
@@ -22,17 +23,6 @@ namespace BelneLia.Ethylene.Downstream.Tests
 			ReactorNode reactor = Replace(splitter.Downstream[0], new ReactorNode(model));
 			Replace(reactor.Downstream[0], new ConstraintNode(model));
 			return model;
-		}
-
-		private static T Replace<T>(EquipmentNodeBase node, T newNode) where T : EquipmentNodeBase
-		{
-			newNode.EquipmentFeedStream = node.EquipmentFeedStream;
-			node.Upstream.Attach(node.MyStreamNumber, newNode);
-			for (int i = 0; i < node.NumberStreams && i < newNode.NumberStreams; ++i)
-				newNode.Attach(i, node.Downstream[i]);
-			newNode.EnsureValidNames();
-			node.DeleteNode(false);
-			return newNode;
 		}
 
 		/// <summary>Puts the node's own editor in a shown form, as the flowsheet form's edit panel does.</summary>

@@ -12,6 +12,7 @@ using BelneLia.Ethylene.Furnace;
 using BelneLia.Plotter;
 using BelneLia.ProcessTools.Plotter;
 using Xunit;
+using static BelneLia.Ethylene.Downstream.Tests.TestSupport;
 
 namespace BelneLia.Ethylene.Downstream.Tests
 {
@@ -22,27 +23,6 @@ namespace BelneLia.Ethylene.Downstream.Tests
 	/// </summary>
 	public class ParameterJobTests
 	{
-		private static T Replace<T>(EquipmentNodeBase node, T newNode) where T : EquipmentNodeBase
-		{
-			newNode.EquipmentFeedStream = node.EquipmentFeedStream;
-			node.Upstream.Attach(node.MyStreamNumber, newNode);
-			newNode.EnsureValidNames();
-			node.DeleteNode(false);
-			return newNode;
-		}
-
-		private static void Composition(MassFractionCompositionDatum datum, params object[] pairs)
-		{
-			CompositionFraction fractions = datum.FullCompositionDatum.CurrentValue;
-			fractions.BeginUpdate();
-			for (int i = 0; i < fractions.Count; i++)
-				fractions[i] = 0;
-			for (int i = 0; i < pairs.Length; i += 2)
-				fractions[ComponentList.SpyroList.GetComponentByName((string)pairs[i]).CompositionIndex - 1] = (double)pairs[i + 1];
-			fractions.Normalise(1.0);
-			fractions.EndUpdate();
-		}
-
 		private static FlowsheetModel SolvedPlant()
 		{
 			FlowsheetModel model = new FlowsheetModel(DBSupport.Log, null);
@@ -69,10 +49,10 @@ namespace BelneLia.Ethylene.Downstream.Tests
 				feed.EstimatedMassFlowRateDatum.CurrentValue = naphtha ? 36 : 20;
 				feed.FeedCost.CurrentValue = Units.PerMass.Orion.Internal(naphtha ? 300 : 250);
 				if (naphtha)
-					Composition(feed.EstimatedFractionComposition, "NC4H10", 2.0, "CPANE", 2.0, "IC5H12", 14.0, "NC5H12", 18.0, "BENZENE", 2.0, "MCPANE", 6.0, "CHEXANE", 4.0,
+					SetComposition(feed.EstimatedFractionComposition, "NC4H10", 2.0, "CPANE", 2.0, "IC5H12", 14.0, "NC5H12", 18.0, "BENZENE", 2.0, "MCPANE", 6.0, "CHEXANE", 4.0,
 						"NC6H14", 17.0, "MPENTANE2", 12.0, "MPENTANE3", 8.0, "DMBUTANE22", 1.0, "DMBUTANE23", 2.0, "MCHEXANE", 2.0, "NC7H16", 5.0, "MHEXANE2", 3.0, "MHEXANE3", 2.0);
 				else
-					Composition(feed.EstimatedFractionComposition, "C2H6", 98.0, "C3H8", 2.0);
+					SetComposition(feed.EstimatedFractionComposition, "C2H6", 98.0, "C3H8", 2.0);
 			}
 			foreach (FurnaceNode furnace in model.Root.FurnaceNodes)
 			{
@@ -84,7 +64,7 @@ namespace BelneLia.Ethylene.Downstream.Tests
 				if (node is ProductNode)
 					((ProductNode)node).ProductValue = Units.PerMass.Orion.Internal(node.Name == "ETHYLENE" ? 900 : 200);
 			mixer.MixStreamCostDatum.CurrentValue = Units.PerMass.Orion.Internal(400);
-			Composition(mixer.MixStreamCompositionDatum, "C2H6", 1.0);
+			SetComposition(mixer.MixStreamCompositionDatum, "C2H6", 100.0);
 			mixer.MixMassFlow = 5;
 			limit.Constraint.MinimumValue = 5;
 			limit.Constraint.MaximumValue = 18;
@@ -110,17 +90,6 @@ namespace BelneLia.Ethylene.Downstream.Tests
 			foreach (double value in node.CalculatedCurrentFullMassComposition)
 				flow += value;
 			return flow;
-		}
-
-		private static object Field(object target, string name)
-		{
-			for (Type type = target.GetType(); type != null; type = type.BaseType)
-			{
-				FieldInfo field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
-				if (field != null)
-					return field.GetValue(target);
-			}
-			throw new MissingFieldException(name);
 		}
 
 		/// <summary>Runs an event handler of a form or control, as its menu item or button does.</summary>

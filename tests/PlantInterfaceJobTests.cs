@@ -6,6 +6,7 @@ using BelneLia.Ethylene.Database;
 using BelneLia.Ethylene.Database.DTO;
 using BelneLia.Ethylene.Furnace;
 using Xunit;
+using static BelneLia.Ethylene.Downstream.Tests.TestSupport;
 
 namespace BelneLia.Ethylene.Downstream.Tests
 {
@@ -28,15 +29,6 @@ namespace BelneLia.Ethylene.Downstream.Tests
 			Replace(splitter.Downstream[0], new ProductNode(model, "FUELGAS"));
 			Replace(splitter.Downstream[1], new ProductNode(model, "CRACKEDGAS"));
 			return model;
-		}
-
-		private static T Replace<T>(EquipmentNodeBase node, T newNode) where T : EquipmentNodeBase
-		{
-			newNode.EquipmentFeedStream = node.EquipmentFeedStream;
-			node.Upstream.Attach(node.MyStreamNumber, newNode);
-			newNode.EnsureValidNames();
-			node.DeleteNode(false);
-			return newNode;
 		}
 
 		private static IEthylenePlantInterface SelectFromFile()

@@ -1,42 +1,16 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using BelneLia.Ethylene.Common;
 using BelneLia.Ethylene.Database;
 using Xunit;
+using static BelneLia.Ethylene.Downstream.Tests.TestSupport;
 
 namespace BelneLia.Ethylene.Downstream.Tests
 {
 	/// <summary>Job 8 on a plant with a recycle back to the furnace bank, and the internal recycle's convergence rule.</summary>
 	public class RecycleJobTests
 	{
-		private static T Replace<T>(EquipmentNodeBase node, T newNode) where T : EquipmentNodeBase
-		{
-			newNode.EquipmentFeedStream = node.EquipmentFeedStream;
-			node.Upstream.Attach(node.MyStreamNumber, newNode);
-			newNode.EnsureValidNames();
-			node.DeleteNode(false);
-			return newNode;
-		}
-
-		/// <summary>Sets a composition from name, mass percent pairs, as the composition grid does.</summary>
-		private static void SetComposition(MassFractionCompositionDatum fractions, params object[] pairs)
-		{
-			CompositionFraction target = fractions.FullCompositionDatum.CurrentValue;
-			target.BeginUpdate();
-			for (int n = 0; n < target.Count; n++)
-				target[n] = 0;
-			for (int i = 0; i < pairs.Length; i += 2)
-				target[ComponentList.SpyroList.GetComponentByName((string)pairs[i]).CompositionIndex - 1] = (double)pairs[i + 1] / 100;
-			target.EndUpdate();
-		}
-
-		private static object Field(object target, string name)
-		{
-			return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-		}
-
 		/// <summary>
 		/// The sample bank Cracker-2 (one gas furnace F1 fed by ETHANE and the recycle C2R), a mixer
 		/// taking back an internal recycle of 8 t/h from the splitter after it, and a splitter

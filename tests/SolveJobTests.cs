@@ -10,6 +10,7 @@ using BelneLia.Ethylene.Database;
 using BelneLia.Ethylene.Furnace;
 using BelneLia.Ethylene.Maths.Xlp;
 using Xunit;
+using static BelneLia.Ethylene.Downstream.Tests.TestSupport;
 
 namespace BelneLia.Ethylene.Downstream.Tests
 {
@@ -54,27 +55,6 @@ namespace BelneLia.Ethylene.Downstream.Tests
 				furnace.RequestFlow.CurrentValue = furnace.Name == "F1" ? 36 : 20;
 			}
 			return model;
-		}
-
-		private static T Replace<T>(EquipmentNodeBase node, T newNode) where T : EquipmentNodeBase
-		{
-			newNode.EquipmentFeedStream = node.EquipmentFeedStream;
-			node.Upstream.Attach(node.MyStreamNumber, newNode);
-			newNode.EnsureValidNames();
-			node.DeleteNode(false);
-			return newNode;
-		}
-
-		/// <summary>Sets a composition from name, mass percent pairs, as the composition grid does.</summary>
-		private static void SetComposition(MassFractionCompositionDatum fractions, params object[] pairs)
-		{
-			CompositionFraction target = fractions.FullCompositionDatum.CurrentValue;
-			target.BeginUpdate();
-			for (int n = 0; n < target.Count; n++)
-				target[n] = 0;
-			for (int i = 0; i < pairs.Length; i += 2)
-				target[ComponentList.SpyroList.GetComponentByName((string)pairs[i]).CompositionIndex - 1] = (double)pairs[i + 1] / 100;
-			target.EndUpdate();
 		}
 
 		private static double Flow(FlowsheetModel model, string name)

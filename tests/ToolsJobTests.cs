@@ -11,6 +11,7 @@ using BelneLia.Ethylene.Database;
 using BelneLia.Ethylene.Downstream.Bias;
 using BelneLia.Ethylene.Furnace;
 using Xunit;
+using static BelneLia.Ethylene.Downstream.Tests.TestSupport;
 
 namespace BelneLia.Ethylene.Downstream.Tests
 {
@@ -23,8 +24,6 @@ namespace BelneLia.Ethylene.Downstream.Tests
 	{
 		private static readonly string Folder = Path.GetDirectoryName(typeof(TestSelect).Assembly.Location);
 		private static readonly string Sample = Path.Combine(Folder, "Test", "cracker_1.flowsheet.xml");
-
-		private static object Field(object o, string name) => o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
 
 		private static object Call(object o, string name, params object[] args) =>
 			(o as Type ?? o.GetType()).GetMethod(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public, null, args.Select(a => a.GetType()).ToArray(), null).Invoke(o is Type ? null : o, args);
