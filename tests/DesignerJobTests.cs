@@ -73,9 +73,10 @@ namespace BelneLia.Ethylene.Downstream.Tests
 			return upstream.Downstream[stream];
 		}
 
+		/// <summary>A new file in a folder of its own, so that the file dialogs list only a few files.</summary>
 		private static string TempFile(string name)
 		{
-			return Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + name);
+			return Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName, name);
 		}
 
 		private static string Tree(FlowsheetModel model)

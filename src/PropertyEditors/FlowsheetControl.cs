@@ -839,6 +839,8 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
             this.pictureBox1.TabStop = false;
             this.pictureBox1.MouseMove += new System.Windows.Forms.MouseEventHandler(this.PictureBox1_MouseMove);
             this.pictureBox1.Resize += new System.EventHandler(this.PicturePanel_Resize);
+            // Under Mono a late window-system notice can put the picture back where it was; it is placed again.
+            this.pictureBox1.LocationChanged += new System.EventHandler(this.PicturePanel_Resize);
             this.pictureBox1.MouseClick += new System.Windows.Forms.MouseEventHandler(this.PictureBox1_MouseClick);
             // 
             // navigatorImage
