@@ -983,7 +983,8 @@ namespace BelneLia.Ethylene.Maths.Xlp
 		/// inequalities held by their multipliers) through the QR factors of J', or for large or
 		/// rank-deficient J as a reduced gradient on a basis; columns are held at the bounds they
 		/// would cross; a (conjugate) step along it is followed by the Newton iteration that
-		/// restores the rows, and kept when the objective rises.
+		/// restores the rows (a step that eight iterations do not restore is too long), and kept when
+		/// the objective rises.
 		/// </summary>
 		private void Optimise(TextWriter control, int iterations, double tolerance)
 		{
@@ -1100,7 +1101,7 @@ namespace BelneLia.Ethylene.Maths.Xlp
 				for (int attempt = 0; attempt < 24; ++attempt)
 				{
 					this._x = Enumerable.Range(0, n).Select(j => this.Clamp(j, saved[j] + length / searchSize * search[j] * this._scale[j])).ToArray();
-					double residual = this.Newton(TextWriter.Null, 20, tolerance);
+					double residual = this.Newton(TextWriter.Null, 8, tolerance);
 					double value = this.Value(this._objective, this._x, null);
 					if (residual <= tolerance && value > bestValue)
 					{
