@@ -336,8 +336,8 @@ namespace BelneLia.Ethylene.Downstream {
                 // log open.
                 using (FileStream fs = File.Open(xslpLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
                     // Skips the log text from earlier runs, so the report holds only the lines
-                    // this solve appended.
-                    fs.Position = xslpLogSize;
+                    // this solve appended; with no earlier log it holds the whole log.
+                    fs.Position = Math.Max(0, xslpLogSize);
                     using (StreamReader line = new StreamReader(fs)) {
                         report.XmlWriter.WriteStartElement("pre");
                         report.Text(line.ReadToEnd());
@@ -369,14 +369,15 @@ namespace BelneLia.Ethylene.Downstream {
 
             errorCollection = new ErrorCollection();
 
-            // The header row is written once. It writes one blank column for each comma-separated
-            // field of the first input line, then one column per furnace node and one per scalar
-            // solver output.
+            // The header row is written once. It writes Code, one blank column for each
+            // comma-separated field of the first input line after the code, Time, then one column
+            // per furnace node and one per scalar solver output.
             using (StreamWriter sw = File.CreateText(reportFile)) {
-                sw.Write("Code\tTime\t");
+                sw.Write("Code");
                 foreach (string parameter in allLines[0].Split(',')) {
                     sw.Write("\t");
                 }
+                sw.Write("Time\t");
                 foreach (FurnaceNode furnaceNode in _flowsheetModel.Root.FurnaceNodes) {
                     sw.Write(furnaceNode.Name);
                     sw.Write("\t");

@@ -7,20 +7,23 @@ namespace BelneLia.Ethylene.Downstream
 {
     public class StreamDrawDictionary : Dictionary<GraphicsPath, EquipmentNodeBase>
     {
+        // As wide as the select pen that widens the paths, for where widening isn't done (libgdiplus).
+        private static readonly Pen HitPen = new Pen(Color.Black, 3f);
+
         public StreamDrawDictionary() : base()
         {
         }
 
         /// <summary>
-        /// Returns the node of the first path whose filled interior contains the point; null when
-        /// no path matches.
+        /// Returns the node of the first path whose filled interior, or outline drawn with the
+        /// select pen's width, contains the point; null when no path matches.
         /// </summary>
         public EquipmentNodeBase FindNodeAtPoint(Point point)
         {
 
             foreach ( GraphicsPath path in Keys )
             {
-                if (path.IsVisible(point)) return this[path];
+                if (path.IsVisible(point) || path.IsOutlineVisible(point, HitPen)) return this[path];
             }
             return null;
         }

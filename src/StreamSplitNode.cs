@@ -526,14 +526,14 @@ namespace BelneLia.Ethylene.Downstream
         {
             if (_splitterType == SplitType.FixedFlow)
             {
-                ParameterDatumSupport.SetDatumBehaviourType(_splitMassFlowDatum, (_schedulableSplitValue == SplitFlowValueType.Fixed) ? DatumBehaviour.Intermediate : DatumBehaviour.Schedulable);
+                ParameterDatumSupport.SetDatumBehaviourType(_splitMassFlowDatum, (_schedulableSplitValue == SplitFlowValueType.Fixed) ? DatumBehaviour.Configurable : DatumBehaviour.Schedulable);
                 ParameterDatumSupport.SetDatumBehaviourType(_splitFractionDatum, DatumBehaviour.Intermediate);
                 _splitMassFlowDatum.UserEditable = true;
                 _splitFractionDatum.UserEditable = false;
             }   
             else
             {
-                ParameterDatumSupport.SetDatumBehaviourType(_splitFractionDatum, (_schedulableSplitValue == SplitFlowValueType.Fixed) ? DatumBehaviour.Intermediate : DatumBehaviour.Schedulable);
+                ParameterDatumSupport.SetDatumBehaviourType(_splitFractionDatum, (_schedulableSplitValue == SplitFlowValueType.Fixed) ? DatumBehaviour.Configurable : DatumBehaviour.Schedulable);
                 ParameterDatumSupport.SetDatumBehaviourType(_splitMassFlowDatum, DatumBehaviour.Intermediate);
                 _splitFractionDatum.UserEditable = true;
                 _splitMassFlowDatum.UserEditable = false;

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Drawing.Drawing2D;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -8,14 +9,16 @@ using System.Xml.Linq;
 using BelneLia.Ethylene.Common;
 using BelneLia.Ethylene.Furnace;
 using BelneLia.Ethylene.Downstream.Properties;
+using BelneLia.Ethylene.Downstream.PropertyEditors;
 using Xunit;
 using static BelneLia.Ethylene.Downstream.Tests.TestSupport;
 
 namespace BelneLia.Ethylene.Downstream.Tests
 {
 	/// <summary>
-	/// Jobs 1-5, 21, 22, 24 and 26: the designer window (DownstreamTestForm hosting DownstreamFlowsheet2Form)
-	/// driven through its own menu handlers, the way its menus and toolbar run them.
+	/// The designer window (DownstreamTestForm hosting DownstreamFlowsheet2Form): start and close, load and save,
+	/// a furnace bank, editing the flowsheet, selecting with a click, the picture, status messages, recycle
+	/// fractions and help, driven through its own menu handlers, the way its menus and toolbar run them.
 	/// </summary>
 	public class DesignerJobTests
 	{
@@ -280,6 +283,22 @@ namespace BelneLia.Ethylene.Downstream.Tests
 		}
 
 		[Fact]
+		public void AClickOnAStraightStreamSelectsIt()
+		{
+			using (DownstreamTestForm form = Start(out DownstreamFlowsheet2Form flowsheet))
+			{
+				Answer("ok");
+				Click(flowsheet, "associateFurnaceBankToolStripMenuItem_Click");
+				StreamDrawDictionary streams = (StreamDrawDictionary)Field(flowsheet.Flowsheet, "_drawnStreams");
+				GraphicsPath straight = streams.Keys.First(path => path.GetBounds().Height <= 3);
+				RectangleF line = straight.GetBounds();
+				typeof(FlowsheetControl).GetMethod("OnFlowsheetClick", BindingFlags.Instance | BindingFlags.NonPublic)
+					.Invoke(flowsheet.Flowsheet, new object[] { Point.Round(new PointF(line.X + line.Width / 2, line.Y + line.Height / 2 + 1)) });
+				Assert.Same(streams[straight].EquipmentFeedStream ?? streams[straight], flowsheet.SelectedEquipment);
+			}
+		}
+
+		[Fact]
 		public void MoreInTheErrorsListOpensTheStatusMessages()
 		{
 			using (DownstreamTestForm form = Start(out DownstreamFlowsheet2Form flowsheet))
@@ -338,21 +357,21 @@ namespace BelneLia.Ethylene.Downstream.Tests
 		{
 			using (DownstreamTestForm form = Start(out DownstreamFlowsheet2Form flowsheet))
 			{
-				string caption = null;
+				string text = null;
 				Timer timer = new Timer { Interval = 300 };
 				timer.Tick += (s, e) =>
 				{
 					Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
 					if (dialog != null)
 					{
-						caption = dialog.Text;
+						text = (string)Field(dialog, "msgbox_text");
 						dialog.AcceptButton.PerformClick();
 						timer.Dispose();
 					}
 				};
 				timer.Start();
 				Click(flowsheet, "tsbHelp_Click");
-				Assert.Equal("Help", caption);
+				Assert.Contains("\"Plant_Design_Dialog\"", text);
 			}
 		}
 	}

@@ -11,7 +11,7 @@ using static BelneLia.Ethylene.Downstream.Tests.TestSupport;
 
 namespace BelneLia.Ethylene.Downstream.Tests
 {
-	/// <summary>Jobs 6 and 25: the node editors of the right-hand panel and the solver configuration editor.</summary>
+	/// <summary>The node editors of the right-hand panel and the solver configuration editor.</summary>
 	public class EditorJobTests
 	{
 		/// <summary>Furnace bank Cracker-1, then an impurity splitter whose first outlet runs through a reactor and a constraint.</summary>
@@ -118,8 +118,8 @@ namespace BelneLia.Ethylene.Downstream.Tests
 			}
 		}
 
-		[Fact]
-		public void AnEditResolvesTheFlowsheetOnlyInAnAutomaticSolverMode()
+		/// <summary>Furnace bank Cracker-1, then a mixer (import IMPORT) and a product, with the feeds' flows, limits and costs.</summary>
+		private static FlowsheetModel MixerPlant()
 		{
 			FlowsheetModel model = new FlowsheetModel(DBSupport.Log, null);
 			model.SelectFurnaceBank("Cracker-1");
@@ -137,14 +137,29 @@ namespace BelneLia.Ethylene.Downstream.Tests
 			model.Root.OutletPressure.CurrentValue = 1.8;
 			foreach (FurnaceNode furnace in model.Root.FurnaceNodes)
 				furnace.InletTemp.CurrentValue = 880;
+			return model;
+		}
 
+		/// <summary>The flowsheet form with the model, as the designer shows it.</summary>
+		private static DownstreamFlowsheet2Form ShowFlowsheet(Form host, FlowsheetModel model)
+		{
+			DownstreamFlowsheet2Form flowsheet = new DownstreamFlowsheet2Form { Dock = DockStyle.Fill };
+			host.Controls.Add(flowsheet);
+			host.Show();
+			flowsheet.FlowsheetModel = model;
+			return flowsheet;
+		}
+
+		[Fact]
+		public void AnEditResolvesTheFlowsheetOnlyInAnAutomaticSolverMode()
+		{
+			FlowsheetModel model = MixerPlant();
+			MixingNode mixer = (MixingNode)model.Root.Downstream[0];
+			ProductNode product = (ProductNode)mixer.Downstream[0];
 			using (Form host = new Form())
 			{
-				DownstreamFlowsheet2Form flowsheet = new DownstreamFlowsheet2Form { Dock = DockStyle.Fill };
-				host.Controls.Add(flowsheet);
-				host.Show();
 				model.SolverSetting = SolverSetting.Sequential;
-				flowsheet.FlowsheetModel = model;
+				DownstreamFlowsheet2Form flowsheet = ShowFlowsheet(host, model);
 				flowsheet.SelectedEquipment = mixer;
 				DataGridView grid = Find<DataGridView>(Find<MixerProperties>(flowsheet, "MixerProperties"), "dgvDatums");
 				int row = RowStarting(grid, 1, "... Mass flow");
@@ -160,15 +175,11 @@ namespace BelneLia.Ethylene.Downstream.Tests
 		[Fact]
 		public void SolverConfigurationEditorSetsPreferencesAndThePlantSettings()
 		{
-			FlowsheetModel model = new FlowsheetModel(DBSupport.Log, null);
-			model.SelectFurnaceBank("Cracker-1");
+			FlowsheetModel model = MixerPlant();
 			bool labelStreams = SolverPreferences.LabelStreams;
 			using (Form host = new Form())
 			{
-				DownstreamFlowsheet2Form flowsheet = new DownstreamFlowsheet2Form { Dock = DockStyle.Fill };
-				host.Controls.Add(flowsheet);
-				host.Show();
-				flowsheet.FlowsheetModel = model;
+				DownstreamFlowsheet2Form flowsheet = ShowFlowsheet(host, model);
 				ToolStripMenuItem menu = flowsheet.ToolStrip.Items.OfType<ToolStripDropDownItem>().SelectMany(i => i.DropDownItems.OfType<ToolStripMenuItem>())
 					.Single(i => i.Name == "solverConfigurationToolStripMenuItem");
 				menu.PerformClick();
@@ -188,13 +199,47 @@ namespace BelneLia.Ethylene.Downstream.Tests
 					Assert.Contains("\"XSLP_MAXITER\" value=\"120\"", File.ReadAllText(file));
 					File.Delete(file);
 
+					// A setting changed after a solve, and a reset, reach the next solve.
+					Func<string> used = () => File.ReadAllLines(DBSupport.TemporaryFile("XSLP_Control.log")).Last(line => line.Contains("setting XSLP_MAXITER"));
+					model.SolverSetting = SolverSetting.LPOptimiser;
+					model.SimulateOrSolve(new ErrorCollection());
+					Assert.EndsWith("= 120", used());
+					EditCell(settings, 1, RowStarting(settings, 0, "XSLP_MAXITER"), "30");
+					model.SimulateOrSolve(new ErrorCollection());
+					Assert.EndsWith("= 30", used());
 					Find<Button>(editor, "bReset").PerformClick();
 					Assert.Equal(original, model.PlantSettings.SolverSettings["XSLP_MAXITER"]);
+					model.SimulateOrSolve(new ErrorCollection());
+					Assert.EndsWith("= " + original, used());
 				}
 				finally
 				{
 					SolverPreferences.LabelStreams = labelStreams;
 				}
+			}
+		}
+
+		[Fact]
+		public void AFixedSplitIsTypedInTheSplittersEditorAndTheSolveHonoursIt()
+		{
+			FlowsheetModel model = MixerPlant();
+			MixingNode mixer = (MixingNode)model.Root.Downstream[0];
+			StreamSplitNode splitter = Replace(mixer.Downstream[0], new StreamSplitNode(model));
+			ProductNode split = Replace(splitter.Downstream[0], new ProductNode(model, "SPLIT"));
+			Replace(splitter.Downstream[1], new ProductNode(model, "REST"));
+			mixer.MixMassFlow = 12;
+			using (Form host = new Form())
+			{
+				Control editor = Open(host, splitter);
+				Find<RadioButton>(editor, "rbFixedRatio").Checked = true;
+				Find<RadioButton>(editor, "rbFixed").Checked = true;
+				DataGridView grid = Find<DataGridView>(editor, "dgvDatums");
+				EditCell(grid, 2, RowStarting(grid, 1, "Split fraction"), "0.25");
+				Assert.Equal(0.25, splitter.SplitFraction, 9);
+				model.SolverSetting = SolverSetting.Sequential;
+				model.SimulateOrSolve(new ErrorCollection());
+				Assert.True(splitter.CalculatedCurrentFeedFlowRate >= 12);
+				Assert.Equal(0.25 * splitter.CalculatedCurrentFeedFlowRate, split.CalculatedCurrentFeedFlowRate, 6);
 			}
 		}
 

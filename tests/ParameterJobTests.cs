@@ -17,8 +17,8 @@ using static BelneLia.Ethylene.Downstream.Tests.TestSupport;
 namespace BelneLia.Ethylene.Downstream.Tests
 {
 	/// <summary>
-	/// Jobs 9 to 12: composition overlays, the product compositions plot, the plant limits review
-	/// and the parameter editor, on furnace bank Cracker-1 followed by an import mixer, three
+	/// Composition overlays, the product compositions plot, the plant limits review and the
+	/// parameter editor, on furnace bank Cracker-1 followed by an import mixer, three
 	/// columns, a constraint (5 to 18 t/h) and four products, solved sequentially.
 	/// </summary>
 	public class ParameterJobTests
@@ -365,7 +365,12 @@ namespace BelneLia.Ethylene.Downstream.Tests
 			Application.DoEvents();
 			// A composition is drawn as bars on the list plot.
 			Assert.Equal("List plot", Assert.Single(((TabControl)Field(plots, "tcPlots")).TabPages.Cast<TabPage>()).Text);
+			// With the plot focused, another key is picked, and the editor closes.
+			((Control)Field(plots.ComponentPlot, "pcPlot")).Focus();
+			model.CurrentKey = model.Keys[1];
+			Application.DoEvents();
 			editor.ParentForm.Close();
+			Assert.True(editor.ParentForm == null || editor.ParentForm.IsDisposed);
 		}
 
 		[Fact]
@@ -436,7 +441,12 @@ namespace BelneLia.Ethylene.Downstream.Tests
 			Assert.Equal(ethane, y1, 6);
 			viewForm.Close();
 
-			// The recycle ethane trended over the import's default range of 4.5 to 5.5 t/h.
+			// The recycle ethane trended over the import's default range of 4.5 to 5.5 t/h on the design
+			// key; a configuration importing 5.5 t/h keeps its import.
+			Click(editor, "tsbAdd_Click");
+			model.CurrentKey = model.Keys[1];
+			((MixingNode)Node(model, "MIX1")).MixMassFlow = 5.5;
+			model.CurrentKey = model.DesignKey;
 			Click(editor, "tsbTrendMode_Click");
 			TrendCtrl trend = (TrendCtrl)Field(editor, "_rhControl");
 			object import = Field(Node(model, "MIX1"), "_mixMassFlowDatum");
@@ -451,6 +461,7 @@ namespace BelneLia.Ethylene.Downstream.Tests
 			Assert.Equal(ethane + 0.5 * 0.995, y1, 6);
 			// The input is put back and the plant solved as it was.
 			Assert.Equal(5, ((MixingNode)Node(model, "MIX1")).MixMassFlow, 6);
+			Assert.Equal(5.5, ((MixingNode)Node(model, "MIX1")).GetMixMassFlow(model.Keys[1]), 6);
 			Assert.Equal(ethane, Flow(Node(model, "ETHANEREC")), 6);
 			editor.ParentForm.Close();
 		}

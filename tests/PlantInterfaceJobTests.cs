@@ -10,7 +10,7 @@ using static BelneLia.Ethylene.Downstream.Tests.TestSupport;
 
 namespace BelneLia.Ethylene.Downstream.Tests
 {
-	/// <summary>Job 27: the plant as the host planning program drives it through IEthylenePlantInterface.</summary>
+	/// <summary>The plant as the host planning program drives it through IEthylenePlantInterface.</summary>
 	public class PlantInterfaceJobTests
 	{
 		/// <summary>

@@ -8,7 +8,7 @@ using static BelneLia.Ethylene.Downstream.Tests.TestSupport;
 
 namespace BelneLia.Ethylene.Downstream.Tests
 {
-	/// <summary>Job 8 on a plant with a recycle back to the furnace bank, and the internal recycle's convergence rule.</summary>
+	/// <summary>Closing the recycles of a plant with a recycle back to the furnace bank, and the internal recycle's convergence rule.</summary>
 	public class RecycleJobTests
 	{
 		/// <summary>

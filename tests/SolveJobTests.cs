@@ -1,20 +1,26 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using BelneLia.Common.Library;
 using BelneLia.Ethylene.Common;
 using BelneLia.Ethylene.Database;
 using BelneLia.Ethylene.Furnace;
+using BelneLia.Ethylene.Maths.Nlp;
 using BelneLia.Ethylene.Maths.Xlp;
 using Xunit;
 using static BelneLia.Ethylene.Downstream.Tests.TestSupport;
 
 namespace BelneLia.Ethylene.Downstream.Tests
 {
-	/// <summary>Jobs 7, 8, 13, 14, 15, 17 and 18: solving the flowsheet, its recycles and its equations.</summary>
+	/// <summary>
+	/// Solving the flowsheet in each solver mode, the equation reports, the test menu's equation solves,
+	/// PIMS check and solve, exploring solver settings and re-simulating every scenario.
+	/// </summary>
 	public class SolveJobTests
 	{
 		/// <summary>
@@ -128,22 +134,6 @@ namespace BelneLia.Ethylene.Downstream.Tests
 		}
 
 		[Fact]
-		public void CloseRecyclesLogsEachPassUntilConverged()
-		{
-			FlowsheetModel model = SamplePlant();
-			using (CloseRecycleDlg dialog = new CloseRecycleDlg())
-			{
-				dialog.SetModel(model);
-				Invoke(dialog, "bRun_Click");
-				ListBox log = (ListBox)typeof(CloseRecycleDlg).GetField("lbLog", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
-				TextBox result = (TextBox)typeof(CloseRecycleDlg).GetField("tbResult", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
-				Assert.Equal("Iteration 1", log.Items[0].ToString());
-				Assert.Equal("The recycles have converged.", result.Text);
-			}
-			AssertBalanced(model);
-		}
-
-		[Fact]
 		public void EquationReportsListTheEquationsAndANodesResults()
 		{
 			FlowsheetModel model = SamplePlant();
@@ -154,7 +144,11 @@ namespace BelneLia.Ethylene.Downstream.Tests
 			EquipmentNodeEquationSupport equations = new EquipmentNodeEquationSupport(model.Root);
 			equations.Build(null, false);
 			equations.ReportOnXslpVariablesEquations(Path.Combine(folder, "Orion.html"), null, true);
-			Assert.Contains("F1_FEED_C2H6", File.ReadAllText(Path.Combine(folder, "Orion.html")));
+			// each variable's row: its name and value; each equation's row: its name
+			string orion = Regex.Replace(File.ReadAllText(Path.Combine(folder, "Orion.html")), @">\s+<", "><");
+			NlpVariable flow = equations.Equations.Variables["F2_FEED_C2H6"];
+			Assert.Contains(string.Format(CultureInfo.InvariantCulture, "<tr><td>F2_FEED_C2H6</td><td>{0:G10}</td>", flow.Default), orion);
+			Assert.Contains("<tr><td>" + equations.Equations.Equations.Values.First().Name + "</td>", orion);
 
 			// the algebraic report, as the menu builds and solves it
 			equations = new EquipmentNodeEquationSupport(model.Root);
@@ -178,6 +172,9 @@ namespace BelneLia.Ethylene.Downstream.Tests
 			{
 				form.FlowsheetModel = SamplePlant();
 				form.FlowsheetModel.SimulateOrSolve(new ErrorCollection());
+				// Solve PIMS with no log before it reports the whole log of its solve
+				File.Delete(DBSupport.TemporaryFile("XSLP_Control.log"));
+				Assert.Contains("setting XSLP_MAXITER", NewReport(() => Invoke(form, "solvePIMSToolStripMenuItem_Click")));
 				foreach (string menu in new[] { "equationSolveToolStripMenuItem_Click", "solvenoLumpsToolStripMenuItem_Click", "solvePIMSToolStripMenuItem_Click" })
 				{
 					Invoke(form, menu);
@@ -212,22 +209,35 @@ namespace BelneLia.Ethylene.Downstream.Tests
 		[Fact]
 		public void SolverSettingsAreExploredAndEveryScenarioResimulated()
 		{
-			// the settings exploration: each line's settings, the equations cleared, solved, the outputs read
-			FlowsheetModel model = SamplePlant();
-			model.SimulateOrSolve(new ErrorCollection());
-			DatumCollection outputs = model.Root.Datums.FindParameterDatum("solverOutputs", true) as DatumCollection;
-			model.PlantSettings.ResetSolverSettingsToDefault();
-			model.PlantSettings.SolverSettings["XSLP_MAXITER"] = "2";
-			ErrorCollection errors = new ErrorCollection();
-			model.ClearEquations();
-			Assert.Equal(MessageType.None, model.Solve(errors.EquipmentNodeErrorDelegate));
-			Assert.Contains("setting XSLP_MAXITER = 2", File.ReadAllText(DBSupport.TemporaryFile("XSLP_Control.log")));
-			Assert.True(outputs.OfType<DoubleScalarDatum>().First(d => d.Id == "solverOutputs.objectiveValue").CurrentValue > 14900);
-			// the second pass of a line re-solves the equations left by the first
+			// the settings exploration: a file of settings lines picked in the menu's file dialog, each line solved
+			// twice, a row each in the .log beside it
+			string settings = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName, "explore.txt");
+			File.WriteAllText(settings, "A1,XSLP_MAXITER=60");
 			MessageLogCollector log = new MessageLogCollector();
-			model.Log = log;
-			Assert.Equal(MessageType.None, model.Solve(errors.EquipmentNodeErrorDelegate));
-			Assert.Contains(log.Messages, m => m.Contains("Re-solving existing equations"));
+			using (DownstreamTestForm testForm = new DownstreamTestForm { Log = log, FlowsheetModel = SamplePlant() })
+			{
+				testForm.FlowsheetModel.SimulateOrSolve(new ErrorCollection());
+				Timer timer = new Timer { Interval = 300 };
+				timer.Tick += (s, e) =>
+				{
+					Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+					if (dialog == null)
+						return;
+					timer.Dispose();
+					((ComboBox)Field(Field(dialog, "owner"), "fileNameComboBox")).Text = settings;
+					dialog.AcceptButton.PerformClick();
+				};
+				timer.Start();
+				Invoke(testForm, "exploreSolverSettingsToolStripMenuItem_Click");
+				Assert.Contains("setting XSLP_MAXITER = 60", File.ReadAllText(DBSupport.TemporaryFile("XSLP_Control.log")));
+				Assert.Contains(log.Messages, m => m.Contains("Re-solving existing equations"));
+				string[][] rows = File.ReadAllLines(settings + ".log").Select(line => line.Split('\t')).ToArray();
+				Assert.Equal(new[] { "Code", "", "Time", "F1", "F2" }, rows[0].Take(5));
+				Assert.Equal(3, rows.Length);
+				double f1 = testForm.FlowsheetModel.Root.FurnaceNodes.First(f => f.Name == "F1").CalculatedCurrentFeedFlowRate;
+				Assert.All(rows.Skip(1), row => Assert.Equal(new[] { "A1", "XSLP_MAXITER=60" }, row.Take(2)));
+				Assert.All(rows.Skip(1), row => Assert.Equal(f1, double.Parse(row[3], CultureInfo.InvariantCulture), 6));
+			}
 
 			using (DownstreamFlowsheet2Form form = new DownstreamFlowsheet2Form())
 			{

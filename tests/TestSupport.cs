@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Linq;
 using System.Reflection;
 using BelneLia.Ethylene.Common;
 
@@ -29,6 +31,14 @@ namespace BelneLia.Ethylene.Downstream.Tests
 			for (int i = 0; i < pairs.Length; i += 2)
 				target[ComponentList.SpyroList.GetComponentByName((string)pairs[i]).CompositionIndex - 1] = (double)pairs[i + 1] / 100;
 			target.EndUpdate();
+		}
+
+		/// <summary>The text of the newest report page that the action wrote in the temporary folder.</summary>
+		internal static string NewReport(Action act)
+		{
+			DateTime start = DateTime.Now.AddSeconds(-1);
+			act();
+			return File.ReadAllText(new DirectoryInfo(Path.GetTempPath()).GetFiles("Report.*.html").Where(f => f.LastWriteTime >= start).OrderBy(f => f.LastWriteTime).Last().FullName);
 		}
 
 		/// <summary>A private field of the object or of a class it derives from.</summary>

@@ -16,7 +16,7 @@ using static BelneLia.Ethylene.Downstream.Tests.TestSupport;
 namespace BelneLia.Ethylene.Downstream.Tests
 {
 	/// <summary>
-	/// Jobs 16, 19, 20, 23 and 28: execute tests, connection reports, the database, the bias editor
+	/// Execute tests, connection reports, the database, the bias editor
 	/// and optimiser, and the library dialogs, on the shipped sample Test\cracker_1.flowsheet.xml
 	/// (furnace bank Cracker-1, a mixer, a demethanizer and two products).
 	/// </summary>
@@ -60,13 +60,6 @@ namespace BelneLia.Ethylene.Downstream.Tests
 			form.FlowsheetModel.Load(Sample);
 			flowsheet.FlowsheetModel = form.FlowsheetModel;
 			return form;
-		}
-
-		private static string NewReport(Action act)
-		{
-			DateTime start = DateTime.Now.AddSeconds(-1);
-			act();
-			return File.ReadAllText(new DirectoryInfo(Path.GetTempPath()).GetFiles("Report.*.html").Where(f => f.LastWriteTime >= start).OrderBy(f => f.LastWriteTime).Last().FullName);
 		}
 
 		[Fact]

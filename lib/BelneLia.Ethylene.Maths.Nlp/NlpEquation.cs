@@ -32,6 +32,17 @@ namespace BelneLia.Ethylene.Maths.Nlp
 		/// <summary>Soft limits or a torn equality add their weighted deviations here.</summary>
 		internal bool IsPenalty { get; set; }
 
+		/// <summary>
+		/// The equation report's cells, each followed by a tab: name and residual (the sum of the terms
+		/// at the variables' values, the solution else the default, less the constant; the objective's value).
+		/// </summary>
+		public override string ToString()
+		{
+			Func<NlpVariable, double> value = v => double.IsNaN(v.Solution) ? v.Default : v.Solution;
+			double sum = this._terms.Sum(t => t.IsExp ? t.Coefficient * Math.Exp(value(t[0])) : Enumerable.Range(0, t.Count).Aggregate(t.Coefficient, (p, i) => p * value(t[i])));
+			return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}\t{1:G10}\t", this.Name, this.Type == NlpEquationType.Objective ? sum : sum - this.Rhs);
+		}
+
 		/// <summary>Adds coefficient * the product of the variables.</summary>
 		public NlpEquation AddTerm(double coefficient, params NlpVariable[] variables)
 		{

@@ -54,6 +54,13 @@ namespace BelneLia.Ethylene.Maths.Nlp
 			return solver == null || double.IsNaN(this.Solution) ? this.Default : this.Solution;
 		}
 
+		/// <summary>The equation report's cells, each followed by a tab: name, value (the solution, else the default), minimum, maximum.</summary>
+		public override string ToString()
+		{
+			return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}\t{1:G10}\t{2:G10}\t{3:G10}\t",
+				this.Name, double.IsNaN(this.Solution) ? this.Default : this.Solution, this.Minimum, this.Maximum);
+		}
+
 		public void AddMaximum(double limit, double weight, PenaltyDeviation deviation, NlpEquation penalty, PenaltyMode mode)
 		{
 			this.AddLimit(1, null, limit, weight, null, penalty, mode);

@@ -41,6 +41,8 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
             _flowsheetModel = flowsheet;
             // Tabs are removed and then re-added only for the kinds of datum present, so a
             // collection with no parameters hides the tab control entirely.
+            // Hidden first: Mono's TabControl throws when a page that holds the focus is cleared.
+            tcPlots.Visible = false;
             tcPlots.TabPages.Clear();
 
             bool hasScalar = false;

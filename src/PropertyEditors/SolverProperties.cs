@@ -97,6 +97,8 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
 
             DataGridViewRow row = dgvSettings.Rows[e.RowIndex];
             _model.PlantSettings.SolverSettings[(string)row.Cells[colKey.Index].Value] = Convert.ToString(row.Cells[colValue.Index].Value, CultureInfo.InvariantCulture);
+            // The solver takes the settings when its equations are built.
+            _model.ClearEquations();
             _model.IsDirty = true;
             DoFlowsheetNeedsUpdating();
         }
@@ -114,6 +116,7 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
                 _loading = false;
             }
 
+            _model.ClearEquations();
             _model.IsDirty = true;
             DoFlowsheetNeedsUpdating();
         }

@@ -70,6 +70,10 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
             var errors = new bool[x.Length, count2];
             double saved1 = input1.CurrentValue;
             double saved2 = input2 == null ? double.NaN : input2.CurrentValue;
+            // Each key's value, put back after the trend: setting the design value back copies it into
+            // configurations that equal the last step.
+            var keyValues1 = new Dictionary<object, double>(input1.DatumValues);
+            var keyValues2 = input2 == null ? null : new Dictionary<object, double>(input2.DatumValues);
             ErrorCollection errorList = new ErrorCollection();
             try
             {
@@ -97,6 +101,11 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
                 input1.CurrentValue = saved1;
                 if (input2 != null)
                     input2.CurrentValue = saved2;
+                foreach (KeyValuePair<object, double> keyValue in keyValues1)
+                    input1.SetKeyValue(keyValue.Key, keyValue.Value);
+                if (input2 != null)
+                    foreach (KeyValuePair<object, double> keyValue in keyValues2)
+                        input2.SetKeyValue(keyValue.Key, keyValue.Value);
                 flowsheet.ClearEquations();
                 flowsheet.SimulateOrSolve(errorList);
             }
