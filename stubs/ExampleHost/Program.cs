@@ -1,7 +1,8 @@
 // Example host for the plant contract (IEthylenePlantInterface), standing in for the planning
 // program that loads EthylenePlantAdaptor. It does the host's part and no more: selects a plant
 // (a flowsheet file, else a plant of the database), reads its configuration, starts a run, sets
-// the inputs, calls Calculate and prints the results.
+// the inputs, calls Calculate and prints the results, then saves the plant's picture and opens
+// the plant's windows that the file asks for.
 //
 // Usage: ExampleHost <flowsheet file | plant name> [<inputs file>]
 // The inputs file holds the host's own data, one item a line (numbers in invariant culture, in the
@@ -12,12 +13,19 @@
 //   downstream <downstream feed name> <mass flow> <cost> <composition>
 //   product <product name> <value>
 //   item <internal unit item name> <value>
+//   picture <PNG file>
+//   window <display type>
 // A composition is lumped (one fraction per valid lump) or full (COMPONENT=fraction pairs, the
 // components left out being 0). Feeds and downstream feeds are set only when the file gives them
 // (their compositions are the host's); furnaces and products get their defaults back with the
-// file's values, if any; items are set as the file gives them.
+// file's values, if any; items are set as the file gives them. After Calculate, picture saves the
+// plant's picture and prints the place of each unit in it, and window opens a window of the plant
+// (connections, design[,unit], configuration[,furnace], scenario, analysis, constraint, lineups,
+// lineup,N) and prints what Display returns.
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -224,6 +232,26 @@ namespace ExampleHost
 				plant.GetInternalUnitItemResults(ref item);
 				Console.WriteLine("Item {0}: {1:G6}", name, item.Value);
 			}
+
+			// The host's picture of the plant, and its windows.
+			foreach (string[] picture in inputs.Values.Where(item => item[0].Equals("picture", StringComparison.OrdinalIgnoreCase)))
+			{
+				IEthylenePlantGraphic graphic = plant.CreateGraphic();
+				using (Bitmap bitmap = Image.FromHbitmap(graphic.GetBitmap()))
+				{
+					bitmap.Save(picture[1], ImageFormat.Png);
+					Console.WriteLine("Picture {0}: {1} x {2}", picture[1], bitmap.Width, bitmap.Height);
+				}
+				foreach (string name in new[] { configuration.PlantName }.Concat(Names(configuration.FurnaceNames)).Concat(Names(configuration.FurnaceBankFeedStreamNames))
+					.Concat(Names(configuration.DownstreamFeedStreamNames)).Concat(Streams(configuration)).Concat(Names(configuration.InternalUnitNames)))
+				{
+					Rectangle place = graphic.GetUnitOperationLocation(name);
+					if (!place.IsEmpty)
+						Console.WriteLine("  {0}: {1}; at its centre {2}", name, place, graphic.FindUnitOperationName(place.X + place.Width / 2, place.Y + place.Height / 2));
+				}
+			}
+			foreach (string[] window in inputs.Values.Where(item => item[0].Equals("window", StringComparison.OrdinalIgnoreCase)))
+				Console.WriteLine("Window {0}: {1}", window[1], plant.Display(IntPtr.Zero, window[1]));
 		}
 
 		private static IEnumerable<string> Streams(REthylenePlantConfiguration configuration)
