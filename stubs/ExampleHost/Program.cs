@@ -5,6 +5,10 @@
 // the plant's windows that the file asks for.
 //
 // Usage: ExampleHost <flowsheet file | plant name> [<inputs file>]
+//        ExampleHost --dialogs
+// --dialogs opens the library dialogs that other programs may use, the component selector and the
+// feedstock importer, and prints what each returns (the component, the composition's non-zero
+// fractions, or none on Cancel).
 // The inputs file holds the host's own data, one item a line (numbers in invariant culture, in the
 // host's units, # starts a comment):
 //   plant <furnace outlet pressure> <lineup name> <Sequential|IterativeSequentialSimulation|LPOptimiserSimulation>
@@ -43,11 +47,20 @@ namespace ExampleHost
 		{
 			if (args.Length < 1)
 			{
-				Console.Error.WriteLine("Usage: ExampleHost <flowsheet file | plant name> [<inputs file>]");
+				Console.Error.WriteLine("Usage: ExampleHost <flowsheet file | plant name> [<inputs file>]\n       ExampleHost --dialogs");
 				return 2;
 			}
 			try
 			{
+				if (args[0] == "--dialogs")
+				{
+					ComponentEntry component = ComponentSelectorDlg.DisplayDialog(null);
+					Console.WriteLine("Component: {0}", component == null ? "none" : component.Component);
+					CompositionDataCollection composition = FeedstockImporter.DisplayDialog(null);
+					Console.WriteLine("Composition: {0}", composition == null ? "none" : string.Join(" ", Enumerable.Range(0, composition.Count).Where(index => composition[index] != 0)
+						.Select(index => CompositionDataCollection.Name(index) + "=" + composition[index].ToString("G6", CultureInfo.InvariantCulture))));
+					return 0;
+				}
 				// Keyed "plant" or "<kind> <name>".
 				Dictionary<string, string[]> inputs = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
 				if (args.Length > 1)
