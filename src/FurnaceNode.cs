@@ -374,10 +374,10 @@ namespace BelneLia.Ethylene.Downstream
                 }
                 AddCorrelationLimits(tubeFlow, equations, _correlations, 1);
             }
-            // PIMS lets coke thickness range from 0 to 50 mm. Other builds pin it to the current
+            // PIMS lets coke thickness range from 0 to 0.05. Other builds pin it to the current
             // value.
             NlpVariable cokeThickness = equations.CreateVariable(this, Names.Combine(EquationPrefix, FurnaceSupport.StandardFurnaceInputs[4], "IN"),
-                forPims ? 0 : CokeThickness.CurrentValue, forPims ? 50 : CokeThickness.CurrentValue, CokeThickness.CurrentValue, 0.1);
+                forPims ? 0 : CokeThickness.CurrentValue, forPims ? 0.05 : CokeThickness.CurrentValue, CokeThickness.CurrentValue, 0.0001);
             equations.LinkAdd(cokeThickness, CokeThickness, 0);
             inputs.Add(4, cokeThickness);
             feed.Add(cokeThickness);
@@ -653,7 +653,7 @@ namespace BelneLia.Ethylene.Downstream
             AddCorrelationOutput(outputVariable, 3, equations, variableList, inputs,
                 700, 2000, 1100, 1100);
             AddCorrelationOutput(outputVariable, 8, equations, variableList, inputs,
-                -86400, 86.4, 0.864, 0.864);
+                -0.001, 1e-6, 1e-8, 1e-8);
             double tmtBias = Bias.ValueOr0("TubeMetalTemperature");
             // The biased TMT variable is kept so that the TMT limit can constrain it. The limit
             // variable is biased in the same way, so the unbiased values compare.

@@ -4,8 +4,8 @@ namespace BelneLia.Ethylene.Common
 {
     /// <summary>
     /// The unit sets of the plant model. Values are held internally in: t/h (mass flow), K
-    /// (temperature), bar (pressure and pressure drop), kW (duty), mm (coke thickness), mm/d
-    /// (coking rate), d (time to decoke), $/h (rate of money), $/t (money per mass), $/kWh (money
+    /// (temperature), bar (pressure and pressure drop), kW (duty), m (coke thickness), m/s
+    /// (coking rate), s (time to decoke), $/h (rate of money), $/t (money per mass), $/kWh (money
     /// per duty), kg/kmol (molecular weight), mass fraction (fractions shown as percent).
     /// A unit set's Id is its property name; the data model and saved files refer to it by Id.
     /// </summary>
@@ -22,9 +22,9 @@ namespace BelneLia.Ethylene.Common
         public static UnitSet Pressure { get; } = Create("Pressure", "bar", 1, "kPa", 100);
         public static UnitSet PressureDrop { get; } = Create("PressureDrop", "bar", 1, "kPa", 100);
         public static UnitSet Duty { get; } = Create("Duty", "MW", 0.001, "MW", 0.001);
-        public static UnitSet CokeThickness { get; } = Create("CokeThickness", "mm", 1, "mm", 1);
-        public static UnitSet CokingRate { get; } = Create("CokingRate", "mm/d", 1, "mm/d", 1);
-        public static UnitSet DecokeTime { get; } = Create("DecokeTime", "d", 1, "d", 1);
+        public static UnitSet CokeThickness { get; } = Create("CokeThickness", "mm", 1000, "mm", 1000);
+        public static UnitSet CokingRate { get; } = Create("CokingRate", "mm/d", 1000 * 86400, "mm/d", 1000 * 86400);
+        public static UnitSet DecokeTime { get; } = Create("DecokeTime", "d", 1.0 / 86400, "d", 1.0 / 86400);
         public static UnitSet Rate { get; } = Create("Rate", "$/h", 1, "$/h", 1);
         public static UnitSet PerMass { get; } = Create("PerMass", "$/t", 1, "$/t", 1);
         public static UnitSet RatePerDuty { get; } = Create("RatePerDuty", "$/MWh", 1000, "$/MWh", 1000);

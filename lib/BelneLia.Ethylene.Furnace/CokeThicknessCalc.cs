@@ -72,11 +72,11 @@ namespace BelneLia.Ethylene.Furnace
 			double upper = _correlations.Maximum[CokeThicknessInput];
 			if (upper <= lower)
 			{
-				upper = lower + 1;
+				upper = lower + 0.001;
 			}
 			double root;
 			if (Double.IsNaN(residual(lower)) || !ZeroCrossingBracketing.Expand(residual, ref lower, ref upper, 1.6, 50) ||
-				!Brent.TryFindRoot(residual, lower, upper, 1e-8, 100, out root))
+				!Brent.TryFindRoot(residual, lower, upper, 1e-11, 100, out root))
 			{
 				return Double.NaN;
 			}
