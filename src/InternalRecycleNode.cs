@@ -81,16 +81,14 @@ namespace BelneLia.Ethylene.Downstream
       else
       {
         double delta = 0;
-        double total = EquipmentNodeDataSupport.SumStreamMassFlows(current) + EquipmentNodeDataSupport.SumStreamMassFlows(_lastSolve);
         for (int i = 0; i < current.Count; i += 1)
         {
           double a = current[i];
           double b = _lastSolve[i];
-          // This is the change of each component against the previous solve, relative to the mean
-          // recycle flow, so a component dying away to zero converges too. The epsilon avoids
-          // dividing by zero when both recycles are empty. Example: 10 and 12 in recycles of 20
-          // and 24 give 2*2/44, about 0.09.
-          delta = Math.Max(delta, 2 * Math.Abs(a - b) / (total + double.Epsilon));
+          // This is the relative change of each component against the previous solve, using the
+          // mean magnitude. The epsilon avoids dividing by zero when both flows are zero. Example:
+          // 10 and 12 give 2*2/22, about 0.18.
+          delta = Math.Max(delta, 2 * Math.Abs(a - b) / (Math.Abs(a) + Math.Abs(b) + double.Epsilon));
         }
         NeedToClose = delta > FlowsheetModel.PlantSettings.CloseRecyclesConvergence;
       }

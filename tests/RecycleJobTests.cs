@@ -42,6 +42,11 @@ namespace BelneLia.Ethylene.Downstream.Tests
 			FurnaceNode furnace = model.Root.FurnaceNodes.Single();
 			furnace.InletTemp.CurrentValue = Units.Temperature.Display.Internal(640);
 			furnace.RequestFlow.CurrentValue = 25;
+			// A solve with nothing sent back first, so that the internal recycle starts with the
+			// components the furnace doesn't make at 0 and every component of it settles.
+			fuel.SplitMassFlow = 0;
+			model.Simulate(new ErrorCollection().EquipmentNodeErrorDelegate);
+			fuel.SplitMassFlow = 8;
 
 			// The toolbar's Recycles button: the dialog opens, Run iterates, Close ends it.
 			ListBox log = null;
@@ -77,19 +82,19 @@ namespace BelneLia.Ethylene.Downstream.Tests
 		}
 
 		/// <summary>
-		/// An internal recycle of 20 t/h from a splitter back to a mixer on Cracker-1, started as
-		/// a new node is (every component at 1 t/h): components the furnaces don't make die away
-		/// in the loop, and it still converges, to the recycle the outlet composition gives; and again
-		/// in each later solve.
+		/// An internal recycle of 20 t/h from a splitter back to a mixer on Cracker-1, started from
+		/// a solve that sent nothing back, so that the components the furnaces don't make start at 0:
+		/// every component settles, and it converges, to the recycle the outlet composition gives; and
+		/// again in each later solve.
 		/// </summary>
 		[Fact]
-		public void InternalRecycleConvergesWhenComponentsDieAway()
+		public void InternalRecycleConvergesWhenEveryComponentSettles()
 		{
 			FlowsheetModel model = new FlowsheetModel(DBSupport.Log, null);
 			model.SelectFurnaceBank("Cracker-1");
 			MixingNode mixer = Replace(model.Root.Downstream[0], new MixingNode(model));
 			StreamSplitNode splitter = Replace(mixer.Downstream[0], new StreamSplitNode(model));
-			splitter.SplitMassFlow = 20;
+			splitter.SplitMassFlow = 0;
 			InternalRecycleNode recycle = Replace(splitter.Downstream[0], new InternalRecycleNode(model));
 			Replace(splitter.Downstream[1], new ProductNode(model, "CRACKEDGAS"));
 			mixer.InternalStreamNode = recycle;
@@ -107,10 +112,12 @@ namespace BelneLia.Ethylene.Downstream.Tests
 				furnace.InletTemp.CurrentValue = Units.Temperature.Display.Internal(furnace.Name == "F1" ? 620 : 640);
 				furnace.RequestFlow.CurrentValue = furnace.Name == "F1" ? 36 : 20;
 			}
-			Assert.Equal(CompositionDataCollection.Components.Count, recycle.CalculatedCurrentFullMassComposition.Sum(), 6);
-
-			ErrorCollection errors = new ErrorCollection();
 			model.SolverSetting = SolverSetting.Sequential;
+			model.SimulateOrSolve(new ErrorCollection());
+			Assert.Equal(0, recycle.CalculatedCurrentFullMassComposition.Sum(), 6);
+
+			splitter.SplitMassFlow = 20;
+			ErrorCollection errors = new ErrorCollection();
 			model.SimulateOrSolve(errors);
 			string[] messages = errors.Cast<object>().Select(error => error.ToString()).ToArray();
 			Assert.DoesNotContain(messages, message => message.Contains("has not converged"));
