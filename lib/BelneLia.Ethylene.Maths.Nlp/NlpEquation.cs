@@ -38,9 +38,24 @@ namespace BelneLia.Ethylene.Maths.Nlp
 		/// </summary>
 		public override string ToString()
 		{
-			Func<NlpVariable, double> value = v => double.IsNaN(v.Solution) ? v.Default : v.Solution;
-			double sum = this._terms.Sum(t => t.IsExp ? t.Coefficient * Math.Exp(value(t[0])) : Enumerable.Range(0, t.Count).Aggregate(t.Coefficient, (p, i) => p * value(t[i])));
+			double sum = this.Sum(variable => double.IsNaN(variable.Solution) ? variable.Default : variable.Solution);
 			return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}\t{1:G10}\t", this.Name, this.Type == NlpEquationType.Objective ? sum : sum - this.Rhs);
+		}
+
+		/// <summary>The sum of the terms at the variables' values that value gives.</summary>
+		internal double Sum(Func<NlpVariable, double> value)
+		{
+			double sum = 0;
+			foreach (NlpEquationTerm term in this._terms)
+			{
+				double product = term.Coefficient;
+				for (int i = 0; i < term.Count; ++i)
+				{
+					product *= term.IsExp ? Math.Exp(value(term[i])) : value(term[i]);
+				}
+				sum += product;
+			}
+			return sum;
 		}
 
 		/// <summary>Adds coefficient * the product of the variables.</summary>

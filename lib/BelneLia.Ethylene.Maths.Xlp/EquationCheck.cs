@@ -271,17 +271,7 @@ namespace BelneLia.Ethylene.Maths.Xlp
 		/// <summary>The sum of the equation's terms at the solution.</summary>
 		private static double Sum(NlpEquation equation, XlpSolver solver)
 		{
-			double sum = 0;
-			foreach (NlpEquationTerm term in equation.Terms)
-			{
-				double value = term.Coefficient;
-				for (int i = 0; i < term.Count; ++i)
-				{
-					value *= term.IsExp ? Math.Exp(term[i].VariableValue(solver)) : term[i].VariableValue(solver);
-				}
-				sum += value;
-			}
-			return sum;
+			return equation.Sum(variable => variable.VariableValue(solver));
 		}
 
 		/// <summary>How far the equation is from being met (0 for a satisfied inequality).</summary>
