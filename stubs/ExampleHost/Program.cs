@@ -25,7 +25,7 @@
 // file's values, if any; items are set as the file gives them. After Calculate, picture saves the
 // plant's picture and prints the place of each unit in it, and window opens a window of the plant
 // (connections, design[,unit], configuration[,furnace], scenario, analysis, constraint, lineups,
-// lineup,N) and prints what Display returns.
+// lineup,N), prints what Display returns and waits until the plant's windows are closed.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -33,6 +33,7 @@ using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using BelneLia.Ethylene;
 using BelneLia.Ethylene.Common;
 using BelneLia.Ethylene.Database.DTO;
@@ -263,8 +264,18 @@ namespace ExampleHost
 						Console.WriteLine("  {0}: {1}; at its centre {2}", name, place, graphic.FindUnitOperationName(place.X + place.Width / 2, place.Y + place.Height / 2));
 				}
 			}
-			foreach (string[] window in inputs.Values.Where(item => item[0].Equals("window", StringComparison.OrdinalIgnoreCase)))
-				Console.WriteLine("Window {0}: {1}", window[1], plant.Display(IntPtr.Zero, window[1]));
+			// The host's own window (the screen's size, so that the plant's windows open in its middle)
+			// owns the plant's windows; each line waits until they are closed.
+			using (Form host = new Form { Bounds = Screen.PrimaryScreen.WorkingArea })
+				foreach (string[] window in inputs.Values.Where(item => item[0].Equals("window", StringComparison.OrdinalIgnoreCase)))
+				{
+					Console.WriteLine("Window {0}: {1}", window[1], plant.Display(host.Handle, window[1]));
+					while (Application.OpenForms.Cast<Form>().Any(form => form != host))
+					{
+						Application.DoEvents();
+						System.Threading.Thread.Sleep(20);
+					}
+				}
 		}
 
 		private static IEnumerable<string> Streams(REthylenePlantConfiguration configuration)
