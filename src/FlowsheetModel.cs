@@ -972,7 +972,8 @@ namespace BelneLia.Ethylene.Downstream
 		/// Load flowsheet data from an xml file
 		/// </summary>
 		/// <param name="document"></param>
-		public void Load(XPathNavigator document)
+		/// <param name="keys">The model's key objects in the order they were saved, to be kept in place of new ones; null makes new keys.</param>
+		public void Load(XPathNavigator document, IList<object> keys = null)
 			{
 			// Clear this flowsheet and start again
 			ClearFlowsheet();
@@ -1068,7 +1069,7 @@ namespace BelneLia.Ethylene.Downstream
 						}
 					Type keyType = Type.GetType(keyTypeName);
                     if ((keyType == null || typeof(KeyBase).IsAssignableFrom(keyType)) &&
-                        Activator.CreateInstance(keyType) is KeyBase key)
+                        (keys != null ? keys[_keys.Count] : Activator.CreateInstance(keyType)) is KeyBase key)
 						{
 						key.ReadWriteKey = keyIterator.Current.GetAttribute("key", "");
 						key.Load(keyIterator.Current.CreateNavigator());

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
 using System.Xml;
@@ -58,6 +59,8 @@ namespace BelneLia.Ethylene.Downstream
                     model.Save(writer, FlowsheetModel.SaveOptions.All);
                 }
 
+                // The key objects that the model's data and its callers hold, kept on Cancel.
+                List<object> keys = new List<object>(model.Keys);
                 bool wasDirty = model.IsDirty;
                 bool wasDesignChanged = model.IsDesignChanged;
                 model.CanCancel = true;
@@ -87,7 +90,7 @@ namespace BelneLia.Ethylene.Downstream
                 if (result != DialogResult.OK && model.CanCancel)
                 {
                     snapshot.Position = 0;
-                    model.Load(new XPathDocument(snapshot).CreateNavigator());
+                    model.Load(new XPathDocument(snapshot).CreateNavigator(), keys);
                     model.IsDirty = wasDirty;
                     model.IsDesignChanged = wasDesignChanged;
                     log.Log(MessageType.Information, "Plant design cancelled: " + model.Name);

@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using BelneLia.Ethylene.Common;
 using BelneLia.Ethylene.Database;
 using BelneLia.Ethylene.Database.DTO;
@@ -151,6 +153,38 @@ namespace BelneLia.Ethylene.Downstream.Tests
 			plant.SelectData("Design", first.AddHours(2));
 			plant.GetFeedStreamInfoDefault(ref feed);
 			Assert.NotEqual(30000, feed.OverrideMassFlow);
+		}
+
+		[Fact]
+		public void CancelInPlantDesignPutsTheDesignBackAndKeepsTheRuns()
+		{
+			IEthylenePlantInterface plant = SelectFromFile();
+			DateTime first = new DateTime(2026, 1, 1);
+			plant.CalculateReset();
+			SetInputs(plant, first, 30000);
+			plant.Calculate();
+
+			// Plant design on the whole plant: the splitter is deleted, then Cancel.
+			EventHandler idle = null;
+			idle = delegate
+			{
+				PlantDesignForm form = Application.OpenForms.OfType<PlantDesignForm>().FirstOrDefault();
+				if (form == null)
+					return;
+				Application.Idle -= idle;
+				Replace(form.FlowsheetModel.FindEquipmentName("SPL1"), new ToDoNode(form.FlowsheetModel));
+				((Button)Field(form, "bCancel")).PerformClick();
+			};
+			Application.Idle += idle;
+			Assert.False(plant.Display(IntPtr.Zero, "design"));
+
+			REthylenePlantConfiguration configuration = new REthylenePlantConfiguration();
+			plant.GetPlantConfiguration(ref configuration);
+			Assert.Equal("MIX1,SPL1", configuration.InternalUnitNames);
+			plant.SelectData("Design", first.AddHours(1));
+			REthylenePlantFeedStreamInfo feed = new REthylenePlantFeedStreamInfo { Name = "NAPHTHA" };
+			plant.GetFeedStreamInfoDefault(ref feed);
+			Assert.Equal(30000, feed.OverrideMassFlow, 6);
 		}
 
 		[Fact]
