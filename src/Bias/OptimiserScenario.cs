@@ -66,9 +66,9 @@ namespace BelneLia.Ethylene.Downstream.Bias
 		/// </summary>
 		internal string GetDisplay (OptimiserKey key)
 		{
-			// Units come from the current value, not from the key, so a scenario stored in other
-			// units is shown with the current conversion.
-			UnitSet		units = Units;
+			// Units come from the key, so a scenario stored in other units is shown with its own
+			// conversion.
+			UnitSet		units = GetUnits (key);
 			double		val   = (double) GetValue (key);
 
 			if (units != null)
