@@ -435,6 +435,8 @@ namespace BelneLia.Ethylene.Downstream
     private void UpdateButton_Click( object sender, EventArgs e )
     {
       // NumberPlots is limited to 4 to 36.
+      if (_plot == null)
+        return;
       BuildClosestPlots( _data[_referenceKey], (int) NumberPlots.Value );
     }
   }
