@@ -217,13 +217,13 @@ namespace BelneLia.Ethylene.Downstream
                 {
                     // Other event bits sent along with BeginUpdate are kept as pending and
                     // reported when the batch ends.
-                    this._pendingEvents = (e.EventType & ~DatumEventType.BeginUpdate);
+                    this._pendingEvents = (this._updateCount > 0 ? this._pendingEvents : DatumEventType.None) | (e.EventType & ~DatumEventType.BeginUpdate);
 
                     if (e.EventType != DatumEventType.BeginUpdate)
                     {
-                        this._pendingBehaviours = e.DatumBehaviour;
+                        this._pendingBehaviours = (this._updateCount > 0 ? this._pendingBehaviours | e.DatumBehaviour : e.DatumBehaviour);
                     }
-                    else
+                    else if (this._updateCount == 0)
                     {
                         this._pendingBehaviours = DatumBehaviour.Unknown;
                     }
