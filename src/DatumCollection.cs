@@ -172,7 +172,7 @@ namespace BelneLia.Ethylene.Downstream {
 			if (DatumList.Contains(value)) {
 				// A datum already at the requested index is left alone. Otherwise it is removed
 				// first, so that it is never held twice.
-				if (index != _datumList.IndexOf(value)) { RemoveDatum(value); } else { return; }
+				if (index != _datumList.IndexOf(value)) { RemoveDatum(value); if (index > Count) { index = Count; } } else { return; }
 			}
 			DatumList.Insert(index, value);
 			value.DatumChangedCallback += new DatumChangedHandler(value_ValueChangedCallback);
