@@ -75,10 +75,10 @@ namespace BelneLia.Ethylene.Downstream
 
             base.SetKeyValue(key, value, addNew);
 
-            currentCollection = value as CompositionDataCollection;
-            // Hooks only when the new list differs from the old one. Assigning an equal list after
-            // the old one was unhooked leaves it unhooked.
-            if (value != null && currentCollection != null && !ValuesAreEqual(value, oldValue))
+            // Hooks the list now held for the key: the new one, or the old one, unhooked above, that
+            // an equal new list left in place.
+            currentCollection = (DatumValues.ContainsKey(key) ? DatumValues[key] : default(T)) as CompositionDataCollection;
+            if (currentCollection != null)
             {
                 // A single handler instance is created lazily and shared, so that -= removes the
                 // same delegate that += added.
@@ -265,7 +265,7 @@ namespace BelneLia.Ethylene.Downstream
                     // Loops over the global component list, not the list length, so every stored
                     // list must have at least that many entries. Zero entries are skipped to keep
                     // files small.
-                    for (int j = 0; j < CompositionDataCollection.Components.Count; j++)
+                    for (int j = 0; j < CompositionDataCollection.Components.Count && j < keyValues.Count; j++)
                     {
                         if (keyValues[j] != 0)
                         {
@@ -340,8 +340,8 @@ namespace BelneLia.Ethylene.Downstream
 
         /// <summary>
         /// Compares every pair of keys element by element within the tolerance; a length mismatch
-        /// counts as different. The outer loop stops at stored-count minus 2, so with 3 stored
-        /// values it stops after the first key.
+        /// counts as different. The outer loop stops at stored-count minus 1, so with 3 stored
+        /// values it stops after the second key.
         /// </summary>
         public override bool HasIdenticalKeyValues(double tolerance, KeyCollection keys)
         {
@@ -361,7 +361,7 @@ namespace BelneLia.Ethylene.Downstream
 
             foreach (object key in keys)
             {
-                if (cnt == this.DatumValues.Keys.Count - 2)
+                if (cnt == this.DatumValues.Keys.Count - 1)
                     break;
                 int cnt2 = -1;
                 foreach (object checkKey in keys)
@@ -405,8 +405,7 @@ namespace BelneLia.Ethylene.Downstream
             }
 
             // Every entry is checked: NaN and out-of-range entries add error states and the loop
-            // goes on. The first warning returns at once, dropping any error that later entries
-            // would add.
+            // goes on. Warning entries add warning states and the loop goes on too.
             foreach (double keyValue in GetKeyValue(key) as IList<double>)
             {
                 if (double.IsNaN(keyValue))
@@ -425,11 +424,11 @@ namespace BelneLia.Ethylene.Downstream
                 {
                     if (keyValue < GetMinWarningValue(key, true))
                     {
-                        return Datum.CombineStates(state, DatumState.Low | DatumState.Warning);
+                        state = Datum.CombineStates(state, DatumState.Low | DatumState.Warning);
                     }
-                    if (keyValue > GetMaxWarningValue(key, true))
+                    else if (keyValue > GetMaxWarningValue(key, true))
                     {
-                        return Datum.CombineStates(state, DatumState.High | DatumState.Warning);
+                        state = Datum.CombineStates(state, DatumState.High | DatumState.Warning);
                     }
                 }
             }

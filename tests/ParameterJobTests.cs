@@ -333,6 +333,12 @@ namespace BelneLia.Ethylene.Downstream.Tests
 			Assert.Equal(design + 5 * 0.995, Flow(Node(model, "ETHANEREC")), 6);
 			model.CurrentKey = model.DesignKey;
 			Assert.Equal(design, Flow(Node(model, "ETHANEREC")), 6);
+			// With identical values hidden, the recycle's flows, which differ between the two keys, stay.
+			((CheckBox)Field(editor, "cbShowIdentical")).Checked = false;
+			editor.CurrentNode = Node(model, "ETHANEREC");
+			List<string> rows = Grid(editor).Rows.Cast<DataGridViewRow>().Select(row => (string)row.Cells[1].FormattedValue).ToList();
+			Assert.Contains("Mass flow (t/h)", rows);
+			Assert.Contains("Mass flow composition", rows);
 			editor.ParentForm.Close();
 		}
 
