@@ -658,9 +658,11 @@ namespace BelneLia.Ethylene.Downstream
 
             // Write manifold data
             writer.WriteStartElement("manifold");
-            // ManifoldNode is null when the bank was not found, so this write expects a bank to be
-            // present.
-            root.ManifoldNode.WriteXml(writer);
+            // ManifoldNode is null when the bank was not found, and the element is then left empty.
+            if (root.ManifoldNode != null)
+            {
+                root.ManifoldNode.WriteXml(writer);
+            }
             writer.WriteEndElement();
 
 
@@ -702,7 +704,10 @@ namespace BelneLia.Ethylene.Downstream
             XPathNavigator manifold = reader.SelectSingleNode("manifold");
             // The manifold is read even if its element is missing, and a null navigator is passed
             // on to ManifoldNode.ReadXml.
-            root.ManifoldNode.ReadXml(manifold);
+            if (root.ManifoldNode != null)
+            {
+                root.ManifoldNode.ReadXml(manifold);
+            }
 
             // read furnaces
             foreach (EquipmentNodeBase furnace in root.FurnaceNodes)
