@@ -787,8 +787,8 @@ namespace BelneLia.Ethylene.Downstream
         {
             // Setting the rate scales every component by value / originalValue, keeping the
             // composition proportions. For example, rates 2 and 8 (total 10) set to 20 become 4
-            // and 16. If the original total is 0 or less, the divisor is the component count
-            // instead.
+            // and 16. If the original total is 0, each component gets an equal share; below 0 the
+            // divisor is the component count instead.
             get { return _calculatedFeedFlowRateDatum.CurrentValue; }
             set
             {
@@ -802,7 +802,8 @@ namespace BelneLia.Ethylene.Downstream
                         for (int i = 0; i < flowsheetComposition.Count; i++)
                         {
                             // flow share
-                            flowsheetComposition[i] = flowsheetComposition[i] *
+                            flowsheetComposition[i] = originalValue == 0.0 ? value / flowsheetComposition.Count :
+                            flowsheetComposition[i] *
                             (value / (originalValue > 0.0 ? originalValue : flowsheetComposition.Count));
                         }
                     }
