@@ -948,11 +948,18 @@ namespace BelneLia.Ethylene.Downstream
 				this.AddPenalty(this._root.FlowsheetModel.PlantSettings.SolverLPSettings.PenaltyOperationValue,
 					this._operationalPenaltyVariable, true);
 				// The regression penalty is listed for reporting but is not added to the
-				// objective. This relies on the PENALTY collection already having been created by
-				// an earlier AddPenalty call.
+				// objective. The PENALTY collection is created here if no earlier AddPenalty call
+				// has created it.
 				if (this._regressionPenaltyVariable != null)
 				{
-					this.Equations.Collections["PENALTY"].Add(this._regressionPenaltyVariable);
+					NlpDictionary penalties;
+
+					if (!this.Equations.Collections.TryGetValue("PENALTY", out penalties))
+					{
+						penalties = this.CreateCollection(this._root, "PENALTY", NlpDictionary.TransferDirection.Output);
+					}
+
+					penalties.Add(this._regressionPenaltyVariable);
 				}
 				this.AddPenalty(this._root.FlowsheetModel.PlantSettings.SolverLPSettings.PenaltySplitValue,
 					this._splitPenaltyVariable, true);
