@@ -1538,7 +1538,7 @@ namespace BelneLia.Ethylene.Downstream
 				if (multiMixer != null)
 				{
 					foreach (MixerFeedStream test in multiMixer.MixingStreams)
-						if (test.MixStreamName.ToUpperInvariant() == downstreamStreamConfiguration.Name)
+						if (Same(test.MixStreamName, downstreamStreamConfiguration.Name))
 						{
 							downstreamStreamConfiguration.Description = multiMixer.Description;
 							downstreamStreamConfiguration.NeedComposition = !test.FixedComposition;
@@ -2260,7 +2260,7 @@ namespace BelneLia.Ethylene.Downstream
 				if (mixer != null)
 				{
 					downstreamStreamInfo.MassFlowRate = GetDefault(mixer.GetMixMassFlow(_basedOn), Units.MassFlowrate);
-					downstreamStreamInfo.MassFlowRatio = GetDefault(mixer.GetMixRatioFlow(_basedOn), Units.MassFlowrate);
+					downstreamStreamInfo.MassFlowRatio = GetDefault(mixer.GetMixRatioFlow(_basedOn), null);
 					downstreamStreamInfo.CostFactor = GetDefault(mixer.MixStreamCostDatum, Units.PerMass);
 					return;
 				}
@@ -2269,10 +2269,10 @@ namespace BelneLia.Ethylene.Downstream
 				if (multiMixer != null)
 				{
 					foreach (MixerFeedStream test in multiMixer.MixingStreams)
-						if (test.MixStreamName.ToUpperInvariant() == downstreamStreamInfo.Name)
+						if (Same(test.MixStreamName, downstreamStreamInfo.Name))
 						{
 							downstreamStreamInfo.MassFlowRate = GetDefault(test.GetMixMassFlow(_basedOn), Units.MassFlowrate);
-							downstreamStreamInfo.MassFlowRatio = GetDefault(test.GetMixRatioFlow(_basedOn), Units.MassFlowrate);
+							downstreamStreamInfo.MassFlowRatio = GetDefault(test.GetMixRatioFlow(_basedOn), null);
 							downstreamStreamInfo.CostFactor = GetDefault(test.MixStreamCostDatum, Units.PerMass);
 							return;
 						}
@@ -2328,7 +2328,7 @@ namespace BelneLia.Ethylene.Downstream
 				if (multiMixer != null)
 				{
 					foreach (MixerFeedStream test in multiMixer.MixingStreams)
-						if (test.MixStreamName.ToUpperInvariant() == downstreamStreamInfo.Name)
+						if (Same(test.MixStreamName, downstreamStreamInfo.Name))
 						{
 							if (!test.FixedComposition)
 								LoadComposition(test.MixStreamCompositionDatum, downstreamStreamInfo.IsCompositionLumped, downstreamStreamInfo.Composition);
@@ -2368,7 +2368,7 @@ namespace BelneLia.Ethylene.Downstream
 				CheckValid();
 				// The cast relies on FindNode having already required a ProductNode.
 				ProductNode product =  (ProductNode)FindNode(productStreamInfo.Name, typeof(ProductNode));
-				productStreamInfo.ValueFactor = GetDefault(product.ProductValueDatum, null);
+				productStreamInfo.ValueFactor = GetDefault(product.ProductValueDatum, Units.PerMass);
 			}
 			finally
 			{				
@@ -2741,7 +2741,7 @@ namespace BelneLia.Ethylene.Downstream
 				if (multiMixer != null)
 				{
 					foreach (MixerFeedStream test in multiMixer.MixingStreams)
-						if (test.MixStreamName.ToUpperInvariant() == downstreamStreamResults.Name)
+						if (Same(test.MixStreamName, downstreamStreamResults.Name))
 						{
 							downstreamStreamResults.MassFlowRate = Units.MassFlowrate.Orion.External(test.MixMassFlow);
 							return;

@@ -33,10 +33,10 @@ namespace BelneLia.Ethylene.Downstream.Tests
 			return model;
 		}
 
-		private static IEthylenePlantInterface SelectFromFile()
+		private static IEthylenePlantInterface SelectFromFile(FlowsheetModel model = null)
 		{
 			string file = Path.Combine(Path.GetTempPath(), "Plant" + Guid.NewGuid().ToString("N") + ".xml");
-			SamplePlant().Save(file, FlowsheetModel.SaveOptions.All);
+			(model ?? SamplePlant()).Save(file, FlowsheetModel.SaveOptions.All);
 			IEthylenePlantInterface plant = new EthylenePlantAdaptor();
 			plant.SelectPlant("file:" + file);
 			return plant;
@@ -128,6 +128,19 @@ namespace BelneLia.Ethylene.Downstream.Tests
 			plant.GetPlantResults(ref results);
 			// Products 20 t/h at 150 and 66 t/h at 450, less feeds 36 t/h at 300, 20 t/h at 250 and the import 5 t/h at 400.
 			Assert.Equal(14900, results.NettValue, 6);
+
+			// A multi-mixer's feed is found under the name that the configuration lists, in its own case.
+			FlowsheetModel model = SamplePlant();
+			MultiMixerNode multiMixer = Replace(model.FindEquipmentName("MIX1"), new MultiMixerNode(model));
+			MixerFeedStream feed = new MixerFeedStream();
+			multiMixer.AddMixStream(feed);
+			feed.MixStreamName = "Import";
+			plant = SelectFromFile(model);
+			plant.GetPlantConfiguration(ref configuration);
+			Assert.Equal("Import", configuration.DownstreamFeedStreamNames);
+			import = new REthylenePlantDownstreamFeedStreamConfiguration { Name = "Import" };
+			plant.GetDownstreamFeedStreamConfiguration(ref import);
+			Assert.True(import.NeedComposition);
 		}
 
 		[Fact]
