@@ -46,8 +46,10 @@ namespace BelneLia.Ethylene.Downstream
                     drawingSupport.Draw(imageGraphics, origin, this._drawnEquipment, null, this._adaptor.Model.Root, 0, 0);
                 }
                 // The caller owns the returned GDI handle and must free it; the managed bitmap
-                // itself is not disposed here.
-                return workingImage.GetHbitmap();
+                // itself is disposed once the handle copy is made.
+                IntPtr hBitmap = workingImage.GetHbitmap();
+                workingImage.Dispose();
+                return hBitmap;
             }  
         }
 
