@@ -189,6 +189,11 @@ namespace BelneLia.Ethylene.Downstream
 								}
 							}
 
+							if (total == 0)
+							{
+								continue;
+							}
+
 							for (int i = 0; i < readF.Count; i++)
 							{
 								// Each feed is scaled to sum to 100 before it is added to the
@@ -204,17 +209,20 @@ namespace BelneLia.Ethylene.Downstream
 						}
 					}
 
-					for (int i = 0; i < overallResult.Count; i++)
+					if (overallTotal > 0)
 					{
-						// Rescales the sum of the per-feed percentages back to 100. For example,
-						// two feeds of 100 each give a total of 200, and each component is halved.
-						overallResult[i] *= 100 / overallTotal;
-					}
+						for (int i = 0; i < overallResult.Count; i++)
+						{
+							// Rescales the sum of the per-feed percentages back to 100. For example,
+							// two feeds of 100 each give a total of 200, and each component is halved.
+							overallResult[i] *= 100 / overallTotal;
+						}
 
-					// Overall goes at index 0 so that the selection below picks it by default. The
-					// dictionary lookup is by name, so list order does not matter there.
-					lbSimulationResults.Items.Insert(0, "Overall");
-                    _spyroResults.Add("Overall", overallResult);
+						// Overall goes at index 0 so that the selection below picks it by default. The
+						// dictionary lookup is by name, so list order does not matter there.
+						lbSimulationResults.Items.Insert(0, "Overall");
+						_spyroResults.Add("Overall", overallResult);
+					}
 					
 					// The steam value is the midpoint of all OK runs. For example, a minimum of
 					// 0.3 and a maximum of 0.5 give 0.4. It is kept in the checkbox Tag for use on
