@@ -1093,6 +1093,7 @@ namespace BelneLia.Ethylene.Downstream
                         foreach (FurnaceNode furnaceNode in FurnaceNodes)
                         {
                             MassFlowCollection downFlow = Downstream[furnaceNode.OutletStream].CalculatedCurrentFullMassComposition;
+                            downFlow.BeginUpdate();
                             try
                             {
                                 for (int i = 0; i < downFlow.Count; i++)
@@ -1102,7 +1103,6 @@ namespace BelneLia.Ethylene.Downstream
                             }
                             finally
                             {
-                                // EndUpdate here has no matching BeginUpdate in this loop.
                                 downFlow.EndUpdate();
                             }
                         }
