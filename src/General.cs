@@ -470,7 +470,7 @@ namespace BelneLia.Ethylene.Downstream
                 {
                     error(MessageType.Warning, Properties.Resources.MinConstraintWarning, this);
                 }
-                result = MessageType.Warning;
+                result = CombineErrors(result, MessageType.Warning);
             }
             else if (!Double.IsNaN(_constraint.MaximumValue) && IsSignificantly.GreaterThan(value, _constraint.MaximumValue))
             {
@@ -478,7 +478,7 @@ namespace BelneLia.Ethylene.Downstream
                 {
                     error(MessageType.Warning, Properties.Resources.MaxConstraintWarning, this);
                 }
-                result = MessageType.Warning;
+                result = CombineErrors(result, MessageType.Warning);
             }
             return result;
         }
