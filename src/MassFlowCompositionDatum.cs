@@ -251,9 +251,8 @@ namespace BelneLia.Ethylene.Downstream {
 		public override bool UserEditable {
 			get { return base.UserEditable; }
 			set {
-				// This reads the fields and not the properties, so the views must already exist or
-				// it throws.
-				base.UserEditable = _fullCompositionDatum.UserEditable = _lumpedCompositionDatum.UserEditable = value;
+				// This reads the properties, so the views are created on first use if needed.
+				base.UserEditable = FullCompositionDatum.UserEditable = LumpedCompositionDatum.UserEditable = value;
 			}
 		}
 

@@ -495,9 +495,8 @@ namespace BelneLia.Ethylene.Downstream
 			}
 			set
 			{
-				// This uses the fields rather than the properties, so it relies on both child
-				// datums already having been created.
-				bool userEditable = _fullCompositionDatum.UserEditable = _lumpedCompositionDatum.UserEditable = value;
+				// This uses the properties, so the child datums are created on first use if needed.
+				bool userEditable = FullCompositionDatum.UserEditable = LumpedCompositionDatum.UserEditable = value;
 				base.UserEditable = userEditable;
 			}
 		}
