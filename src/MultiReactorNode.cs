@@ -119,7 +119,7 @@ namespace BelneLia.Ethylene.Downstream
                         b.AddTerm(-1 * 1 / 1 * 1 / 1, scheduleVar, this.EquationVariables[reac[0].Index]);
 
                     // process specified secondary reactant
-                    if (reac[1].Index >= 0)
+                    if (reac.Count > 1 && reac[1].Index >= 0)
                     {
                         // Only the lower-limit build requires the secondary reactant in the feed;
                         // otherwise its balance has no inlet term and its outlet may go down to
@@ -271,7 +271,7 @@ namespace BelneLia.Ethylene.Downstream
                             // reported only at the first reaction of each group, so one error is
                             // raised per key reactant; later reactions in the group add their own
                             // conversion only and are checked against that.
-                            if (reaction[0] == reaction2[0])
+                            if (reaction.Count > 0 && reaction2.Count > 0 && reaction[0] == reaction2[0])
                             {
                                 if (k < j) break;
                                 conv += reaction2.Conversion;
