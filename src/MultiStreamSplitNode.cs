@@ -530,10 +530,9 @@ namespace BelneLia.Ethylene.Downstream
                                 drainFullMassFlows[i] -= outletFullMassFlows[i];
                             }
 
-                            // Earlier outlets report their requested mass flow as achieved. The
-                            // flow actually sent is feed times fraction, so these two values can
-                            // differ.
-                            splitStream.AchievedSplitMassFlowDatum.CurrentValue = splitStream.SplitMassFlowDatum.CurrentValue;
+                            // Earlier outlets report the flow actually sent, feed times fraction,
+                            // as achieved.
+                            splitStream.AchievedSplitMassFlowDatum.CurrentValue = EquipmentNodeDataSupport.SumStreamMassFlows(outletFullMassFlows);
                         }
                         finally
                         {

@@ -721,9 +721,8 @@ namespace BelneLia.Ethylene.Downstream
                         split2[i] = feed[i] * (1.0 - fraction);
                     }
 
-                    // In simulation the achieved flow is taken to be the set flow, since no limits
-                    // are applied here.
-                    _achievedSplitMassFlowDatum.CurrentValue = _splitMassFlowDatum.CurrentValue;
+                    // The achieved flow is the flow actually sent, feed times fraction.
+                    _achievedSplitMassFlowDatum.CurrentValue = EquipmentNodeDataSupport.SumStreamMassFlows(split1);
 
                     return MessageType.None;
                 }

@@ -129,6 +129,14 @@ namespace BelneLia.Ethylene.Downstream.Tests
 			// Products 20 t/h at 150 and 66 t/h at 450, less feeds 36 t/h at 300, 20 t/h at 250 and the import 5 t/h at 400.
 			Assert.Equal(14900, results.NettValue, 6);
 
+			// A split flow above the splitter's feed sends the whole feed, and that is what is achieved.
+			SetInputs(plant, new DateTime(2026, 1, 2), 36000);
+			REthylenePlantInternalUnitItemInfo split = new REthylenePlantInternalUnitItemInfo { Name = "SPL1.streamSplit.2.splitFlow", Value = 100000 };
+			plant.SetInternalUnitItemInfo(ref split);
+			plant.Calculate();
+			plant.GetInternalUnitItemResults(ref achieved);
+			Assert.Equal(86000, achieved.Value, 6);
+
 			// A multi-mixer's feed is found under the name that the configuration lists, in its own case.
 			FlowsheetModel model = SamplePlant();
 			MultiMixerNode multiMixer = Replace(model.FindEquipmentName("MIX1"), new MultiMixerNode(model));
