@@ -108,10 +108,10 @@ namespace BelneLia.Ethylene.Downstream
         public static readonly string PenaltyRecycle = Combine(Names.Penalty, "RECYCLE");
         public static readonly string PenaltyRegression = Combine(Names.Penalty, "REGRESSION");
         /// <summary>
-        /// TotalFlow is declared later, so it is still null when this runs. Combine skips it, so
-        /// the value is "PENALTY_LOAD_BALANCE".
+        /// TotalFlow is declared later, so its parts are combined here directly, and
+        /// the value is "PENALTY_LOAD_BALANCE_TOTAL_FLOW".
         /// </summary>
-        public static readonly string PenaltyLoadBalanceFlow = Names.Combine(Names.Penalty, Names.LoadBalance, Names.TotalFlow);
+        public static readonly string PenaltyLoadBalanceFlow = Names.Combine(Names.Penalty, Names.LoadBalance, Names.Combine("TOTAL", Names.Flow));
         public static readonly string PenaltyLoadBalanceSteamHydrocarbonRatio = Names.Combine(Names.Penalty, Names.LoadBalance, Names.SteamHydrocarbon);
         public static readonly string PenaltyLoadBalanceControl = Names.Combine(Names.Penalty, Names.LoadBalance, Names.Control);
         public static readonly string PenaltySplit = Names.Combine(Names.Penalty, Names.Split);
