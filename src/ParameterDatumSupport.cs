@@ -133,7 +133,8 @@ namespace BelneLia.Ethylene.Downstream
 				}
 				else
 				{
-					if ((d as BaseParameterDatum).Behaviour == behaviour)
+					BaseParameterDatum bpd = d as BaseParameterDatum;
+					if (bpd != null && bpd.Behaviour == behaviour)
 					{
 						// Each test skips the datum if it has a bit in the mask that type lacks.
 						// For example, with type 0b011 in the mask, a datum with 0b100 is skipped.
