@@ -512,6 +512,18 @@ namespace BelneLia.Ethylene.Downstream.Tests
 			MixingNode mixer = (MixingNode)Node(model, "MIX1");
 			Assert.Equal(new[] { 5.0, 7.0, 5.0 }, model.Keys.Cast<object>().Select(key => mixer.GetMixMassFlow(key)));
 			editor.ParentForm.Close();
+
+			// Opened with the second configuration current, that key leads and each column shows its own key's value.
+			model.CurrentKey = model.Keys[2];
+			editor = ShowEditor(model, EditModes.Configuration);
+			editor.CurrentNode = mixer;
+			datumEditor = Field(editor, "_editor");
+			datumEditor.GetType().GetMethod("ExpandContractAll", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(datumEditor, null);
+			grid = Grid(editor);
+			Assert.Equal(new[] { "Configuration 2", "Configuration 1" }, Headings(grid));
+			flow = grid.Rows.Cast<DataGridViewRow>().Last(row => ((string)row.Cells[1].FormattedValue).EndsWith("Mass flow (t/h)"));
+			Assert.Equal(new[] { 5.0, 7.0 }, new[] { 2, 3 }.Select(i => double.Parse((string)flow.Cells[i].FormattedValue)));
+			editor.ParentForm.Close();
 		}
 
 		/// <summary>The best match after the reference, once the comparison has loaded.</summary>

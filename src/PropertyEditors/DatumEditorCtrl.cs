@@ -332,9 +332,8 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
                     }
                     else
                     {
-                        // This lookup is immediately overwritten, and it throws if no cells are
-                        // selected.
-                        datumRow = dgvDatums.Rows[dgvDatums.SelectedCells[0].RowIndex].Tag as DatumRow;
+                        // This lookup is immediately overwritten.
+                        datumRow = dgvDatums.SelectedCells.Count > 0 ? dgvDatums.Rows[dgvDatums.SelectedCells[0].RowIndex].Tag as DatumRow : null;
                         foreach (DataGridViewRow row in dgvDatums.SelectedRows)
                         {
                             datumRow = (DatumRow)row.Tag;
@@ -363,6 +362,10 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
                         if (row.IndentCount <= datumRow.IndentCount)
                         {
                             break;
+                        }
+                        if (row.IndentCount > datumRow.IndentCount + 1)
+                        {
+                            continue;
                         }
                         if (row.CanExpand)
                         {
@@ -448,7 +451,7 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
                     AddColumn(PrimaryKey);
                     foreach (var key in _flowsheetModel.Keys)
                     {
-                        if (((key is ConfigKey && _currentEditMode == EditModes.Configuration) ||
+                        if ((key != PrimaryKey) && ((key is ConfigKey && _currentEditMode == EditModes.Configuration) ||
                             (key is ScenarioKey && _currentEditMode == EditModes.Scenario) ||
                             (key is SolveKey && _currentEditMode == EditModes.Analysis) ||
                             (key is EquationKey && _currentEditMode == EditModes.EquationSolve)))
@@ -704,14 +707,9 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
             dgvDatums[1, rowIndex].ToolTipText = datum.Description;
             if (MultiKey)
             {
-                int colIndex = 2;
-                foreach (var key in _flowsheetModel.Keys)
+                for (int colIndex = 2; colIndex < dgvDatums.Columns.Count; colIndex++)
                 {
-                    if (_displayKeys.Contains(key))
-                    {
-                        SetCellValue(datum, rowIndex, colIndex, key);
-                        colIndex++;
-                    }
+                    SetCellValue(datum, rowIndex, colIndex, dgvDatums.Columns[colIndex].Tag);
                 }
             }
             else
@@ -956,9 +954,9 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
                         {
                             for (; rowIndex < dgvDatums.Rows.Count; rowIndex++)
                             {
-                                // For the root, the scan finds the row of the first child,
+                                // For the root, the scan finds the row of the first shown child,
                                 // skipping the solver rows that may be inserted above it.
-                                if ((collection.DatumList[0] == ((DatumRow)dgvDatums.Rows[rowIndex].Tag).Datum))
+                                if (collection.Contains(((DatumRow)dgvDatums.Rows[rowIndex].Tag).Datum))
                                 {
                                     break;
                                 }
@@ -978,8 +976,13 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
                             // advances only on a match.
                             if ((((DatumRow)dgvDatums.Rows[rowIndex].Tag).Datum == datum))
                             {
+                                var indent = ((DatumRow)dgvDatums.Rows[rowIndex].Tag).IndentCount;
                                 SetCellValue(datum, rowIndex, col.Index, key);
                                 rowIndex++;
+                                while ((rowIndex < dgvDatums.Rows.Count) && (((DatumRow)dgvDatums.Rows[rowIndex].Tag).IndentCount > indent))
+                                {
+                                    rowIndex++;
+                                }
                             }
                         }
                     }
@@ -1003,6 +1006,10 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
             {
                 // Each removal shifts the next child up to the same index just below the parent
                 // row.
+                if (datumRow.Row.Index + 1 >= dgvDatums.Rows.Count)
+                {
+                    break;
+                }
                 RemoveDatumRow(datum, datumRow.Row.Index + 1);
             }
             if (_expandedDatums.Contains(collection))
@@ -1534,7 +1541,7 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
                             }
                             else
                             {
-                                intVal = int.Parse(val, CultureInfo.CurrentCulture);
+                                intVal = int.Parse(val, NumberStyles.Any, CultureInfo.CurrentCulture);
                             }
                             ((IntegerScalarDatum)datum).CurrentValue = intVal;
                         }
