@@ -109,6 +109,7 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
       if (scale < 1.0)
       {
         pictureBox1.Image = bitmap.GetThumbnailImage((int)(bitmap.Width * scale), (int)(bitmap.Height * scale), null, IntPtr.Zero);
+        bitmap.Dispose();
       }
       else
       {
