@@ -198,6 +198,8 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
             // Set after the refill, which would otherwise restore the old index.
             reactionsListBox.SelectedIndex = oldIndex - 1;
             UpdateButtons();
+            _node.FlowsheetModel.IsDesignChanged = true;
+            DoFlowsheetNeedsUpdating();
 
             bAdd.Focus();
         }
@@ -213,6 +215,8 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
             UpdateReactionInfo();
             reactionsListBox.SelectedIndex = oldIndex + 1;
             UpdateButtons();
+            _node.FlowsheetModel.IsDesignChanged = true;
+            DoFlowsheetNeedsUpdating();
 
             bAdd.Focus();
         }
