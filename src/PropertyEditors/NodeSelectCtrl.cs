@@ -29,6 +29,10 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
                 // returns here without raising EquipmentChanged twice.
                 if (!ReferenceEquals(value, _node))
                 {
+                    // _node is assigned before the combo box is updated, so during that nested call
+                    // it already holds the new value and the event fires only from this outer call.
+                    _node = value;
+
                     if (value == null)
                     {
                         comboBox.SelectedItem = null;
@@ -42,10 +46,6 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
                         if (_flowsheetModel != null)
                             clearButton.Enabled = true;
                     }
-
-                    // _node is assigned after the combo box is updated, so during that nested call
-                    // it still holds the old value and the event fires only from this outer call.
-                    _node = value;
 
                     if (EquipmentChanged != null)
                         EquipmentChanged(this, new EventArgs());
@@ -87,9 +87,9 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
             comboBox.BeginUpdate();
             try
             {
-                // Clearing the items sets the selected item to null, which through
-                // SelectedIndexChanged sets Equipment to null, so a reload drops the current
-                // selection.
+                // Clearing the items leaves the combo box with no selection without raising
+                // SelectedIndexChanged, so Equipment keeps its node, and the FlowsheetModel setter
+                // selects it again.
                 comboBox.Items.Clear();
                 foreach (EquipmentNodeBase n in names)
                     comboBox.Items.Add(n);
@@ -123,6 +123,8 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
                 // the list is left empty.
                 _flowsheetModel = value;
                 LoadNames();
+                if (_node != null)
+                    comboBox.SelectedItem = _node;
             }
         }
 
