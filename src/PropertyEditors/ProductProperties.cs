@@ -49,9 +49,11 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
 			// Nett value has no datum behind it. It only receives display units and a computed
 			// value.
 			nettValueUnitControl.Units = BelneLia.Ethylene.Common.Units.Rate.Display;
-			feedMassFlowUnitControl.Datum = _node.CalculatedFeedFlowRateDatum;
+			if (_node!=null)
+				feedMassFlowUnitControl.Datum = _node.CalculatedFeedFlowRateDatum;
 		
-			UpdateSplitInfo();
+			if (_node!=null)
+				UpdateSplitInfo();
 		}
 
         #endregion
