@@ -140,7 +140,10 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
                 _splitStream.SplitterType = SplitType.FixedFraction;
             }
 
-            _node.FlowsheetModel.IsDesignChanged = true;
+            if (_node.FlowsheetModel != null)
+            {
+                _node.FlowsheetModel.IsDesignChanged = true;
+            }
 
             UpdateButtons();
             OnDataChanged();
@@ -174,7 +177,10 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
 
             OnDataChanged();
             decDatums.RefreshGrid();
-            _node.FlowsheetModel.IsDesignChanged = true;
+            if (_node.FlowsheetModel != null)
+            {
+                _node.FlowsheetModel.IsDesignChanged = true;
+            }
         }
 
         /// <summary>
