@@ -148,8 +148,11 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
 				_node.SplitterType = SplitType.FixedFraction;
 			}
 
-			// This assumes FlowsheetModel is not null, unlike UpdateDatumGrid, which checks it.
-			_node.FlowsheetModel.IsDesignChanged = true;
+			// The design is marked changed only when a flowsheet model is attached.
+			if (_node.FlowsheetModel != null)
+			{
+				_node.FlowsheetModel.IsDesignChanged = true;
+			}
 
 			// update button enabled/checked state.
 			UpdateButtons();
@@ -199,7 +202,10 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
 			}
 
 			decDatums.RefreshGrid();
-			_node.FlowsheetModel.IsDesignChanged = true;
+			if (_node.FlowsheetModel != null)
+			{
+				_node.FlowsheetModel.IsDesignChanged = true;
+			}
 		}
 		#region implementation
 		/// <summary>
