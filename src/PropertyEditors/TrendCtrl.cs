@@ -191,7 +191,7 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
                 ucDatum1Max.Enabled = true;
                 nudDatum1Points.Enabled = true;
             }
-            SetInputDatumButtons();
+            SetOutputDatumButtons();
         }
 
         private void SetInputDatum2(DoubleScalarDatum datum)
@@ -219,7 +219,7 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
                 ucDatum2Max.Enabled = true;
                 nudDatum2Points.Enabled = true;
             }
-            SetInputDatumButtons();
+            SetOutputDatumButtons();
         }
 
         private static bool DatumIsReadOnly(BaseParameterDatum datum)
