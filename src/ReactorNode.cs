@@ -92,7 +92,7 @@ namespace BelneLia.Ethylene.Downstream {
       // Reaction[1] is the co-reactant consumed with the key. A negative Index means there is
       // none, and it must then also have a null component, which PreCheck allows only at this
       // position.
-      if (this.Reaction[1].Index >= 0) {
+      if (this.Reaction.Count > 1 && this.Reaction[1].Index >= 0) {
         // A co-reactant that is defined but has no inlet variable cannot be consumed, so the build
         // fails.
         if (this.EquationVariables[this.Reaction[1].Index] == null) throw new InvalidOperationException(
