@@ -17,8 +17,8 @@ namespace BelneLia.Ethylene.Downstream {
 
 			_isLumped = isLumped;
 			if (_isLumped) {
-				// Lumped datums start every existing key with a list sized to the lumping list.
-				foreach (object k in FlowsheetModel.Keys) { SetKeyValue(k, GetLumpedNew()); }
+				// Lumped datums start every existing key with a new list, as GetNew creates it.
+				foreach (object k in FlowsheetModel.Keys) { SetKeyValue(k, GetNew()); }
 			}
 		}
 
