@@ -39,9 +39,9 @@ namespace BelneLia.Ethylene.Downstream
             // pinned to the current value, so it stays fixed.
             bool pims = equations.BuildMode == EquipmentNodeEquationSupport.EquationBuildMode.PIMS;
             double efficiency = Efficiency;
-            // Efficiency only applies to a unit with exactly two outlets. With more outlets the
-            // splits are used as stored.
-            bool splitterMode = (Downstream.Count == 2);
+            // Efficiency only applies to a unit with exactly two outlets and a non-zero efficiency.
+            // Otherwise the splits are used as stored.
+            bool splitterMode = (efficiency > 0.0 && Downstream.Count == 2);
             NlpVariable eff = null;
 
             if (splitterMode)
@@ -298,9 +298,8 @@ namespace BelneLia.Ethylene.Downstream
             {
                 MassFlowCollection feed = CalculatedCurrentFullMassComposition;
                 double efficiency = Efficiency;
-                // A zero efficiency turns the adjustment off in simulation. BuildEquationsPhase1
-                // does not test for zero, so the two can differ at e = 0, where the adjustment
-                // would force every split to 0.5.
+                // A zero efficiency turns the adjustment off, as in BuildEquationsPhase1; at
+                // e = 0 the adjustment would otherwise force every split to 0.5.
                 bool splitterMode = (efficiency > 0.0 && Downstream.Count == 2);
 
                 for (int i = 0; i < Downstream.Count; i++)
