@@ -119,7 +119,8 @@ namespace BelneLia.Ethylene.Downstream
                 {
                     // A missing attribute gives null, and a null value makes IsKnown false for
                     // that key.
-                    this.SetKeyValue(key, parentReader.GetAttribute(key.ReadWriteKey, ""), true);
+                    System.Xml.XPath.XPathNavigator attributeReader = parentReader.Clone();
+                    this.SetKeyValue(key, attributeReader.MoveToAttribute(key.ReadWriteKey, "") ? attributeReader.Value : null, true);
                 }
             }
         }
