@@ -102,13 +102,14 @@ namespace BelneLia.Ethylene.Downstream
             // Column offset of the added outline, e.g. X 10 and add.X 7.6 give startIndex -2.
             int startIndex = (int)System.Math.Round(add.X - X);
 
-            // Prepends empty columns so the added outline starts at column zero; X itself is not
-            // moved.
+            // Prepends empty columns so the added outline starts at column zero; X moves left with
+            // each one so existing columns keep their position.
             while (startIndex < 0)
             {
                 _up.Insert(0, 0);
                 _down.Insert(0, 0);
 
+                _x--;
                 startIndex++;
             }
 
@@ -204,7 +205,7 @@ namespace BelneLia.Ethylene.Downstream
         {
             for (int i = 0; i < _down.Count; i++)
             {
-                _down[i] -= padding;
+                _down[i] += padding;
             }
         }
 
