@@ -332,8 +332,6 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
                     }
                     else
                     {
-                        // This lookup is immediately overwritten.
-                        datumRow = dgvDatums.SelectedCells.Count > 0 ? dgvDatums.Rows[dgvDatums.SelectedCells[0].RowIndex].Tag as DatumRow : null;
                         foreach (DataGridViewRow row in dgvDatums.SelectedRows)
                         {
                             datumRow = (DatumRow)row.Tag;
