@@ -24,14 +24,14 @@ namespace BelneLia.Ethylene.Downstream
             using (EquipmentNodeDrawingSupport drawingSupport = new EquipmentNodeDrawingSupport())
             {
                 drawingSupport.LabelStreams = true;
-                UnitSizeInfo sheetSizew;
+                UnitSizeInfo sizeInfo;
                 // A screen graphics context is used only to measure the sheet before any
                 // bitmap exists to draw into.
                 using (Graphics testGraphics = Graphics.FromHwnd(IntPtr.Zero)) 
                 {
-                    sheetSizew = drawingSupport.Size(testGraphics, this._adaptor.Model.Root, 0, 0);
+                    sizeInfo = drawingSupport.Size(testGraphics, this._adaptor.Model.Root, 0, 0);
                 }
-                RectangleF sheetSize = drawingSupport.InflateSheet(sheetSizew);
+                RectangleF sheetSize = drawingSupport.InflateSheet(sizeInfo);
 
                 Bitmap workingImage = new Bitmap((int)sheetSize.Width, (int)sheetSize.Height);
 
