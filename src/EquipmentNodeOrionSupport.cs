@@ -37,8 +37,8 @@ namespace BelneLia.Ethylene.Downstream
             if (false == String.IsNullOrEmpty(description))
                 report.Para(description);
 
-            // The header row is left open while datum rows are added and is closed only after
-            // them, so the row calls in the helper nest inside it.
+            // The header row is closed before the datum rows are added, so each row stands on
+            // its own.
             report.TableBegin();
             report.RowBegin();
             report.Head(Resources.Unit);
@@ -46,13 +46,11 @@ namespace BelneLia.Ethylene.Downstream
             report.Head(Resources.Parameter);
             report.Head(Resources.Units);
             report.Head(Resources.Description);
+            report.RowEnd();
 
             // Do something on all elements in 'list'.
             ConnectionTableAddDatums(report, list, behaviour, type);
 
-            // Closes the header row begun above; the rows added by the helper are already closed
-            // by then.
-            report.RowEnd();
             report.TableEnd();
             // Empty paragraph puts a gap between this table and the next section.
             report.Para("");
