@@ -2118,7 +2118,7 @@ namespace BelneLia.Ethylene.Downstream
 					else
 					{
 						stream.MaximumFlow.CurrentValue = stream.MaximumFlow.ValueForDefault;
-						stream.MinimumFlow.CurrentValue = stream.MaximumFlow.ValueForDefault;
+						stream.MinimumFlow.CurrentValue = stream.MinimumFlow.ValueForDefault;
 					}
 					stream.EstimatedMassFlowRateDatum.CurrentValue = Units.MassFlowrate.Orion.Internal(feedStreamInfo.OverrideMassFlow);
 					LoadComposition(stream.EstimatedFractionComposition, feedStreamInfo.IsCompositionLumped, feedStreamInfo.Composition);
