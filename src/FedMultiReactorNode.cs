@@ -521,10 +521,15 @@ namespace BelneLia.Ethylene.Downstream
           // the feed is forced to zero, so reactant can only be fed when there is no surplus.
           NlpVariable errorVariable = equations.CreateVariable(this, 
             Names.Combine(EquationPrefix, "ERROR"), 0.0, 1e20, 1.0);
-          equations.CreateEquation(this, errorVariable.Name, NlpEquationType.Equal, 0.0)
+          NlpEquation errorEquation = equations.CreateEquation(this, errorVariable.Name, NlpEquationType.Equal, 0.0)
             .AddTerm(-1.0, errorVariable)
-            .AddTerm(1.0, outCompFlowVariable).AddTerm(-ReactantExcessDatum.CurrentValue, fromUpstreamVariable)
-            .AddTerm(ReactantExcessDatum.CurrentValue, fromDownstreamVariable);
+            .AddTerm(1.0, outCompFlowVariable);
+          // As in the balance, a missing upstream variable drops the inflow term.
+          if (null != fromUpstreamVariable)
+          {
+            errorEquation.AddTerm(-ReactantExcessDatum.CurrentValue, fromUpstreamVariable);
+          }
+          errorEquation.AddTerm(ReactantExcessDatum.CurrentValue, fromDownstreamVariable);
           equations.CreateEquation(this, 
             Names.Combine(EquationPrefix, "TEMP"), NlpEquationType.Equal, 0.0)
             .AddTerm(1.0, errorVariable, inCompFlowVariable);
