@@ -775,7 +775,6 @@ namespace BelneLia.Ethylene.Downstream
                         {
                             // The first feed copies the node inlet into the outlet. Every feed
                             // then adds its own flow, so the outlet is the inlet plus all feeds.
-                            // With no feeds, the outlet is not written at all.
                             if (first)                              // combine our add on streams
                                 mfcOut[i] = mfcIn[i];
                             // A NaN on a recycle feed is skipped so an unsolved recycle does not
@@ -794,6 +793,11 @@ namespace BelneLia.Ethylene.Downstream
                         if ((rn != null) && (rn.NeedToClose))
                             rn.IterationCount++;    // ok to accumulate the first one
                     }
+
+                    // With no feeds, the outlet is the inlet.
+                    if (first)
+                        for (int i = 0; i < mfcIn.Count; i++)
+                            mfcOut[i] = mfcIn[i];
 
                     return MessageType.None;
                 }
