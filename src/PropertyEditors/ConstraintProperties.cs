@@ -167,8 +167,7 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
 			cbSchedulableMinimum.Enabled = ((EditMode == EditorMode.FullDesign) &&
 				(_node.Constraint.MinValueBehaviour != DatumBehaviour.DesignTime));
 			// Setting Checked here raises CheckedChanged, which writes a behaviour back. A
-			// disabled box writes DesignTime, so leaving FullDesign mode turns a Configurable or
-			// Schedulable minimum into DesignTime.
+			// disabled box keeps the behaviour it has.
 			cbSchedulableMinimum.Checked = (_node.Constraint.MinValueBehaviour == DatumBehaviour.Schedulable);
 
 			cbSchedulableMaximum.Enabled = ((EditMode == EditorMode.FullDesign) &&
@@ -178,17 +177,17 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
 
 		private void cbSchedulableMinimum_CheckedChanged(object sender, EventArgs e)
 		{
-			// Enabled decides first: disabled maps to DesignTime, enabled maps to Schedulable or
+			// Enabled decides first: disabled keeps the behaviour, enabled maps to Schedulable or
 			// Configurable by the check state.
 			_node.Constraint.MinValueBehaviour = cbSchedulableMinimum.Enabled ? 
-				(cbSchedulableMinimum.Checked ? DatumBehaviour.Schedulable : DatumBehaviour.Configurable) : DatumBehaviour.DesignTime;
+				(cbSchedulableMinimum.Checked ? DatumBehaviour.Schedulable : DatumBehaviour.Configurable) : _node.Constraint.MinValueBehaviour;
 			CheckForProblems();
 		}
 
 		private void cbSchedulableMaximum_CheckedChanged(object sender, EventArgs e)
 		{
 			_node.Constraint.MaxValueBehaviour = cbSchedulableMaximum.Enabled ? 
-				(cbSchedulableMaximum.Checked ? DatumBehaviour.Schedulable : DatumBehaviour.Configurable) : DatumBehaviour.DesignTime;
+				(cbSchedulableMaximum.Checked ? DatumBehaviour.Schedulable : DatumBehaviour.Configurable) : _node.Constraint.MaxValueBehaviour;
 			CheckForProblems();
 		}
 
