@@ -287,11 +287,11 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
 
     private void cbSchedulableMinimum_CheckedChanged(object sender, System.EventArgs e)
     {
-      // A disabled box maps to DesignTime, a checked enabled box to Schedulable, and an unchecked
-      // enabled box to Configurable. Setting Checked in code from UpdateControls or UpdateButtons
-      // also runs this handler when the state changes.
+      // A disabled box keeps the behaviour, a checked enabled box maps to Schedulable, and an
+      // unchecked enabled box to Configurable. Setting Checked in code from UpdateControls or
+      // UpdateButtons also runs this handler when the state changes.
       this._node.Constraint.MinValueBehaviour = this.cbSchedulableMinimum.Enabled ?
-        this.cbSchedulableMinimum.Checked ? DatumBehaviour.Schedulable : DatumBehaviour.Configurable : DatumBehaviour.DesignTime;
+        this.cbSchedulableMinimum.Checked ? DatumBehaviour.Schedulable : DatumBehaviour.Configurable : this._node.Constraint.MinValueBehaviour;
       this._node.FlowsheetModel.IsDesignChanged = true;
       CheckForProblems();
     }
@@ -299,7 +299,7 @@ namespace BelneLia.Ethylene.Downstream.PropertyEditors
     private void cbSchedulableMaximum_CheckedChanged(object sender, System.EventArgs e)
     {
       this._node.Constraint.MaxValueBehaviour = this.cbSchedulableMaximum.Enabled ?
-        this.cbSchedulableMaximum.Checked ? DatumBehaviour.Schedulable : DatumBehaviour.Configurable : DatumBehaviour.DesignTime ;
+        this.cbSchedulableMaximum.Checked ? DatumBehaviour.Schedulable : DatumBehaviour.Configurable : this._node.Constraint.MaxValueBehaviour ;
       this._node.FlowsheetModel.IsDesignChanged = true;
       CheckForProblems();
     }
