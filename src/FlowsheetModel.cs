@@ -924,7 +924,7 @@ namespace BelneLia.Ethylene.Downstream
 								{
 								result = -result;
 								}
-							if (result == 1)
+							if (result > 0)
 								{
 								_keys.Remove(key2);
 								_keys.Insert(i, key2);
@@ -975,9 +975,6 @@ namespace BelneLia.Ethylene.Downstream
 		/// <param name="keys">The model's key objects in the order they were saved, to be kept in place of new ones; null makes new keys.</param>
 		public void Load(XPathNavigator document, IList<object> keys = null)
 			{
-			// Clear this flowsheet and start again
-			ClearFlowsheet();
-
 			// Load from xml document
 			XPathNavigator node = document.CreateNavigator().SelectSingleNode("flowsheet");
 
@@ -1022,9 +1019,13 @@ namespace BelneLia.Ethylene.Downstream
 
 			if (version != _flowsheetXmlVersion)
 				{
-				// Stop, and put up a dialog that says this file can't be opened
+				// Stop, and put up a dialog that says this file can't be opened; the flowsheet is kept
 				Support.MessageBoxShow(null, string.Format(CultureInfo.CurrentCulture, Resources.VersionMismatch, version, _flowsheetXmlVersion), Resources.UnexpectedFileFormat);
+				return;
 				}
+
+			// Clear this flowsheet and start again
+			ClearFlowsheet();
 
 			// Get all the nodes we need
 			XPathNavigator settings = node.SelectSingleNode("plantSettings");
