@@ -423,8 +423,8 @@ namespace BelneLia.Ethylene.Downstream {
                                 } else {
                                     this.LinkTo(report, null, "Differences", text3);
                                 }
-                                report.RowEnd();
                             } finally {
+                                report.RowEnd();
                                 flowsheetModel.Dispose();
                             }
                             this.progressBox.Suffix = "Completed test.";
