@@ -219,9 +219,6 @@ namespace BelneLia.Ethylene.Downstream
             // Accepts a navigator already on this datum's element or on its parent.
             XPathNavigator datumNavigator = (reader.Name == DatumId) ? reader : reader.SelectSingleNode(DatumId);
 
-            // A single-value datum reads nothing here and keeps its current value.
-            if (MultiValue)
-            {
                 KeyCollection keys = Node.FlowsheetModel.Keys;
                 for (int i = 0; i < keys.Count; i++)
                 {
@@ -233,7 +230,6 @@ namespace BelneLia.Ethylene.Downstream
                         SetKeyValue(key, ParameterHelper.XmlAttributeValue(datumNavigator, key.ReadWriteKey, DefaultValue), true);
                     }
                 }
-            }
         }
         #endregion IExternalizeable Members
 

@@ -72,7 +72,7 @@ namespace BelneLia.Ethylene.Downstream
             }
             #endregion
 
-            // Unlike the double datum, this reads even when the datum is single-value.
+            // This reads even when the datum is single-value.
             XPathNavigator datumNavigator = (reader.Name == DatumId) ? reader : reader.SelectSingleNode(DatumId);
                 KeyCollection keys = Node.FlowsheetModel.Keys;
                 for (int i = 0; i < keys.Count; i++)
