@@ -380,6 +380,7 @@ namespace BelneLia.Ethylene.Downstream.Bias
       this.targetGridView.MultiSelect = false;
       this.targetGridView.Name = "targetGridView";
       this.targetGridView.SelectionMode = System.Windows.Forms.DataGridViewSelectionMode.CellSelect;
+      this.targetGridView.CellValidating += new System.Windows.Forms.DataGridViewCellValidatingEventHandler(this.targetGridView_CellValidating);
       // 
       // EquipmentColumn
       // 

@@ -29,8 +29,8 @@ namespace BelneLia.Ethylene.Downstream.Bias
     public BiasOptimise()
     {
       InitializeComponent();
-      // Sets the wizard's page order. The completion page is left out, so the button and progress
-      // logic treat the options page as the last step.
+      // Sets the wizard's page order. The completion page comes last and is shown once an
+      // optimisation is accepted.
       tabControl.Controls.Clear();
       tabControl.Controls.Add(this.tpWelcome);
       tabControl.Controls.Add(this.tpSelectBias);
@@ -39,6 +39,7 @@ namespace BelneLia.Ethylene.Downstream.Bias
       tabControl.Controls.Add(this.tpPrepareKeys);
       tabControl.Controls.Add(this.tpTarget);
       tabControl.Controls.Add(this.tpOptions);
+      tabControl.Controls.Add(this.tpOptimisationComplete);
     }
 
     internal TabControl TabControl
@@ -606,6 +607,23 @@ namespace BelneLia.Ethylene.Downstream.Bias
     private void tpTargetCheck(object sender, EventArgs e)
     {
       OkToProceed = true;
+    }
+
+    /// <summary>
+    /// The actual, target and weight cells (from column 3 on) are read as numbers when optimising.
+    /// </summary>
+    private void targetGridView_CellValidating(object sender, DataGridViewCellValidatingEventArgs e)
+    {
+      double value;
+      if (e.ColumnIndex >= 3 && !double.TryParse(Convert.ToString(e.FormattedValue, CultureInfo.CurrentCulture), NumberStyles.Any, CultureInfo.CurrentCulture, out value))
+      {
+        targetGridView.Rows[e.RowIndex].ErrorText = "Enter a number.";
+        e.Cancel = true;
+      }
+      else
+      {
+        targetGridView.Rows[e.RowIndex].ErrorText = string.Empty;
+      }
     }
 
     private void tpOptions_Enter(object sender, EventArgs e)
