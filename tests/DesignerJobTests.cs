@@ -149,6 +149,14 @@ namespace BelneLia.Ethylene.Downstream.Tests
 				Assert.EndsWith(" - " + Path.GetFileNameWithoutExtension(saved), form.Text);
 				Assert.True(model.Root.IsValidSubFlowsheet);
 
+				// A file of another version is refused with a message, and the plant shown stays.
+				string old = TempFile("old.flowsheet.xml");
+				File.WriteAllText(old, File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(TestSelect).Assembly.Location), "Test", "cracker_1.flowsheet.xml")).Replace("<flowsheet version=\"2\"", "<flowsheet version=\"1\""));
+				((OpenFileDialog)Field(form, "openFileDialog")).FileName = old;
+				Answer("ok", "ok");
+				Click(form, "loadButton_Click");
+				Assert.Equal(tree, Tree(model));
+
 				Pick(flowsheet, model.Root.Downstream[0], "tsmiCutBranch_Click");
 				((OpenFileDialog)Field(flowsheet, "openFileDialog")).FileName = exported;
 				Answer("ok");
