@@ -115,6 +115,26 @@ namespace BelneLia.Ethylene.Downstream.Tests
 			Assert.Equal(naphtha.CalculatedCurrentFeedFlowRate, naphtha.EstimatedMassFlowRateDatum.CurrentValue, 9);
 			model.ClearEquations();
 			Assert.False(model.HasEquations);
+
+			// A fed reactor adding H2 below the H2/CH4 splitter, which takes all the H2 away: the LP optimiser solves it and buys the H2.
+			H2SplitterNode h2Splitter = Replace(model.FindEquipmentName("CRACKEDGAS"), new H2SplitterNode(model));
+			FedMultiReactorNode reactor = Replace(h2Splitter.Downstream[1], new FedMultiReactorNode(model) { ReactantStreamName = "HYDROGEN" });
+			reactor.ReactantStreamCostDatum.CurrentValue = 2000;
+			((ProductNode)h2Splitter.Downstream[0]).ProductValue = 1000;
+			Replace(reactor.Downstream[0], new ProductNode(model, "C2")).ProductValue = 450;
+			ReactantCollection reaction = new ReactantCollection();
+			reactor.AddReaction(reaction);
+			reaction.AddRange(new[] { new Reactant { Name = "C2H2" }, new Reactant { Name = "H2" }, new Reactant { Name = "C2H4" } });
+			reaction.Conversion = 0.9;
+			model.SolverSetting = SolverSetting.LPOptimiser;
+			Assert.Equal(MessageType.None, model.SimulateOrSolve(errors));
+			Assert.True(reactor.ReactantMassFlowDatum.CurrentValue > 0);
+
+			// A new multi-mixer (no feeds yet) in the mixer's place passes the furnace outlets on to the splitter below it.
+			Replace(model.FindEquipmentName("MIX1"), new MultiMixerNode(model));
+			model.SolverSetting = SolverSetting.Sequential;
+			Assert.NotEqual(MessageType.Error, model.SimulateOrSolve(errors));
+			Assert.Equal(model.Root.FurnaceNodes.Sum(f => f.OutputMassComposition.CurrentValue.Sum()), Flow(model, "SPL1"), 4);
 		}
 
 		[Fact]
