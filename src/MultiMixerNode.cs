@@ -262,6 +262,14 @@ namespace BelneLia.Ethylene.Downstream
                 }
             }
 
+            // With no feeds, the outlet balances are built here, so the outlet is the inlet.
+            if ((!alreadyCreated) && (_mixingStreams.Count == 0))
+            {
+                this.Downstream[0].EquationVariables = new CompositionVariableCollection();
+                for (int i = 0; i < CompositionDataCollection.Components.Count; i++)
+                    GetDownstreamEquation(i, equations);
+            }
+
             // Once the outlet variables exist, the build is pushed into the downstream branch.
             if ((!alreadyCreated) && (this.Downstream[0].EquationVariables != null))
                 this.Downstream[0].BuildBranchEquationsPhase1(equations);     // ensure everything downstream is created
