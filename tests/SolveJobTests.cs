@@ -130,11 +130,14 @@ namespace BelneLia.Ethylene.Downstream.Tests
 			Assert.Equal(MessageType.None, model.SimulateOrSolve(errors));
 			Assert.True(reactor.ReactantMassFlowDatum.CurrentValue > 0);
 
-			// A new multi-mixer (no feeds yet) in the mixer's place passes the furnace outlets on to the splitter below it.
+			// A new multi-mixer (no feeds yet) in the mixer's place passes the furnace outlets on to the splitter below it, in either solver.
 			Replace(model.FindEquipmentName("MIX1"), new MultiMixerNode(model));
-			model.SolverSetting = SolverSetting.Sequential;
-			Assert.NotEqual(MessageType.Error, model.SimulateOrSolve(errors));
-			Assert.Equal(model.Root.FurnaceNodes.Sum(f => f.OutputMassComposition.CurrentValue.Sum()), Flow(model, "SPL1"), 4);
+			foreach (SolverSetting setting in new[] { SolverSetting.Sequential, SolverSetting.LPOptimiser })
+			{
+				model.SolverSetting = setting;
+				Assert.NotEqual(MessageType.Error, model.SimulateOrSolve(errors));
+				Assert.Equal(model.Root.FurnaceNodes.Sum(f => f.OutputMassComposition.CurrentValue.Sum()), Flow(model, "SPL1"), 4);
+			}
 		}
 
 		[Fact]
