@@ -32,6 +32,9 @@ namespace BelneLia.Ethylene.Downstream.Tests
 
 		private static void Click(object form, string handler) => Call(form, handler, form, EventArgs.Empty);
 
+		/// <summary>The rows of a report page that hold another row.</summary>
+		private static IEnumerable<XElement> RowsInRows(string page) => XDocument.Parse(page).Descendants("tr").Where(r => r.Descendants("tr").Any());
+
 		/// <summary>Does <paramref name="act"/> on the next modal window once it is shown.</summary>
 		private static void OnModal(Action<Form> act)
 		{
@@ -65,7 +68,20 @@ namespace BelneLia.Ethylene.Downstream.Tests
 		[Fact]
 		public void ExecuteTestsWritesEachReportAndTheIndexAndComparesWithTheReference()
 		{
-			List<string> errors = TestSelect.DoTestWithErrors("cracker");
+			// A model that fails to load; its reference copy gets it checked, and it runs before the sample.
+			string[] broken = { Path.Combine(Folder, "Test", "cracker_0.flowsheet.xml"), Path.Combine(Folder, "Test", "Reference", "cracker_0.flowsheet.xml") };
+			foreach (string file in broken)
+				File.WriteAllText(file, "not a flowsheet");
+			List<string> errors;
+			try
+			{
+				errors = TestSelect.DoTestWithErrors("cracker");
+			}
+			finally
+			{
+				foreach (string file in broken)
+					File.Delete(file);
+			}
 			string test = Path.Combine(Folder, "Test");
 			Assert.DoesNotContain(errors, e => e.EndsWith("processing Cracker 1") || e == "No tests executed.");
 			foreach (string output in new[] { ".png", ".Plant.Simulate.html", ".Plant.Check.html", ".Orion connections.html", ".Equations.Xslp.html", ".Equations.Algebraic.txt", ".Solution.html", ".save.xml", ".mps", ".xslp", ".pims.xlp", ".difference.html" })
@@ -76,6 +92,10 @@ namespace BelneLia.Ethylene.Downstream.Tests
 			string differences = File.ReadAllText(Path.Combine(test, "cracker_1.difference.html"));
 			foreach (string report in new[] { "Simulate", "Check", "Connections" })
 				Assert.DoesNotContain("<h2>" + report + "</h2>", differences);
+			// The model that failed is listed under Errors, and the sample's row in the index is not inside the failed model's row.
+			Assert.Contains(errors, e => e.EndsWith("processing Cracker 0"));
+			Assert.Contains("processing Cracker 0", index);
+			Assert.Empty(RowsInRows(index));
 		}
 
 		[Fact]
@@ -110,6 +130,8 @@ namespace BelneLia.Ethylene.Downstream.Tests
 				string orion = NewReport(() => Click(form, "orionReportToolStripMenuItem_Click"));
 				Assert.Contains("Schedulable values", orion);
 				Assert.Contains("NAPHTHA", orion);
+				// Each unit's row stands on its own below the table's header row.
+				Assert.Empty(RowsInRows(orion));
 
 				string connections = NewReport(() => Click(form, "displayconnectionToolStripMenuItem_Click"));
 				Assert.Contains("cracker_1.flowsheet", connections);
@@ -171,9 +193,29 @@ namespace BelneLia.Ethylene.Downstream.Tests
 					Click(wizard, "updateValuesButton_Click");
 					DataGridViewRow row = ((DataGridView)Field(wizard, "targetGridView")).Rows[0];
 					double actual = double.Parse(row.Cells[3].Value.ToString());
+					// A word typed as the target is refused: the row shows why and the cell keeps its number.
+					DataGridView grid = row.DataGridView;
+					object target = row.Cells[4].Value;
+					grid.CurrentCell = row.Cells[4];
+					Assert.True(grid.BeginEdit(true));
+					grid.EditingControl.Text = "more";
+					Assert.False(grid.EndEdit());
+					Assert.Equal("Enter a number.", row.ErrorText);
+					grid.CancelEdit();
+					Assert.Equal(target, row.Cells[4].Value);
 					// A fuel gas target a little above the case's value: the furnace's control bias goes up.
 					row.Cells[4].Value = (actual * 1.01).ToString();
+					// On the options page Finish waits for an accepted optimisation, which then shows the completion page with Finish enabled.
+					wizard.Show();
+					Application.DoEvents();
+					TabControl pages = (TabControl)Field(wizard, "tabControl");
+					Button finish = (Button)Field(wizard, "buttonFinish");
+					pages.SelectedTab = (TabPage)Field(wizard, "tpOptions");
+					Application.DoEvents();
+					Assert.False(finish.Enabled);
 					Click(wizard, "optimiseButton_Click");
+					Assert.Same(Field(wizard, "tpOptimisationComplete"), pages.SelectedTab);
+					Assert.True(finish.Enabled);
 				}
 				// The optimised bias is shown in the editor; the furnace keeps its bias until OK.
 				double optimised = cot.GetCellValue();
